@@ -1,0 +1,678 @@
+using System;
+using System.Windows.Forms;
+using Djaz.Components;
+using App.Menus;
+
+namespace TVControl
+{
+    public partial class outscreen : Form
+    {
+        private Vector ToVector(object[] v)
+        {
+            int num = v.Length;
+            Vector vector = new Vector(num);
+            for (int i = 0; i < num; i++)
+            {
+                vector.addElement(v[i]);
+            }
+            return vector;
+        }
+        public int Get_ID_Pos(int pressed_ID)
+        {
+            int j = -1;
+            for (int i = 0; i < _Selected_ID.Length; i++)
+            {
+                if (_Selected_ID[i] == pressed_ID)
+                {
+                    j = i;
+                    break;
+                }
+            }
+            return j;
+        }
+        private void HandleMenuCancel()
+        {
+            HandleMenuSelection(-1);
+        }
+        //all user interface functions
+        private void HandleMenuSelection(int p)
+        {
+            IsContextOpen = true;
+            IsRefreshDone = false;
+            int ma; int cha; int cha2;
+            string stext;
+            Vector vector; int s; ChannelEntry m_list; bool gobackstate;
+            int cha3; int num;
+            if (formState == 2)
+            {
+                CurrentPage = CurrentMenu.focusedIndex;
+                saveShadow();
+                switch (CurrentPage)
+                {
+
+                    case 0:
+                        if (_Selected != null)
+                        {
+                            IsMainMenu = true;
+                            ShowChannelMenu(ResourceLoader.LoadEmbeddedString(8856));
+                            formState = 1;
+                            Repaint();
+                        }
+                        break;
+                    case 1:
+                        if (_Selected != null)
+                        {
+                            IsMainMenu = true;
+                            ShowMenu(ResourceLoader.LoadEmbeddedString(8872), vibmenuSTR);
+                            formState = 4;
+                            Repaint();
+                        }
+                        break;
+                    case 2:
+                        IsMainMenu = true;
+                        ShowMenu(ResourceLoader.LoadEmbeddedString(8890), loadmenuSTR);
+                        formState = 0x8;
+                        Repaint();
+                        break;
+                    case 3:
+                        IsMainMenu = true;
+                        ShowMenu(ResourceLoader.LoadEmbeddedString(8912), setingmenuSTR);
+                        formState = 0x10;
+                        Repaint();
+                        break;
+                    case 4:
+                        IsMainMenu = true;
+                        ShowMenu(ResourceLoader.LoadEmbeddedString(8934), helpmenuSTR);
+                        formState = 0x20;
+                        Repaint();
+                        break;
+                    case 5:
+                        GoBack();
+                        HideApp();
+                        break;
+                    case 6:
+                        SaveAndExit();
+                        break;
+                    default:
+                        break;
+                }
+                return;
+            }
+            if (formState == 4)
+            {
+                int mid = CurrentMenu.focusedIndex;
+                switch (mid)
+                {
+                    case 0:
+                        RunSearch();
+                        break;
+                    case 1:
+                        ReturnToListPage();
+                        break;
+                    case 2:
+                        NewsOffset = 0;
+                        BuildTextEntryScreen();
+                        formState = StateBit15;
+                        Repaint();
+                        break;
+                    default:
+                        break;
+                }
+                return;
+            }
+            if (formState == 0x8)
+            {
+                int id = CurrentMenu.focusedIndex;
+                switch (id)
+                {
+                    case 0:
+                        if (_Selected != null && _Selected.Length > 0)
+                        {
+                            if (_Current_Channel == 100000)
+                            {
+                                _Current_Channel = _Selected[0];
+                            }
+                            StartLoading(3);
+                        }
+                        break;
+                    case 1:
+                        if (_Selected != null)
+                        {
+                            if (_Selected.Length > 0)
+                            {
+                                StartLoading(0);
+                            }
+                        }
+                        break;
+                    case 2:
+                        if (news_text == null)
+                        {
+                            StartLoading(1);
+                        }
+                        else
+                        {
+                            SelectedMenuLine = 100;
+                            BuildNewsScreen();
+                            formState = 536870912;
+                            Repaint();
+                        }
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == 0x10)
+            {
+                int ifocus = CurrentMenu.focusedIndex;
+                switch (ifocus)
+                {
+                    case 0:
+                        BuildSettingsScreen();
+                        formState = StateBit27;
+                        dateFormat.setCorrecting(AllTimeShift);
+                        EmptyLabel = dateFormat.GetFormatedDate(10);
+                        Repaint();
+                        break;
+                    case 1:
+                        BuildChannelScreen();
+                        formState = StateBit23;
+                        Repaint();
+                        break;
+                    case 2:
+                        BuildSelectedScreen();
+                        formState = StateBit30;
+                        Repaint();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == 0x20)
+            {
+                int aid = CurrentMenu.focusedIndex;
+                switch (aid)
+                {
+                    case 0:
+                        SelectedMenuLine = 100;
+                        ReminderIndex = PageIndex;
+                        BuildHelpScreen();
+                        formState = StateBit19;
+                        Repaint();
+                        break;
+                    case 1:
+                        SelectedMenuLine = 100;
+                        BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8952), GetTrafficStats());
+                        formState = StateBit26;
+                        Repaint();
+                        break;
+                    case 2:
+                        SelectedMenuLine = 100;
+                        ReminderIndex = PageIndex;
+                        BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8970), GetSystemInfo());
+                        formState = StateBit22;
+                        Repaint();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == StateBit6)
+            {
+                IsMenuVisible = false;
+                int eid = CurrentMenu.focusedIndex;
+                switch (eid)
+                {
+                    case 0:
+                        ApplyChannelChecks();
+                        GoBack();
+                        break;
+                    case 1:
+                        issettingrequest = true;
+                        ButtonStates = null;
+                        BuildChannelScreen();
+                        formState = StateBit23;
+                        Repaint();
+                        break;
+                    case 2:
+                        ButtonStates = null;
+                        StartLoading(4);
+                        break;
+                    case 3:
+                        ButtonStates = null;
+                        StartLoading(5);
+                        break;
+                    case 4:
+                        GoBack();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == StateBit7)
+            {
+                int eid2 = CurrentMenu.focusedIndex;
+                switch (eid2)
+                {
+                    case 0:
+                        traff = 0;
+                        total_traff = 0;
+                        BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8996), GetTrafficStats());
+                        formState = StateBit26;
+                        Repaint();
+                        break;
+                    case 1:
+                        IsLoadingPrograms = true;
+                        GoBack();
+                        SetProgress(3);
+                        UpdateProgress(ResourceLoader.LoadEmbeddedString(9014), 2);
+                        FileManager.getInstance().deleteAllFile();
+                        menu_line = 998; SaveRecord(1);
+                        UpdateProgress(ResourceLoader.LoadEmbeddedString(9050), 3);
+                        Delay(400);
+                        System.Windows.Forms.Application.Exit();
+                        break;
+                    case 2:
+                        GoBack();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == LiteralCount)
+            {
+                int ireciver = CurrentMenu.focusedIndex;
+                switch (ireciver)
+                {
+                    case 0:
+                        NewsOffset = 0;
+                        BodyOffset = 0;
+                        date_type = DateTypeSwitcher.getSelect() - 1;
+                        option[1] = (FavoriteCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9094) : ResourceLoader.LoadEmbeddedString(9088);
+                        option[6] = (ModeSwitcher.getSelect() - 1) + "";
+                        option[7] = (AutoSaveCheckbox.state == true) ? ResourceLoader.LoadEmbeddedString(9106) : ResourceLoader.LoadEmbeddedString(9100);
+                        option[10] = (AspectSwitcher.getSelect() - 1) + "";
+                        option[13] = (ReminderCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9118) : ResourceLoader.LoadEmbeddedString(9112);
+                        option[21] = (HideCheckbox.state == true) ? ResourceLoader.LoadEmbeddedString(9130) : ResourceLoader.LoadEmbeddedString(9124);
+                        if (int.Parse(option[21]) > 0)
+                        {
+                            CreateTrayIcon();
+                            TrayIcon.Remove();
+                            IntPtr ptr = LoadIcon(GetModuleHandle(null), ResourceLoader.LoadEmbeddedString(9136));
+                            TrayIcon.Add(ptr);
+
+                        }
+                        else
+                        {
+                            if (TrayIcon != null)
+                            {
+                                TrayIcon.Remove();
+                            }
+                        }
+                        cha3 = ProgramSwitch.getSelect() - 1;
+
+                        Djaz.Components.PimManadger.getInstance().pre_time = reminder_pre_timei[cha3];
+                        option[20] = cha3 + "";
+                        option[22] = (ReminderTimeSwitch.getSelect() - 1) + "";
+                        if ((int.Parse(option[14]) + 1) != FontSwitcher.getSelect() || (int.Parse(option[15]) + 1) != LanguageSwitch.getSelect() || int.Parse(option[16]) != ((AllDayCheck.state == true) ? 1 : 0))
+                        {
+                            option[14] = (FontSwitcher.getSelect() - 1) + "";
+                            option[15] = (LanguageSwitch.getSelect() - 1) + "";
+                            option[16] = (AllDayCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9158) : ResourceLoader.LoadEmbeddedString(9152);
+                            IsShowingAlert = true;
+                        }
+                        option[5] = dateFormat.ToTimeShift(BuildRightSelectionKey()) + "";
+                        SaveRecord(1);
+                        HandleLeftSoftKeyAction();
+                        break;
+                    case 1:
+                        GoBack();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == StateBit9)
+            {
+                num = CurrentMenu.focusedIndex;
+                switch (num)
+                {
+                    case 0:
+                        stext = TextField.getText();
+                        if (stext.Length > 0)
+                        {
+                            ReminderIndex = PageIndex;
+                            SelectedMenuLine = -1;
+                            PendingChannelName = stext;
+                            WorkSource = (FavoriteCheck.state == true) ? 0 : 1;
+                            IsPlaying = ConfirmCheckbox.state;
+                            vector = new Vector();
+                            if (search_memory != null)
+                            {
+                                vector = ToVector(search_memory);
+                            }
+                            if (vector.size() < 1)
+                            {
+                                vector.addElement(stext);
+                                search_memory = new string[vector.size()];
+                                vector.copyInto(search_memory);
+                            }
+                            else
+                            {
+                                if (vector.size() > 0 && vector.indexOf(stext) < 0)
+                                {
+                                    vector.insertElementAt(stext, 0);
+                                    if (vector.size() > 10)
+                                    {
+                                        vector.removeElementAt(vector.size() - 1);
+                                    }
+                                    search_memory = new string[vector.size()];
+                                    vector.copyInto(search_memory);
+                                }
+                            }
+                            vector = null;
+                            StartLoadSource();
+                        }
+                        break;
+                    case 1:
+                        ActiveMenuTitle = null;
+                        GoBack();
+                        break;
+                    default:
+                        break;
+                }
+            }
+            else if (formState == StateBit10)
+            {
+                DetailText = search_memory[CurrentMenu.focusedIndex];
+                BuildTextEntryScreen();
+                formState = StateBit15;
+                Repaint();
+            }
+            else
+            {
+                if (formState == StateBit11)
+                {
+                    int fid = CurrentMenu.focusedIndex;
+                    if (fid < 0)
+                    {
+                        return;
+                    }
+                    s = fid;
+                    m_list = (ChannelEntry)CurrentScreen.getFocusedComponents();
+                    if (m_list.HasIcon() && s == 0)
+                    {
+                        AlertText = m_list.IconData;
+                        IsMenuVisible = true;
+                        GoBack();
+                        ShowAlertText();
+                        formState = METHOD_9;
+                        Repaint();
+                    }
+                    else
+                    {
+                        stext = option[12];
+                        gobackstate = int.Parse(stext) > 0;
+                        if (!m_list.HasIcon() && !gobackstate)
+                        {
+                            if (s == 0)
+                            {
+                                m_list.isFavorite = true;
+                            }
+                            else
+                            {
+                                m_list.isFavorite = false;
+                            }
+                            add2favorite(m_list.Range, m_list.isFavorite);
+                        }
+                        else if (m_list.HasIcon() && !gobackstate)
+                        {
+                            if (s == 1)
+                            {
+                                m_list.isFavorite = true;
+                            }
+                            else if (s == 2)
+                            {
+                                m_list.isFavorite = false;
+                            }
+                            add2favorite(m_list.Range, m_list.isFavorite);
+                        }
+                        else if (!m_list.HasIcon() && gobackstate)
+                        {
+                            if (s == 0)
+                            {
+                                m_list.isFavorite = true;
+                                m_list.hasReminder = false;
+                            }
+                            else if (s == 1)
+                            {
+                                m_list.isFavorite = false;
+                                m_list.hasReminder = true;
+                            }
+                            else if (s == 2)
+                            {
+                                m_list.isFavorite = true;
+                                m_list.hasReminder = true;
+                            }
+                            else if (s == 3)
+                            {
+                                m_list.isFavorite = false;
+                                m_list.hasReminder = false;
+                            }
+                            add2favorite(m_list.Range, m_list.isFavorite);
+                            add2reming(m_list.Range, m_list.TextBytes, m_list.hasReminder);
+                        }
+                        else
+                        {
+                            if (s == 1)
+                            {
+                                m_list.isFavorite = true;
+                                m_list.hasReminder = false;
+                            }
+                            else if (s == 2)
+                            {
+                                m_list.isFavorite = false;
+                                m_list.hasReminder = true;
+                            }
+                            else if (s == 3)
+                            {
+                                m_list.isFavorite = true;
+                                m_list.hasReminder = true;
+                            }
+                            else if (s == 4)
+                            {
+                                m_list.isFavorite = false;
+                                m_list.hasReminder = false;
+                            }
+                            add2favorite(m_list.Range, m_list.isFavorite);
+                            add2reming(m_list.Range, m_list.TextBytes, m_list.hasReminder);
+                        }
+                        IsMenuVisible = true;
+                        GoBack();
+                    }
+                }
+                else if (formState == 1)
+                {
+                    menu_line = CurrentMenu.focusedIndex;
+                    if (ReturnState == StateBit20 || ReturnState == 536870912 || p != SelectedMenuLine || ColorIndex == StateChannelLoad)
+                    {
+                        SelectedMenuLine = p;
+                        cha = -1;
+                        for (cha2 = 0; cha2 < ChannelId.Length; cha2++)
+                        {
+                            if (ChannelId[cha2] == p)
+                            {
+                                cha = cha2;
+                                break;
+                            }
+                        }
+                        ma = cha;
+
+                        if (_Current_Channel != ma || IsProgramRequested == true || ColorIndex == StateChannelLoad)
+                        {
+                            SelectChannelIndex(ma);
+                        }
+                        else
+                        {
+                            if (_Status[ma] != 2)
+                            {
+                                buildChannelScreen();
+                                formState = StateChannelLoad;
+                                _Current_Channel = ma;
+                                Repaint();
+                            }
+                            else
+                            {
+                                PageIndex = ReminderIndex;
+                                if (ReturnState == StateChannelLoad)
+                                {
+                                    buildChannelScreen();
+                                    formState = StateChannelLoad;
+                                }
+                                else
+                                {
+                                    ResetScreen();
+                                    formState = ModeFieldPaint;
+                                }
+                                NewsOffset = 0;
+                                _Current_Channel = ma;
+                                Repaint();
+                            }
+                        }
+                    }
+                    else
+                    {
+                        IsMenuVisible = true;
+                        GoBack();
+                    }
+                }
+            }
+        }
+        private void StartLoading(int type)
+        {
+            IsTimerPaused = false;
+            current_request = type;
+            CurrentScreen = null;
+            formState = ModeProgressFull;
+            WorkKind = 4;
+            if (ProgressView == null)
+            {
+                ProgressView = ProgressBar.getInstance(this);
+            }
+            ProgressView.initialize(realVS, realSH);
+            IsLoadingPrograms = true;
+            showPrograms();
+        }
+
+        private void ApplyChannelChecks()
+        {
+            Vector vector = CurrentScreen.getComponents();
+            for (int i = 0; i < _Size; i++)
+            {
+                bool state = ((Djaz.Components.Checkbox)vector.elementAt(i + 1)).state;
+                if (state && _Status[i] == 2)
+                {
+                    _Status[i] = 2;
+                }
+                else if (state && _Status[i] == 3)
+                {
+                    _Status[i] = 3;
+                    _Date[i] = ResourceLoader.LoadEmbeddedString(9164);
+                }
+                else if (state && _Status[i] < 2)
+                {
+                    _Status[i] = 1;
+                }
+                else if (!state)
+                {
+                    _Status[i] = 0;
+                    _Date[i] = ResourceLoader.LoadEmbeddedString(9188);
+                }
+            }
+            RebuildSelection();
+            SaveRecord(2);
+        }
+
+        private void RebuildSelection()
+        {
+            Cursor.Current = Cursors.WaitCursor;
+            Vector vector = new Vector(_Size);
+            Vector vector2 = new Vector(_Size);
+            _Selected_ICON = new System.Collections.Hashtable(_Size);
+            if (_Selected == null)
+            {
+                for (int i = 0; i < _Size; i++)
+                {
+                    if (_Status[i] > 0)
+                    {
+                        vector.addElement(i);
+                        vector2.addElement(ChannelId[i]);
+                        _Selected_ICON.Add(ChannelId[i], FileManager.getInstance().loadingImage(ChannelId[i] + ResourceLoader.LoadEmbeddedString(9212)));
+                    }
+                }
+            }
+            else
+            {
+                Vector vector3 = new Vector(_Size);
+                for (int k = 0; k < _Size; k++)
+                {
+                    vector3.addElement(ChannelId[k]);
+                }
+                for (int j = 0; j < _Selected.Length; j++)
+                {
+                    int num = vector3.indexOf(_Selected_ID[j]);
+                    if (num > -1)
+                    {
+                        vector.addElement(num);
+                        vector2.addElement(_Selected_ID[j]);
+                        _Selected_ICON.Add(_Selected_ID[j], FileManager.getInstance().loadingImage(_Selected_ID[j] + ResourceLoader.LoadEmbeddedString(9224)));
+                    }
+                }
+                for (int l = 0; l < _Size; l++)
+                {
+                    int num2 = l;
+                    int num3 = ChannelId[l];
+                    if (vector2.indexOf(num3) < 0 && _Status[l] > 0)
+                    {
+                        vector.addElement(num2);
+                        vector2.addElement(num3);
+                        _Selected_ICON.Add(num3, FileManager.getInstance().loadingImage(num3 + ResourceLoader.LoadEmbeddedString(9236)));
+                    }
+                    else if (vector2.indexOf(num3) > -1 && _Status[l] == 0)
+                    {
+                        int index = vector.indexOf(num2);
+                        vector.removeElementAt(index);
+                        vector2.removeElementAt(index);
+                    }
+                }
+            }
+            int num5 = vector.size();
+            if (num5 > 0)
+            {
+                _Selected = new int[num5];
+                _Selected_ID = new int[num5];
+                for (int i = 0; i < num5; i++)
+                {
+                    _Selected[i] = (int) vector.elementAt(i);
+                    _Selected_ID[i] = (int) vector2.elementAt(i);
+                }
+            }
+            else
+            {
+                _Selected = null;
+                _Selected_ID = null;
+                _Selected_ICON = null;
+            }
+        }
+
+        private bool[] GetCheckboxStates()
+        {
+            Vector vector = CurrentScreen.getComponents();
+            bool[] flagArray = new bool[_Size];
+            for (int i = 0; i < _Size; i++)
+            {
+                flagArray[i] = ((Djaz.Components.Checkbox)vector.elementAt(i + 1)).state;
+            }
+            return flagArray;
+        }
+    }
+}

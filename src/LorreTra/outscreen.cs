@@ -1,0 +1,972 @@
+using System;
+using System.Windows.Forms;
+using System.Collections;
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.Runtime.InteropServices;
+using System.Drawing.Text;
+using System.Threading;
+using Microsoft.Drawing;
+using Djaz.Components;
+using App.Menus;
+using Launcher;
+
+
+namespace TVControl
+{
+    public partial class outscreen : System.Windows.Forms.Form
+    {
+
+        private int CurrentState;
+        private int PreviousState;
+
+        private const int StateChannelLoad = 0x1000;
+        private const int StateBit13 = 0x2000;
+        private const int ModeFieldPaint = 0x4000;
+        private const int StateBit15 = 0x8000;
+        private const int ModeListAlert = 0x10000;
+        private const int ModeHotKeys = 0x20000;
+        private const int StateBit18 = 0x40000;
+        private const int StateBit19 = 0x80000;
+        private const int StateBit20 = 0x100000;
+        private const int ModeNoProgAlertBuffer = 0x200000;
+        private const int StateBit22 = 0x400000;
+        private const int StateBit23 = 0x800000;
+        private const int ModeProgressFull = 0x1000000;
+        private const int StateBit25 = 0x2000000;
+        private const int StateBit26 = 0x4000000;
+        private const int StateBit27 = 0x8000000;
+        private const int StateBit28 = 0x10000000;
+        private const int StateBit29 = 0x20000000;
+        private const int StateBit30 = 0x40000000;
+        private const int StateNone = 0x0;
+        private const int StateBit0 = 0x1;
+        private const int StateBit1 = 0x2;
+        private const int StateBit2 = 0x4;
+        private const int StateBit3 = 0x8;
+        private const int StateBit4 = 0x10;
+        private const int StateBit5 = 0x20;
+        private const int StateBit6 = 0x40;
+        private const int StateBit7 = 0x80;
+        private const int LiteralCount = 0x100;
+        private const int StateBit9 = 0x200;
+        private const int StateBit10 = 0x400;
+        private const int StateBit11 = 0x800;
+        private const int ModeBit0 = 0x1;
+        private const int ModeBit1 = 0x2;
+        private const int ModeBit2 = 0x4;
+
+        public static int ScreenWidth;
+        public static int ScreenHeight;
+        // real screen width, height
+        public static int realVS;
+        public static int realSH;
+
+
+        // COMPONENT'S CONSTANTS FOR STATUS
+        public const int COMPONENT_UNSELECT = 0;
+        public const int COMPONENT_SELECT = 1;
+        public const int COMPONENT_LOADED = 2;
+        public const int COMPONENT_ERROR = 3;
+        public const int COMPONENT_AGING = 4;
+
+        public const int PROGRAM_REQUEST = 0;
+        public const int NEWS_REQUEST = 1;
+        public const int ONE_PROGRAM_REQUEST = 3;
+        public const int LIST_REQUEST = 4;
+        public const int ICON_REQUEST = 5;
+
+        public const int OPTION_REC = 1;
+        public const int CHAN_REC = 2;
+        public const int FAVORITE_REC = 3;
+        public const int SEARCH_REC = 4;
+        public const int KEYS_REC = 5;
+        public const int CHAN_NAME_ID_REC = 6;
+
+        public static Image BarRightImage;
+        public static Image BarLeftImage;
+        public static Image ProgressImage;
+
+
+
+        public int current_platform;
+        // current request at server
+        public int current_request;
+
+        public string[] option;
+
+        private bool HasPendingUpdate;
+        private bool IsTimerPaused;
+        private bool IsKeyHandled;
+
+        // menu's line number
+        public int menu_line;
+
+        public int date_type;
+
+        public int total_traff;
+        public int traff;
+        public int newsID;
+
+
+        private int PreviousMenuIndex;
+
+        private string ActiveMenuTitle;
+
+
+        public static int LineHeight;
+        public static int MenuLineHeight;
+
+        public static int FavWidth;
+        public static int TransWidth;
+
+        // screen height for anons screen
+        public int screenVS;
+        // screen height for allert
+        public int Alert_screenVS;
+
+        public int AllTimeShift;
+        private long ElapsedTicks;
+
+        private String StatusText;
+        private String DetailText;
+
+        // main font
+        public static NativeFont font;
+
+        // date format
+        public static DateFormat dateFormat;
+
+        private int WorkKind;
+
+        // REQUEST VARIABLES
+        private int ItemCount;
+
+        private int SelectionIndex;
+        private int PageIndex;
+        private long LastUpdateTicks;
+        private byte[][] ProgramTexts;
+        private int[][] ProgramCodes;
+        private byte[] AlertText;
+        private int[] FavoriteIds;
+
+        private Djaz.Components.Vector ProgramList;
+
+        private Djaz.Components.Vector ReminderList;
+        private byte[] NewsBuffer;
+        public byte[][] news_text;
+        private bool IsMainMenu;
+        private bool IsSearching;
+        private bool IsDirty;
+
+        public bool new_news;
+
+        private bool IsRefreshing;
+        public bool allert_no_prog;
+        public bool allert_no_prog_buff;
+        public bool security_reminder;
+        private int WorkSource;
+        private bool IsPlaying;
+        private bool IsChannelLocked;
+        private String PendingChannelName;
+        private int CurrentPage;
+        private int SelectedMenuLine;
+        private int LastKey;
+
+        public bool main_menu_opened;
+
+        private int BodyOffset;
+        private int NewsOffset;
+        private int SavedFocusIndex;
+        private int ReturnState;
+        private int PreviousReturnState;
+
+        private int ReminderIndex;
+        private bool IsMenuVisible;
+        private bool IsProgramRequested;
+
+        private bool IsLoadingChannel;
+
+        private bool IsShowingAlert;
+        private bool IsBusy;
+
+        public static int statusBarHeight;
+
+        // Main screen
+        private ScreenCanvas CurrentScreen;
+
+        // Menu screen
+        private MenuCanvas CurrentMenu;
+
+        // Allerst screen
+        private AlertCanvas AlertView;
+
+        private bool[] ButtonStates;
+
+        private bool IsInitialized;
+
+        // switchers
+        private Switcher DateTypeSwitcher;
+        private Switcher ModeSwitcher;
+        private Switcher FirstPrefixEditor;
+        private Switcher AlertSwitch;
+        private Switcher AutoStartSwitch;
+        private Switcher ScreenSaverSwitch;
+        private Switcher FontSwitcher;
+        private Switcher LanguageSwitch;
+        private Switcher AspectSwitcher;
+        private Switcher ProgramSwitch;
+        private Switcher ReminderTimeSwitch;
+
+        private String[] HourLabels;
+        private String[] MinuteLabels;
+
+        private int HourIndex;
+        private int MinuteIndex;
+
+        // checkboxes
+        private Checkbox FavoriteCheck;
+        private Checkbox ConfirmCheckbox;
+        private Checkbox ReminderCheck;
+        private Checkbox AllDayCheck;
+        private Checkbox AutoSaveCheckbox;
+        private Checkbox HideCheckbox;
+
+        // butons
+        private Buttons OkButton;
+        private Buttons CancelButton;
+
+        // text fields
+        public TextField TextField;
+
+        private bool IsTextEditing;
+
+        // tray icon
+        private NotifyIcon TrayIcon;
+
+        public static int iconH;
+
+        // ICON's SIZE (width or height)
+        public int icon_size;
+        public int icon_p;
+
+
+        private bool IsDeactivated;
+        private System.Threading.Thread WorkerThread;
+        private int TitleWidth;
+        private int SubtitleWidth;
+        private int HintWidth;
+        private System.Drawing.Bitmap ScreenBuffer;
+        public static System.Drawing.Bitmap menu_buffer_screen;
+        private System.Drawing.Bitmap AlertBuffer;
+        private System.Drawing.Image ScreenImage;
+        private System.Drawing.Image MenuImage;
+        private int FocusIndex;
+        private int ScrollStep;
+
+        private int[] ColorTable;
+        private int ColorIndex;
+
+        public static System.Drawing.Graphics sg_menu_buffer_screen;
+        public static System.Drawing.Graphics CopyGraphics;
+        public static bool main_menu_flag;
+        public static bool context_menu_flag;
+
+
+        private bool IsContextOpen;
+        private int[] ProgramColors;
+        private int[] ChannelColors;
+        private int ColorOffset;
+
+        private bool IsColorDirty;
+        private long LastColorTicks;
+
+        // торчащие шарики
+        public static System.Drawing.Image ball;
+
+        // курсор в меню
+        public System.Drawing.Image menu_select;
+
+        // длина курсора в меню
+        public int menu_select_width;
+
+        private System.Drawing.Image SelectImage;
+        private char CursorChar;
+        private char[] CharLines;
+        private int CursorWidth;
+        private int BlinkCount;
+        private bool CharScreenPending;
+        private AlertCanvas AlertBackView;
+        private MenuCanvas MenuBackView;
+        private ScreenCanvas PendingScreen;
+        private bool IsLocked;
+        private int PointerIndex;
+        private int DragStartX;
+        private int DragStartY;
+        private int DragOffsetX;
+        private int DragOffsetY;
+        private int DragDistance;
+        private bool IsDragging;
+
+        // pointer for realise way to select item in the list by move mouse
+        public bool dragged;
+
+        private int Column;
+        private int Row;
+        private bool IsCaptured;
+        private bool IsFullscreen;
+        private bool IsMuted;
+        private bool IsPaused;
+        private bool IsOverlayShown;
+        private int ChannelNumber;
+        private int ProgramNumber;
+        private String SearchQuery;
+        private String DisplayText;
+        private bool IsFiltered;
+
+        private bool IsSorted;
+
+        private String ScreenMode;
+        private byte[] ChannelBuffer;
+        private String ProgramName;
+        private ProgressBar ProgressView;
+        private System.IO.FileStream LogStream;
+        private bool IsLogging;
+        private bool IsLogAppend;
+        private bool IsFavoriteOnly;
+        private long FileOffset;
+
+        private bool IsEndOfFile;
+
+        private long ReadPosition;
+
+
+        private bool IsWriting;
+
+        private long WritePosition;
+        public int RefrX;
+        public int RefrX1;
+        public int RefrY;
+        public int RefrY1;
+        private System.Drawing.Rectangle RefreshRect;
+        private bool IsRefreshNeeded;
+        private long LastRefreshTicks;
+        private long NextRefreshTicks;
+
+        private int RefreshCount;
+
+        private bool IsRefreshDone;
+
+        private bool IsRefreshPending;
+        public static System.Windows.Forms.Timer aTimer;
+        private bool IsTimerEnabled;
+        private long TimerTicks;
+        private int TimerInterval;
+        private int TimerCount;
+        private bool IsTimerStopped;
+        private int AlarmMinutes;
+        private bool IsAlarmSet;
+
+        private bool IsAlarmRinging;
+        private bool IsAlarmEnabled;
+        private System.Drawing.Graphics BackGraphics;
+        private long BackTicks;
+
+        // сообщение с alert
+        public static String alert_text;
+
+
+        // ОБЪЯВЛЕНИЕ ПЕРЕМЕННЫХ ТРАНСЛЯЦИИ
+
+        public int[] _Index;
+        public static string[] _Name;
+        // идентификаторы каналов
+        public int[] ChannelId;
+        public String[] _Date;
+        // флаги, указывающие на наличие расписания
+        public int[] _Status;
+        // смещение времени
+        public int[] _TimeShift;
+        // размерность списка каналов
+        public int _Size;
+        // содержит id выбранных каналов
+        public int[] _Selected;
+        public int[] _Selected_ID;
+        public System.Collections.Hashtable _Selected_ICON;
+
+        // ===============================
+        // BUFFER
+        // ===============================
+
+        public int _Current_Channel;
+
+        // номер текущего канала
+        public int _Current_Procces_Channel;
+
+        public int[] _CH_Date;
+        // программа текущего канала
+        public byte[][][] _CH_Program;
+
+        // ===============================
+        // BUFFER FAVORITE
+        // ===============================
+
+        public int[][] _FavoriteCode;
+        public int[] _Favorite_CH_Date;
+        public byte[][][] _Favorite_CH_Program;
+        public int[][][] _Favorite_CH_Code;
+
+        public int[][] _ReminderCode;
+
+
+        // ===============================
+        // ПЕРЕМЕННЫЕ ДЛЯ ПЕРВОНАЧАЛЬНОЙ ИНИЦИАЛИЗАЦИИ
+        // ОФОРМЛЕНИЯ
+        // ===============================
+
+        public static Image anons_icon;
+        public static Image favorite_icon;
+        public static Image reminder_icon;
+
+        public int[] _CH_Date_tmp;
+        public byte[][][] _CH_Program_tmp;
+
+        private int LoadIndex;
+
+        private int SaveIndex;
+        private int FrameIndex;
+
+        private const int WorkKindNone = 0;
+        private const int WorkKindList = 1;
+        private const int WorkKindProgram = 2;
+        private const int WorkKindTable = 3;
+        private const int WorkKindPriority = 4;
+        private const int WorkKindIcon = 0x5;
+        private int FrameCount;
+
+        [DllImport("coredll.dll", EntryPoint = "ShowWindow", CharSet = CharSet.Auto)]
+        private static extern Boolean ShowWindow(IntPtr p0, Int32 p1);
+
+        [DllImport("coredll.dll", EntryPoint = "EnableWindow", CharSet = CharSet.Auto)]
+        private static extern Boolean EnableWindow(IntPtr p0, Boolean p1);
+
+        [DllImport("coredll.dll", EntryPoint = "FindWindow")]
+        private static extern IntPtr FindWindow(String p0, String p1);
+
+        [DllImport("coredll.dll", EntryPoint = "LoadIcon")]
+        internal static extern IntPtr LoadIcon(IntPtr p0, String p1);
+
+        [DllImport("coredll.dll", EntryPoint = "GetModuleHandle")]
+        internal static extern IntPtr GetModuleHandle(String p0);
+
+        private int ProgramCount;
+
+        private bool IsLoadingPrograms;
+        private int ScrollRow;
+
+        private bool IsScrolling;
+
+
+        public static int JOY_KEY;
+
+        #region Singleton
+
+        private static outscreen Instance;
+
+        public static outscreen getInstance()
+        {
+            if (Instance == null)
+            {
+                Instance = new outscreen();
+            }
+            return Instance;
+        }
+
+        #endregion Singleton
+
+
+        private int ResizeMask = 4095;
+
+        private String[] MenuTitles = { ResourceLoader.LoadEmbeddedString(1520), ResourceLoader.LoadEmbeddedString(1552) };
+        public String AppVersion = ResourceLoader.LoadEmbeddedString(1572);
+        private String ScratchText = "";
+
+        public String menuSeSTR = ResourceLoader.LoadEmbeddedString(1582);
+        public bool[] menuSe_STR = { true, true, true, true, true, false, false };
+        public String vibmenuSTR = ResourceLoader.LoadEmbeddedString(1702);
+        public String loadmenuSTR = ResourceLoader.LoadEmbeddedString(1764);
+        public String setingmenuSTR = ResourceLoader.LoadEmbeddedString(1834);
+        public String helpmenuSTR = ResourceLoader.LoadEmbeddedString(1922);
+        public String chanelsmenuSTR = ResourceLoader.LoadEmbeddedString(1988);
+        public String servisemenuSTR = ResourceLoader.LoadEmbeddedString(2118);
+        public String seting_menuSTR = ResourceLoader.LoadEmbeddedString(2196);
+        public String search_menuSTR = ResourceLoader.LoadEmbeddedString(2234);
+
+        public String help_key = ResourceLoader.LoadEmbeddedString(2264);
+        public String hot_pound_key = ResourceLoader.LoadEmbeddedString(2524);
+        public String hot_star_key = ResourceLoader.LoadEmbeddedString(2664);
+
+        private bool IsBuilding = true;
+        private int DefaultTimeout = 1;
+        private String ClockText = ResourceLoader.LoadEmbeddedString(2778);
+        private String DateText = ResourceLoader.LoadEmbeddedString(2984);
+        private String ThemeOptions = ResourceLoader.LoadEmbeddedString(3198);
+
+        public int[] reminder_pre_timei = { 0, 1, 2, 3, 4, 5, 10, 15, 30, 60, 120 };
+
+        private String AspectOptions = ResourceLoader.LoadEmbeddedString(3456);
+        private String OkText = ResourceLoader.LoadEmbeddedString(3554);
+        private String EmptyLabel = "";
+        private String[] MenuLabels = { ResourceLoader.LoadEmbeddedString(3594), "", ResourceLoader.LoadEmbeddedString(3632), "", ResourceLoader.LoadEmbeddedString(3662), "" };
+        private String TitleText = ResourceLoader.LoadEmbeddedString(3696);
+        private String SubtitleText = ResourceLoader.LoadEmbeddedString(3710);
+        private int MaxRows = 20;
+        private int DefaultRows = 7;
+        private int DefaultColumns = 8;
+        private bool IsAutoSave = true;
+        private bool IsVisibleMenu = true;
+        private String ReminderText = ResourceLoader.LoadEmbeddedString(3726);
+        private String HintText = ResourceLoader.LoadEmbeddedString(3762);
+        private String ErrorText = ResourceLoader.LoadEmbeddedString(3784);
+        private String WarningText = ResourceLoader.LoadEmbeddedString(3808);
+        private String NoticeText = ResourceLoader.LoadEmbeddedString(3866);
+        private String FooterText = ResourceLoader.LoadEmbeddedString(3938);
+        public int RefrType = -1;
+        private int MaskOne = 1;
+        private int MaskTwo = 2;
+        private int MaskFour = 2;
+        private int MaskEight = 4;
+        private int MaskSixteen = 8;
+        private int MaskThirtyTwo = 16;
+        private int ShiftTwo = 2;
+        private int ShiftSixteen = 16;
+        private int VisibleMask = 287;
+        private int InfoMask = 31;
+        private int ButtonMask = 18;
+        private int ModeMask = 256;
+        private int[] ChannelTypes = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0, 99, 99 };
+        private int[] LengthBase = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258, 0, 0 };
+        private int[] DistanceCodes = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
+        private int[] DistanceBase = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
+
+        // rearrange code lengths
+        private int[] CodeLengthOrder = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
+        private String ScratchBuffer = "";
+        private int DefaultHour = 13;
+
+        public outscreen()
+        {
+            base.SuspendLayout();
+
+            this.AutoScaleDimensions = new System.Drawing.SizeF(96f, 96f);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Dpi;
+            this.AutoScroll = false;
+            this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.Fixed3D;
+            this.WindowState = System.Windows.Forms.FormWindowState.Maximized;
+            this.ControlBox = false;
+            this.Menu = null;
+
+            Rectangle VS_VU = Screen.PrimaryScreen.Bounds;
+            realVS = ScreenHeight = VS_VU.Height;
+            realSH = ScreenWidth = Screen.PrimaryScreen.Bounds.Width;
+            this.ClientSize = new System.Drawing.Size(ScreenWidth, ScreenHeight);
+            this.Name = ResourceLoader.LoadEmbeddedString(4002);
+            this.Text = ResourceLoader.LoadEmbeddedString(4024);
+            base.ResumeLayout(false);
+
+
+            if (ScreenHeight < 320 && ScreenWidth < 240)
+            {
+                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4046);
+                icon_size = 24;
+                icon_p = 4;
+            }
+            else if (ScreenHeight < 400 && ScreenWidth < 240)
+            {
+                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4124);
+                icon_size = 32;
+                icon_p = 6;
+            }
+            else if (ScreenHeight < 640 && ScreenWidth < 480)
+            {
+                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4202);
+                icon_size = 48;
+                icon_p = 8;
+            }
+            else
+            {
+                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4280);
+                icon_size = StateBit6;
+                icon_p = 10;
+            }
+        }
+
+
+
+        protected override void OnResize(System.EventArgs e)
+        {
+            if (IsInitialized)
+            {
+                Rectangle VS_VU = Screen.PrimaryScreen.Bounds;
+                realVS = ScreenHeight = VS_VU.Height;
+                realSH = ScreenWidth = Screen.PrimaryScreen.Bounds.Width;
+                InitializeLayout();
+
+                CurrentScreen = null;
+                menu_buffer_screen = null;
+                ScreenBuffer = null;
+
+                ChangeState(CurrentState);
+
+                if ((CurrentState & ResizeMask) > 0)
+                {
+                    // modal
+                    GoBack();
+                }
+                if (CurrentState == StateBit18)
+                {
+                    Key(JOY_KEY);
+                }
+                Repaint();
+            }
+        }
+
+        public void InitializeLayout()
+        {
+            this.screenVS = (realVS - ScreenCanvas.TopLine1Height - statusBarHeight - 14) / MenuLineHeight * MenuLineHeight + MenuCanvas.MenuTopLineHeight;
+            this.Alert_screenVS = (realVS - ScreenCanvas.TopLine1Height - statusBarHeight - 14) / LineHeight * LineHeight + AlertCanvas.MenuTopLineHeight;
+
+            // RESIZABLE TOPLINE
+            ScreenCanvas.TopLine1Gradient = new System.Drawing.Bitmap(ScreenWidth, ScreenCanvas.TopLine1Height, PixelFormat.Format16bppRgb565);
+            System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(ScreenCanvas.TopLine1Gradient);
+            drawGradient(g, 0, 0, ScreenWidth, ScreenCanvas.TopLine1Height, Style.TOPLINE_GR1_COLOR, Style.TOPLINE_GR2_COLOR, 2);
+
+            ScreenCanvas.TopLine2Gradient = new System.Drawing.Bitmap(ScreenWidth, ScreenCanvas.TopLine2Height, PixelFormat.Format16bppRgb565);
+            g = System.Drawing.Graphics.FromImage(ScreenCanvas.TopLine2Gradient);
+            g.FillGradientRectangle(0, 0, ScreenWidth, ScreenCanvas.TopLine2Height - 1, Style.TOPLINE_2_GR1_COLOR, Style.TOPLINE_2_GR2_COLOR, FillDirection.LeftToRight);
+            System.Drawing.Pen p = new System.Drawing.Pen(System.Drawing.Color.FromArgb(Style.TOPLINE_2_FRAME_COLOR));
+            g.DrawLine(p, 0, ScreenCanvas.TopLine2Height - 1, ScreenWidth, ScreenCanvas.TopLine2Height - 1);
+
+
+
+
+
+
+            BarRightImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format16bppRgb565);
+            g = System.Drawing.Graphics.FromImage(BarRightImage);
+            g.FillGradientRectangle(0, 0, ScreenWidth, statusBarHeight, Style.TOPLINE_GR1_COLOR, Style.TOPLINE_GR2_COLOR, FillDirection.UpDown);
+
+
+            BarLeftImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format16bppRgb565);
+            g = System.Drawing.Graphics.FromImage(BarLeftImage);
+            g.FillGradientRectangle(0, 0, ScreenWidth, statusBarHeight, 0x2D2D2D, 0x9C9C9C, FillDirection.UpDown);
+
+
+            ProgressImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format16bppRgb565);
+            g = System.Drawing.Graphics.FromImage(ProgressImage);
+            g.FillGradientRectangle(0, 0, ScreenWidth, statusBarHeight, 0xDE4D4D, 0x6C0605, FillDirection.UpDown);
+            g = null;
+
+            this.menu_select_width = ScreenWidth / 2 - outscreen.statusBarHeight;
+
+            this.menu_select = FileManager.getInstance().loadingScaledImage_(ResourceLoader.LoadEmbeddedString(4358), menu_select_width, statusBarHeight + 4);
+        }
+
+        protected override void OnDeactivate(System.EventArgs e)
+        {
+            this.IsDeactivated = true;
+            this.KeyPreview = false;
+            if (CurrentState != ModeProgressFull)
+            {
+                if ((CurrentState & ResizeMask) > 0)
+                {
+                    GoBack();
+                }
+
+                if (CurrentState == StateBit18)
+                {
+                    Key(JOY_KEY);
+                }
+
+
+                aTimer.Enabled = false;
+            }
+        }
+
+
+        protected override void OnActivated(System.EventArgs e)
+        {
+            this.IsDeactivated = false;
+            this.KeyPreview = true;
+
+            base.Focus();
+            base.Enabled = true;
+
+            if (!IsInitialized)
+            {
+                this.IsInitialized = true;
+                this.CurrentState = 0;
+
+                // если включена системная иконка в трее, запустть её
+                if (int.Parse(this.option[21]) > 0)
+                {
+                    CreateTrayIcon();
+                    IntPtr p = LoadIcon(GetModuleHandle(null), ResourceLoader.LoadEmbeddedString(4378));
+                    this.TrayIcon.Add(p);
+                }
+
+                if (_Selected == null)
+                {
+                    RebuildSelection();
+                }
+
+                InitTimeLabels();
+                computeSpinOffsets();
+               
+
+                CurrentPage = 0;
+                _Current_Channel = 0;
+
+                PrepareChannels();
+
+                Program.CloseLoadingForm();
+
+                SelectMenuChannel();
+
+
+            }
+            else
+            {
+                if (this.CurrentState != ModeProgressFull)
+                {
+                    aTimer.Enabled = true;
+                }
+            }
+        }
+
+        private void SelectMenuChannel()
+        {
+            // первоначальный старт
+            this._Current_Channel = 0x186a0;
+            Refreshing(0);
+            if (this.menu_line == 0x3e7)
+            {
+                this.menu_line = 0x3e6;
+
+                this.IsProgramRequested = false;
+                this.IsLoadingChannel = true;
+                this.WorkerThread = null;
+                buildChannelScreen();
+                this.CurrentState = this.ReturnState = 0x1000;
+                Repaint(true);
+                return;
+            }
+            this.SelectedMenuLine = this.menu_line;
+
+            if (this.menu_line >= this._Selected.Length)
+            {
+                this.SelectedMenuLine = this.menu_line = 0;
+            }
+
+            if (int.Parse(this.option[10]) == 0)
+            {
+                this.SelectedMenuLine = this.menu_line = -1;
+                StartLoadList();
+            }
+            else
+            {
+                if (int.Parse(this.option[10]) == 1)
+                {
+                    RunSearch();
+                }
+                else
+                {
+                    PlayChannel(this._Selected[this.menu_line]);
+                }
+            }
+        }
+        private void PlayChannel(int e)
+        {
+            if (e > -1)
+            {
+                this.WorkerThread = null;
+                this._Current_Channel = e;
+
+                if (this._Status[this._Current_Channel] == 2)
+                {
+                    PlayRecordedChannel(this._Current_Channel);
+                }
+                else
+                {
+                    this.IsLoadingChannel = true;
+                    buildChannelScreen();
+                    this.CurrentState = 4096;
+                    Repaint(true);
+                }
+            }
+        }
+
+        private void PlayRecordedChannel(int e)
+        {
+            BeginProgress(this.DefaultHour);
+            this.IsLoadingPrograms = true;
+            LoadChannelProgram(this.ChannelId[e], e);
+            this.IsProgramRequested = false;
+            StartLoadProgram();
+        }
+
+        private void InitTimeLabels()
+        {
+            this.HourIndex = 0xc;
+            this.MinuteIndex = 0;
+            this.HourLabels = new String[0x24];
+            int e;
+            for (e = 0; e < 0x24; e++)
+            {
+                this.HourLabels[e] = (e - 12).ToString() + ResourceLoader.LoadEmbeddedString(4394);
+                if (this.HourLabels[e].Length < 5 && e - 12 < 0)
+                {
+                    this.HourLabels[e] = ResourceLoader.LoadEmbeddedString(4402) + this.HourLabels[e].Substring(1);
+                }
+                else if (this.HourLabels[e].Length < 4 && e - 12 > 0)
+                {
+                    this.HourLabels[e] = ResourceLoader.LoadEmbeddedString(4410) + this.HourLabels[e];
+                }
+                else if (this.HourLabels[e].Length < 5 && e - 12 > 0)
+                {
+                    this.HourLabels[e] = ResourceLoader.LoadEmbeddedString(4418) + this.HourLabels[e];
+                }
+                else if (e - 12 == 0)
+                {
+                    this.HourLabels[e] = ResourceLoader.LoadEmbeddedString(4424) + this.HourLabels[e];
+                }
+                if (this.HourLabels[e].IndexOf(this.option[2].Substring(0, 3)) > -1)
+                {
+                    this.HourIndex = e;
+                }
+            }
+            this.MinuteLabels = new String[12];
+            int g = 0;
+            int h;
+            for (h = 0; h < 12; h++)
+            {
+                this.MinuteLabels[h] = g.ToString() + ResourceLoader.LoadEmbeddedString(4430);
+                if (this.MinuteLabels[h].Length < 4)
+                {
+                    this.MinuteLabels[h] = ResourceLoader.LoadEmbeddedString(4438) + this.MinuteLabels[h];
+                }
+                g += 5;
+
+                if (this.MinuteLabels[h].IndexOf(this.option[2].Substring(3)) > -1)
+                {
+                    this.MinuteIndex = h;
+                }
+            }
+        }
+        private void ReleaseImages()
+        {
+            if (SelectImage != null)
+            {
+                SelectImage.Dispose();
+                SelectImage = null;
+            }
+
+            if (CurrentState != ModeProgressFull && CurrentState != 0x0)
+            {
+                if (!ProgressBar.disposed)
+                {
+                    ProgressView = ProgressBar.getInstance(null);
+                    ProgressView.Dispose();
+                    ProgressView = null;
+                }
+            }
+            if (ScreenImage != null)
+            {
+                ScreenImage.Dispose();
+                ScreenImage = null;
+            }
+
+            if (MenuImage != null)
+            {
+                MenuImage.Dispose();
+                MenuImage = null;
+            }
+
+            GC.Collect();
+        }
+
+        private void SetDefaultTitles()
+        {
+            SetTitleTexts(ResourceLoader.LoadEmbeddedString(4444), ResourceLoader.LoadEmbeddedString(4464));
+        }
+
+
+        private void SetTitleTexts(String e, String g)
+        {
+            this.TitleText = e;
+            this.SubtitleText = g;
+
+            this.TitleWidth = getStringWidth(this.TitleText) + getCharWidth('0');
+            this.SubtitleWidth = getStringWidth(this.SubtitleText) + getCharWidth('0');
+            this.HintWidth = getStringWidth(ResourceLoader.LoadEmbeddedString(4482));
+        }
+        private void StartLoadProgram()
+        {
+            this.WorkKind = 0;
+
+            StartWorker();
+        }
+        private void StartLoadList()
+        {
+            BeginProgress(((_Selected == null) ? 1 : _Selected.Length));
+            this.IsLoadingPrograms = true;
+            this.WorkKind = 1;
+
+            StartWorker();
+        }
+        private void StartLoadFavorites()
+        {
+            BeginProgress(this.FavoriteIds.Length);
+            this.IsLoadingPrograms = true;
+            this.WorkKind = 3;
+
+            StartWorker();
+        }
+        private void StartLoadSource()
+        {
+            switch (this.WorkSource)
+            {
+                case 0:
+                    BeginProgress(3);
+                    break;
+                case 1:
+                    BeginProgress(_Selected.Length);
+                    break;
+            }
+            this.IsLoadingPrograms = true;
+            this.WorkKind = 2;
+
+            StartWorker();
+        }
+        private void StartWorker()
+        {
+            ReleaseImages();
+
+            this.IsBuilding = true;
+            this.WorkerThread = new Thread(new ThreadStart(All_Process));
+            if (WorkKind == 4)
+            {
+                this.WorkerThread.Priority = System.Threading.ThreadPriority.Normal;
+            }
+            else
+            {
+                this.WorkerThread.Priority = System.Threading.ThreadPriority.BelowNormal;
+            }
+
+            this.WorkerThread.Start();
+        }
+
+
+
+    }
+}

@@ -1,0 +1,1031 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows.Forms;
+using System.Drawing.Imaging;
+using Microsoft.Win32;
+using Microsoft.WindowsCE.Forms;
+using System.IO;
+using Djaz.Components;
+using System.IO.Compression;
+using System.Net;
+using System.Threading;
+using App.Menus;
+
+namespace TVControl
+{
+	public partial class outscreen: Form
+		{
+	/////////////////////////////
+	//  SCREENS	
+	/////////////////////////////
+		
+	///////////////////////////////////////////////
+	//         ALL PROGRAM CHANNEL
+	///////////////////////////////////////////////		
+		public void All_Process()
+		{
+
+						
+			IsTextEditing = true;	
+			int selected = _Selected == null ? 0 : _Selected.Length;
+			int result_process = 0;
+			switch(WorkKind)
+			{
+				case 0:
+				SetStatusText(ResourceLoader.LoadEmbeddedString(9248));
+				SelectionIndex = 0;
+				PageIndex = -1;
+                _Current_Procces_Channel = _Current_Channel;
+			    ParseProgramData(NewsBuffer,false);
+			    NewsBuffer=null;
+				break;
+				
+	///////////////////////////////////////////////
+	//         EACH CHANNEL PROGRAM
+	/////////////////////////////////////////////			
+				case 1:
+				bool result = false;
+				int pr=int.Parse(option[6]);
+				SelectionIndex=0;
+				ProgramList = new Vector();
+                ReminderList = new Vector();
+				int current_number_days = GetCurrentSearchTime();
+				for(int jj=0; jj < selected && IsBuilding; jj++)
+				{
+					result_process=0;
+					int cn=_Selected[jj];
+					_Current_Procces_Channel = cn;
+					bool channelLoaded = false;
+
+				  if (_Current_Channel != cn || _Current_Channel==0)
+				  {
+
+					if(_Status[cn] == 2)
+					{
+					   LoadChannelProgram(_ID[cn],cn);
+					   SetStatusText(ResourceLoader.LoadEmbeddedString(9276));
+					   if(NewsBuffer == null) continue;
+					   ParseProgramData(NewsBuffer,true);
+					   
+					   if (IsProgramRequested) 
+					   {
+					      result_process = 0;
+						  IsProgramRequested = false;
+					   }
+					   else
+					   {
+					      result_process = 1;
+					   }					   
+					   NewsBuffer=null;
+					   channelLoaded = true;   					
+					}
+					
+				  }
+				
+				  if (!channelLoaded)
+				  {
+				   if (_Current_Channel != cn)
+				   {
+					 if(_Status[cn]== 1)
+					    continue;
+				   }
+				   
+				   if(_Current_Channel == cn && _Status[cn]== 2)
+				      result_process = 2;
+				  	 else if(_Current_Channel==cn && _Status[cn]== 4)
+				      result_process = 0;
+				  }
+				   
+				   if(result_process > 0)
+				   {
+		    	   		result = true;
+						ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9304)+_Name[cn]));
+						
+						int nom = FindProgramIndexAt(current_number_days,result_process);
+						Byte[] byteProg = GetProgramData(result_process,nom);
+						ProgramList.addElement(byteProg);
+
+						int ychn= ParseTimeToMinutes(byteProg);
+						int h_i = ychn+15;
+						if(GetProgramCount(result_process)>nom+1)
+						{
+							Byte[] proga = GetProgramData(result_process,nom+1);
+							h_i = ParseTimeToMinutes(proga);
+						}
+						int[] header = new int[5];
+						header[1]=_Current_Procces_Channel;
+						ReminderList.addElement(header);
+						int[] Arrrr = new int[5];
+						Arrrr[0]=_CH_Date_tmp[0];
+						Arrrr[1]=_Current_Procces_Channel;
+						Arrrr[2]=ychn;
+						Arrrr[4]=h_i;
+						ReminderList.addElement(Arrrr);
+						for(int i_i=1; pr > 0 &&(GetProgramCount(result_process)>nom+i_i && pr+1 !=i_i);i_i++)
+						{
+						   byteProg=GetProgramData(result_process,nom+i_i);
+						   ProgramList.addElement(byteProg);
+
+
+						   ychn= ParseTimeToMinutes(byteProg);
+						   h_i = ychn+15;
+
+						   if(GetProgramCount(result_process)>nom+i_i+1)
+						   {
+							Byte[] proga1 = GetProgramData(result_process,nom+i_i+1);
+							h_i = ParseTimeToMinutes(proga1);
+						   }
+						   int[] Arrrr1 = new int[5];
+						   Arrrr1[0]=_CH_Date_tmp[0];
+						   Arrrr1[1]=_Current_Procces_Channel;
+						   Arrrr1[2]=ychn;
+						   Arrrr1[4]=h_i;
+						   ReminderList.addElement(Arrrr1);
+						}
+
+						ProgramTexts=new Byte[ProgramList.size()][];
+						ProgramList.copyInto(ProgramTexts);
+						ProgramCodes=new int[ReminderList.size()][];
+						ReminderList.copyInto(ProgramCodes);
+
+						BuildInfoScreen();
+					    CurrentState = ModeNoProgAlertBuffer;
+						Repaint();
+				   }
+				   
+				  }
+				   if(!result && result_process ==0)
+				   {
+					    IsLoadingChannel=true;
+					    WorkerThread=null;
+						buildChannelScreen();
+						this.ReturnState = this.CurrentState = StateChannelLoad;
+
+						Repaint(true);
+				   }
+				   
+				   break;
+	///////////////////////////////////////////////
+	//         DAY PROGRAM
+	/////////////////////////////////////////////			
+				case 2:
+
+				SelectionIndex=0;
+
+				int max_p=0;
+				IsChannelLocked=false;
+				ProgramList = new Vector();
+				ReminderList = new Vector();
+				
+				if(_Current_Channel == 100000 && WorkSource == 0) 
+				{
+                   WorkSource = 1;
+                   IsPlaying = true;
+				}
+				switch(WorkSource)
+				{
+				   case 0:		
+                        max_p = IsPlaying ? 1 : _CH_Date.Length;
+				        SetProgress(max_p);
+				        BuildChannelEntries(max_p,2,_Current_Channel);
+				   break;
+	   
+				   case 1:
+				        for(int i=0; i < selected && IsBuilding; i++)
+				        {
+					      int cn=_Selected[i];
+						  _Current_Procces_Channel = cn;
+
+					   if (_Current_Channel != cn && _Status[cn]== 2 )
+						{
+						  LoadChannelProgram(_ID[cn],cn);	
+						  SetStatusText(ResourceLoader.LoadEmbeddedString(9310));
+						  if(NewsBuffer == null) continue;
+						  ParseProgramData(NewsBuffer,IsPlaying);
+					   	  NewsBuffer=null;
+						  max_p = IsPlaying ? 1 : _CH_Date_tmp.Length;
+						  result_process = 1;
+					   } 
+					   else if (_Current_Channel != cn && _Status[cn] == 1)
+					        continue;
+					
+					   if (_Current_Channel == cn)
+					   {
+					       result_process=2;
+					       max_p = IsPlaying ? 1 : _CH_Date.Length;
+					   }					   
+				   BuildChannelEntries(max_p,result_process,cn);
+
+		           }
+		   
+			   break;
+			   }
+				
+				if(!IsChannelLocked)
+				{
+				   BuildTextEntryScreen();
+				   CurrentState = StateBit15;
+				   IsSearching=true;
+				}
+				Repaint(true);
+			   break;
+	///////////////////////////////////////////////
+	//         FAVORITE CHANNEL PROGRAM
+	/////////////////////////////////////////////			
+				case 3:		
+				ReminderList = new Vector();
+				SelectionIndex=0;
+				int r=-1;
+				
+                ProgramList = new Vector();
+				bool session = true;
+                PageIndex = -1;
+
+                _Favorite_CH_Program = null;
+	            _Favorite_CH_Date = null;
+                int[] fav_all_days = GetDistinctFavoriteColumn(ItemCount);
+				
+				int fa_nnn = FavoriteIds.Length;
+			
+				for(int j=0, jlen=fa_nnn; j < jlen && IsBuilding ; j++)
+				{
+				    result_process=0;
+					_Current_Procces_Channel = r = FavoriteIds[j];
+					if(_Current_Channel != r && _Status[r] == 2)
+					{
+					   LoadChannelProgram(_ID[r],r);	
+					   SetStatusText(ResourceLoader.LoadEmbeddedString(9330));
+					   if(NewsBuffer == null) continue;
+					   ParseProgramData(NewsBuffer,false);
+					   NewsBuffer=null;
+					   result_process = 1;
+					} 
+					else if (_Current_Channel != r && _Status[r] == 1)
+					       continue;
+					
+					if(_Current_Channel == r)
+					  result_process = 2;
+
+					if(result_process <= 0) continue;
+					
+					Byte[][][] chPrograms=result_process==1?_CH_Program_tmp:_CH_Program;
+					int[] da=result_process==1?_CH_Date_tmp:_CH_Date;
+					
+					  int[] favDays = FilterDatesByCodes(da,fav_all_days);
+	   				  int fa_n = favDays.Length;
+					
+					  if(_Favorite_CH_Program == null)
+					  {
+					     _Favorite_CH_Program = new Byte[fa_n][][];
+					     _Favorite_CH_Code = new int[fa_n][][];
+					     _Favorite_CH_Date = new int[fa_n];
+					  }
+								 					
+					for(int d=0; d < fa_n ; d++)
+					{
+					  session = true;
+
+					  if(_Favorite_CH_Program != null && _Favorite_CH_Program[d] != null)
+					  {
+				       ProgramList = ToVector(_Favorite_CH_Program[d]);
+				       ReminderList = ToVector(_Favorite_CH_Code[d]);
+					  }
+					  
+					  _Favorite_CH_Date[d] = favDays[d];
+					  int en = IndexOfValue(favDays[d],da);
+					  int glen = chPrograms[en].Length;
+					  
+					  for(int g=0; g < glen ; g++)
+					  {
+					   Byte[] progg=chPrograms[en][g];
+					   int progg_time = ParseTimeToMinutes(progg);
+					   for(int fg=_FavoriteCode.Length, fg2=0; fg2 < fg ; fg2++)
+					   {
+					       int[] favorite_code=_FavoriteCode[fg2];
+						   if(favorite_code[0]== favDays[d]
+						   && favorite_code[1]== r
+						   && favorite_code[2]== progg_time)
+						   {
+
+							if(session)
+							{
+							   session=false;
+						       ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9358)+_Name[r]));
+							   int[] asss = new int[5];
+							   ReminderList.addElement(asss);
+							}
+						
+						    ProgramList.addElement(progg);
+						    int[] Arrrr1 = new int[5];
+					        Arrrr1[0]=favorite_code[0];
+					        Arrrr1[1]=favorite_code[1];
+							Arrrr1[2]=favorite_code[2];
+						    Arrrr1[3]=favorite_code[3];
+						    Arrrr1[4]=favorite_code[4];
+							
+						    ReminderList.addElement(Arrrr1);
+
+						   }
+					   
+					   }
+					  }
+					  
+					 
+					  int tttt=ProgramList.size();
+					  _Favorite_CH_Program[d] = new Byte[tttt][];
+					  ProgramList.copyInto(_Favorite_CH_Program[d]);
+					  ProgramList.removeAllElements();
+					  _Favorite_CH_Code[d] = new int[tttt][];
+					  ReminderList.copyInto(_Favorite_CH_Code[d]);
+					  ReminderList.removeAllElements();
+						
+				    }
+				   PageIndex = -1;
+			       if(_Favorite_CH_Program != null)
+				   {
+
+				     for(int lll = _Favorite_CH_Program.Length, kkk=0; kkk < lll ; kkk++)
+					 {
+				       if(_Favorite_CH_Program[kkk] != null)
+					   {
+					         PageIndex++;
+					   }
+				     }
+				   
+					 if(PageIndex > -1 )
+					 {
+					   	 ShowFavorites();
+						 CurrentState = StateBit25;
+						 Repaint(true);
+					 }
+					 
+				   }
+				   
+				}
+	
+				if(PageIndex < 0)
+				{
+				  if(ReturnState != StateBit25)
+				     ChangeState(ReturnState);
+                  else
+				  {
+				     buildChannelScreen();
+				     this.ReturnState = this.CurrentState = StateChannelLoad;
+				  }
+
+					 IsDirty = true;
+					 Repaint(true);
+				}
+				break;
+				
+	///////////////////////////////////////////////
+	//         NET DOWNLOAD
+	/////////////////////////////////////////////			
+				case 4:
+				IsTextEditing = false;
+				List<string> list = new List<string>(_Selected == null ? 1 : _Selected.Length);
+				SetProgress(100);
+				Repaint(true);
+				UpdateProgress("Конект", 2);
+
+				int req_len = current_request==0 ? _Selected.Length : 1;
+		
+				HttpWebRequest net;
+				
+				try
+				{
+				 for(int fj=0; fj < req_len && IsBuilding ; fj++)
+				 {
+					if(IsTimerPaused) break;   
+
+					string new_req="";
+					string fn_req;
+					if(current_request==0 || current_request==3)
+					{
+					   _Current_Channel = current_request==0 ? _Selected[fj] : _Current_Channel;
+				       new_req = _ID[_Current_Channel].ToString();
+				       string _date = _Date[_Current_Channel];   
+
+				       fn_req = WarningText + 
+				       AppVersion+ "&r=" + _date + "&c=" + new_req + (Int32.Parse(option[13]) == 1 ? "&tv" : "") 
+					   + "&o=p" ;
+					   
+				    }
+				    else if(current_request==1)
+					   fn_req = NoticeText;
+					else if(current_request==4)
+					   fn_req = FooterText;
+					else
+					   fn_req = ScreenMode;
+
+					if(IsTimerPaused) break;
+
+					net = (HttpWebRequest)WebRequest.Create(fn_req);
+					net.Method = "GET";
+					net.ContentType = "text/plain";
+					net.UserAgent = ResourceLoader.LoadEmbeddedString(9498);
+					HttpWebResponse respon = (HttpWebResponse)net.GetResponse();
+					
+					if(current_request==0 || current_request==3)
+					{
+					    int n0 = Int32.Parse(respon.Headers.Get("X-replase"));
+		  
+					    if(n0 > newsID)
+					    {
+						   new_news=true;
+						   newsID = n0;
+						   break;
+					    }
+					}
+
+					MemoryStream ms = new MemoryStream();
+					if(IsTimerPaused) break;
+
+					UpdateProgress(fj != 0 ? HintText+fj+"/"+req_len : "Получение ответа "
+					, 3);
+					if(IsTimerPaused) break;
+
+					System.IO.Stream rs = respon.GetResponseStream();
+					string content_lenn = respon.Headers.Get("Content-Length");
+					int cont_len = content_lenn == null ? 0 : Int32.Parse(content_lenn);
+					if(IsTimerPaused) break;
+					
+					if(cont_len > 0)
+					{
+					   string Comp1h=ResourceLoader.LoadEmbeddedString(9614);
+					   if(current_request==0 || current_request==3)
+					      Comp1h=respon.Headers.Get("X-Compress");
+					   
+					   UpdateProgress(fj != 0 ? HintText+fj+"/"+req_len : "Загрузка "
+					   , 4);
+
+					    int len_for_100Parts = (cont_len>=130) ? 130 : cont_len;
+
+					    SetProgress(len_for_100Parts);
+					   if(IsTimerPaused) break;
+
+					   UpdateProgress(HintText+fj+"/"+req_len
+					    , 5);
+
+                        int update_part=5;
+					    Byte[] buffer = new Byte[cont_len/len_for_100Parts];
+						int bbb2 = rs.Read(buffer,0,buffer.Length);
+
+						while(bbb2 > 0)
+						{
+							if(IsTimerPaused) break;
+						   update_part++;
+						   UpdateProgress(HintText+fj+"/"+req_len
+						    , update_part);
+						
+						   ms.Write(buffer,0,bbb2);
+   
+						   bbb2 = rs.Read(buffer,0,buffer.Length);
+						}
+
+					    buffer = ms.ToArray();
+					    if(IsTimerPaused) break;
+
+                        SetStatusText(HintText+(fj+1)+"/"+req_len);
+
+							if(!IsTimerPaused && (current_request==0 || current_request==3))
+							{	
+                                   StoreDownloadedChannel(buffer,new_req,_Current_Channel,Comp1h);
+							   
+					               option[0]="1";
+					               SaveRecord(2);
+					               SaveRecord(1);
+					               SaveRecord(6);							   
+							}
+							else if(current_request==1)
+							{
+								_Current_Channel = 100000;
+								
+								LoadNewsText(buffer);
+								SaveRecord(1);
+							}
+							else if(current_request==4)
+							{
+							   LoadChannelList(buffer);
+							   SaveRecord(2);
+							   SaveRecord(6);
+							}
+							else
+						    {
+								SaveZipPackage(buffer);
+						    }
+					    
+					}
+					else if(content_lenn != null)
+					{
+						if(current_request==0 || current_request==3)
+						   _Status[_Current_Channel] = 3;
+						   
+					   _Date[_Current_Channel] = ResourceLoader.LoadEmbeddedString(9744);
+					}
+					else
+					{
+					   list.Add(_Name[_Current_Channel]+" не имеет программу");
+					}
+
+				    traff+= cont_len;
+				    
+				       ms.Close();
+				       
+				       rs.Close();
+				    
+				    if(respon != null)
+					   respon.Close();
+				 }
+				}
+				catch(Exception er1)
+				{
+				  SetErrorMessage(er1);
+				  IsTimerPaused=true;
+				}
+				finally
+				{
+				  PlayCompletionSound();
+				  if(current_request==1 && !IsTimerPaused)
+				  {
+		              ReturnState = ModeFieldPaint;
+		              BuildNewsScreen();
+		              CurrentState = 536870912;
+		              WorkKind = 5;
+					  Repaint(true);
+				  }
+				  else if((current_request==4 || current_request==5) && !IsTimerPaused)
+				  {
+				      BuildChannelScreen();
+				      CurrentState = StateBit23;
+				      WorkKind = 5;
+				      Repaint(true);
+				  }
+				  else
+				  {					  
+					 if(list != null && list.Count > 0)
+					 {
+						 DisplayText = "Не принят:\n";
+						 for(int ls=0; ls < list.Count; ls++)
+						 {
+						    DisplayText +=list[ls];
+						 }
+						 allert_no_prog_buff = true;
+					 }
+			    Delay(500);
+
+				if(ReturnState == ModeFieldPaint)
+				{
+				   CurrentState = 0;
+   				   PlayChannel(_Selected[menu_line]);
+			    }
+			    else
+			    {
+				   menu_line = -1;
+				   SelectedMenuLine = -1;
+				   _Current_Channel = 100000;
+				   this.StartLoadList();
+		        }
+			    }
+				}		
+			   break;
+		 }
+		 IsTextEditing = false;
+         this.IsLoadingPrograms = false;
+		 if(IsTimerPaused)
+		 {
+		  IsTimerPaused = false;
+		 IsSorted=true;
+		 }
+		 else if(this.new_news)
+		 {
+		    this.new_news = false;
+		    this.StartLoading(1);
+		 }
+		 
+		 Repaint();
+		
+		 }
+		
+		private void StoreDownloadedChannel(byte[] buffff, string numm, int chnn, string idx_dt) 
+		{
+		  ProgramName = numm;
+          ChannelBuffer = Inflate(buffff);
+		
+		  _Status[chnn]= 2;
+		  _Date[chnn] = idx_dt;
+		  ClearFavorite(chnn);
+		  
+		  new System.Threading.Thread(SaveProcess).Start();
+
+
+		}
+
+		public void SaveProcess()
+		{
+		     string fileName = FileManager.getInstance().GetHomePath()+"/Logo/"+ProgramName;
+			 if (System.IO.File.Exists(fileName)) 
+             System.IO.File.Delete(fileName);
+		  
+             LogStream = System.IO.File.OpenWrite(fileName);
+             LogStream.Write(ChannelBuffer, 0, ChannelBuffer.Length);
+             LogStream.Close();
+             ChannelBuffer = null;
+             ProgramName = null;
+		
+		}
+		private void SaveZipPackage(byte[] byteArr)
+		{
+		    Cursor.Current = Cursors.WaitCursor;
+   	
+			ChannelBuffer = Inflate(byteArr);
+			
+			string fn = "img.zip";
+			string fileName = FileManager.getInstance().GetHomePath()+"/Logo/"+ fn;
+		
+            if (System.IO.File.Exists(fileName)) 
+                System.IO.File.Delete(fileName);
+
+            LogStream = System.IO.File.OpenWrite(fileName);
+            LogStream.Write(ChannelBuffer, 0, ChannelBuffer.Length);
+            LogStream.Close();
+            
+			ChannelBuffer = null;
+						
+			ExtractZipEntries(fileName);
+
+			if(System.IO.File.Exists(fileName)) 
+                System.IO.File.Delete(fileName);
+			
+		}
+		private void ExtractZipEntries(string fileName)
+		{
+				ZipStorer zip = ZipStorer.Open(fileName, FileAccess.Read);
+				List<ZipStorer.ZipFileEntry> dir = zip.ReadCentralDir();
+				ZipStorer.ZipFileEntry entrrry;
+				
+				string fp = FileManager.getInstance().GetHomePath()+"/Logo/";
+				
+				for(int i=0; i < dir.Count; i++)
+				{
+				   entrrry = dir.ElementAt(i);
+				   string Filename = entrrry.FilenameInZip;
+				   if(!IsRelativeEntryName(Filename))
+				      continue;
+				   zip.ExtractFile(entrrry, fp+Filename);
+				}
+
+				zip.Close();
+		}
+		private static bool IsRelativeEntryName(string name)
+		{
+		   if(name == null || name.Length == 0 || Path.IsPathRooted(name))
+		      return false;
+		   string[] parts = name.Split('/', '\\');
+		   for(int i=0; i < parts.Length; i++)
+		   {
+		      if(parts[i] == "..")
+		         return false;
+		   }
+		   return true;
+		}
+		private void LoadNewsText(byte[] byteArr)
+		{
+		  news_text = ByteArr2ByteArr(byteArr,'|');
+		}
+		private void LoadChannelList(byte[] byteArr)
+		{
+		  string[] str = str2array(ByteArrayToString(byteArr));
+		  int len = str.Length;
+		  int tmp = len/2;
+		  int kk=0;
+		  int hh=0;
+		  
+		  string[] names = new string[tmp];
+		  int[] ids = new int[tmp];
+		  string[] udates = new string[tmp];
+		  int[] statuses = new int[tmp];
+		  int[] timeshifts = new int[tmp];
+		  
+		  while(kk < len)
+		  {
+				ids[hh]=Int32.Parse(str[kk]);
+		      bool have = false;
+				int kj=0;
+				for(; kj < _Size; kj++)
+				{
+				  if(_ID[kj]==ids[hh])
+				  {
+				     have=true;
+				     break;
+				  }
+				}
+				
+				if(have)
+				{
+				   names[hh] = _Name[kj];
+				   udates[hh] = _Date[kj];
+				   statuses[hh] = _Status[kj];
+				   timeshifts[hh] = _TimeShift[kj];
+				   				   
+				}
+				else
+				{
+				   names[hh] =	str[kk+1];
+				   udates[hh] = ResourceLoader.LoadEmbeddedString(9926);
+				   statuses[hh] = 0;
+				   timeshifts[hh] = 0;
+				}
+				 
+				 kk+=2;
+			     hh++;
+		  }
+
+		  _Size   = tmp; 
+	      _Name   = names; 
+	      _ID     = ids;
+	      _Date   = udates;
+		  _Status = statuses;
+		  _TimeShift = timeshifts;
+
+		  RebuildSelection();
+		}
+		
+	    private void PlayCompletionSound()
+		{
+		  if(Int32.Parse(option[1]) == 1)
+		     TSound.PlaySound(FileManager.getInstance().GetHomePath()+@"\wavs\msg1.wav");
+		}
+		
+		public void HideApp()
+		{
+		 IntPtr h = FindWindow(null, "TVControlP");
+		 ShowWindow(h,6);
+		}
+
+		
+		
+		private void OnTrayIconClick(Object sender, System.EventArgs e)
+		{
+		 IntPtr h = FindWindow(null, "TVControlP");
+	     ShowWindow(h, 0);
+		 Show();
+		}
+		
+		
+		private void CreateTrayIcon()
+		{
+		if (TrayIcon == null)
+		{
+			TrayIcon = new NotifyIcon();
+			TrayIcon.Click += new System.EventHandler(OnTrayIconClick);
+		}
+                                
+		}
+
+		private void SetErrorMessage(Exception exception)
+		{
+			string Message = exception.Message;
+			if(Message.IndexOf("SA_SocketException") > 0)
+			{
+			    SearchQuery = "Потеря связи "+Message+"\n\nСоедие и попробуйте вновь...";
+            }
+			else if(Message.IndexOf("WebException") > -1)
+			{
+			    SearchQuery = "WEB ошибка "+Message+"\n\nНе удалось подключиться к интернет...";
+             }
+			else	
+			{
+			    SearchQuery = exception.Message;
+			}
+			IsFiltered=true;
+		}
+		
+		private int GetProgramCount(int result_process)
+		{
+	     Byte[][][] pr=null;
+	     if(result_process==1)
+			 pr = _CH_Program_tmp;
+		 else
+			 pr = _CH_Program;
+			
+		  if(pr==null || pr[0]==null)
+		  return 0;
+		  return pr[0].Length; 
+		}
+		
+
+		private int[] FilterDatesByCodes(int[] Days, int[] favoriteDays)
+		{
+		  int[] commonDays = null;
+		  Vector vDays = new Vector();
+		  int len = favoriteDays.Length;
+		  for(int i=0; i < len; i++)
+		  {
+		     int favDay = favoriteDays[i];
+		     if(ArrayContainsValue(favDay,Days))
+			 {
+			   vDays.addElement(favDay.ToString());
+			 }
+		  }
+		  
+		  len = vDays.size();
+		  commonDays = new int[len];
+		  for(int i=0; i < len; i++)
+		  {
+		     commonDays[i] = Int32.Parse((string)vDays.elementAt(i));
+		  }
+		  
+		  return commonDays;
+		}
+		
+		private bool ArrayContainsValue(int k, int[] ff)
+		{
+		   bool yesFounded = false;
+		   int len = ff.Length;
+		   for(int i=0; i < len; i++)
+		   {
+		      if(ff[i]==k)
+			  {
+			     yesFounded = true;
+				 break;
+			  }
+		   }
+		   return yesFounded;
+		}
+		
+		private int IndexOfValue(int k, int[] ff)
+		{
+		   int index=-1;
+		   int len = ff.Length;
+		   for(int i=0; i < len; i++)
+		   {
+		      if(ff[i]==k)
+			  {
+			     index=i;
+				 break;
+			  }
+		   }
+		   
+		   return index;
+		}
+		
+		private int[] GetDistinctFavoriteColumn(int selected)
+		{
+		  int[] allDays = null;
+		  Vector fq6 = new Vector();
+		  if(_FavoriteCode != null)
+		  {
+		     int len1 = _FavoriteCode.Length;
+		     for(int i=0; i < len1; i++)
+		     {
+		       int pp = _FavoriteCode[i][selected];
+		       if(fq6.indexOf(pp) == -1)
+		          fq6.addElement(pp);
+		     }
+		     
+		     len1 = fq6.size();
+		     allDays = new int[len1];
+		     for(int i=0; i < len1; i++)
+		     {
+		        allDays[i] = (int)fq6.elementAt(i);
+		     }
+		  }
+		  
+		  return allDays;
+		}
+
+		private bool IsFavorite(int[] v)
+		{
+		  bool yesFounded = false;
+		  if(_FavoriteCode != null)
+		  {
+		     int len=_FavoriteCode.Length;
+		     for(int i=0; i < len; i++)
+		     {
+			    int[] kk = _FavoriteCode[i];
+				if(v[0]==kk[0])
+				{
+				  if(v[1]==kk[1])
+				  {
+				     if(v[2]==kk[2])
+		             {
+				       yesFounded=true;
+				       break;
+				     }
+				  }
+			     }
+			 }
+		  }
+		  
+		  return yesFounded;
+		 }
+		 
+		 private bool IsReminder(int[] v)
+		{
+		  bool yesFounded = false;
+		  if(_ReminderCode != null)
+		  {
+		     int len=_ReminderCode.Length;
+		     for(int i=0; i < len; i++)
+		     {
+			    int[] kk = _ReminderCode[i];
+				if(v[0]==kk[0])
+				{
+				  if(v[1]==kk[1])
+				  {
+				     if(v[2]==kk[2])
+		             {
+				       yesFounded=true;
+				       break;
+				     }
+				  }
+			     }
+			 }
+		  }
+		  
+		  return yesFounded;
+		 }
+
+
+		private void BuildChannelEntries(int pr_len, int rsp, int co)
+		{
+			int[] ggg=new int[5];
+			ggg[1]=co;
+			
+			for(int i=0; IsBuilding && i < pr_len; i++)
+			{
+				bool change = true;
+				Byte[][] pr=rsp==1?_CH_Program_tmp[i]:_CH_Program[i];
+				int pr_lenn = pr.Length;
+				
+				for(int ii=0; IsBuilding && ii < pr_lenn; ii++)
+				{
+				   if(ContainsText(pr[ii],PendingChannelName))
+				   {
+				    if(change)
+					{
+                        dateFormat.setDateToFormated((((rsp==1?_CH_Date_tmp[i]:_CH_Date[i])+13560)*86400000L));
+						ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(10290)+_Name[co]+" за "+dateFormat.GetFormatedDate(12)));
+						ReminderList.addElement(ggg);
+						change = false;
+					}
+					
+					Byte[] byteProg=pr[ii];
+					ProgramList.addElement(byteProg);
+
+					int ychn= ParseTimeToMinutes(byteProg);
+					int h_i = ychn+15;
+					if(pr_lenn > ii+1)
+					{
+						Byte[] proga = pr[ii+1];
+						h_i = ParseTimeToMinutes(proga);
+					}
+					int[] Arrrr = new int[5];
+					Arrrr[0]=rsp==1?_CH_Date_tmp[i]:_CH_Date[i];
+					Arrrr[1]=co;
+					Arrrr[2]=ychn;
+					Arrrr[3]=rsp==1?_CH_Date_tmp[0]:_CH_Date[0];
+					Arrrr[4]=h_i;
+					ReminderList.addElement(Arrrr);
+				   }
+				}
+
+				int pr_len_new = ProgramList.size();
+				if(pr_len_new > 0)
+				{
+				    IsChannelLocked = true;
+					ProgramTexts=new Byte[pr_len_new][];
+					ProgramList.copyInto(ProgramTexts);
+					ProgramCodes=new int[ReminderList.size()][];
+					ReminderList.copyInto(ProgramCodes);
+
+					BuildInfoScreen();
+					CurrentState = StateBit20;
+					
+					if(WorkSource==0)
+					   SetStatusText(ResourceLoader.LoadEmbeddedString(10302));
+					else
+					  Repaint();
+				}
+			}
+		
+		}
+		
+		private byte[] GetProgramData(int result_process, int index_of_prog)
+		{
+           Byte[][][] pr = null;
+ 	       if(result_process == 1)
+		       pr = _CH_Program_tmp;
+		   else
+		       pr = _CH_Program;
+			
+		  if(pr==null || pr[0]==null || pr[0][index_of_prog]==null)
+		  return null;
+		  return pr[0][index_of_prog];
+		}
+	
+
+		}//OUTS
+	}//NAMESPACE

@@ -1,0 +1,909 @@
+/**
+ *  TvControl
+ */
+
+using System;
+using System.Threading;
+using System.Reflection;
+using System.Windows.Forms;
+
+using Microsoft.WindowsCE.Forms;
+using Djaz.Components;
+using App.Menus;
+
+namespace TVControl
+{
+	/// <summary>
+	/// контроллер интерфейса программного обеспечения с телевизором
+	/// </summary>
+	public partial class outscreen : Form
+	{
+		/// <summary>
+		/// Метод строит экран программы передач текущего канала на выбранный день
+		/// </summary>
+		private void BuildChannelScreen (System.Drawing.Graphics e)
+		{
+			PreviousState = 4;
+			if (IsLocked) {
+				IsLocked = false;
+				int dayscount = _CH_Date.Length;
+				for (int i = 0; i < dayscount; i ++){
+					if(ProgramNumber == _CH_Date[i]) {
+						SelectionIndex = i;
+						break;
+					}
+				}
+			}
+			
+			dateFormat.setDateToFormated((_CH_Date[SelectionIndex] + 13560) * 86400000L);
+			string curr_date_text = dateFormat.GetFormatedDate(date_type);
+			string curr_channel = _Name[_Current_Channel];
+			PendingScreen = new ScreenCanvas (curr_date_text, curr_channel, SelectionIndex, PageIndex, true);
+			System.Drawing.Image img = FileStore.getInstance ().loadingScaledImage (ChannelId [_Current_Channel] + ResourceLoader.LoadEmbeddedString (7612), iconH + 2, iconH + 2);
+			PendingScreen.setIcon (img);
+			img = null;
+			int programscount = _CH_Program [SelectionIndex].Length;
+			
+			for (int i = 0; i < programscount; i ++) {
+				
+				byte[] bbt = _CH_Program [SelectionIndex] [i];
+				int dtt = ParseTimeToMinutes (bbt);
+				if(ChannelNumber == dtt) {
+					ChannelNumber = 0;
+					NewsOffset = i;
+				}
+				int nexttimeData = dtt + 15;
+				byte[] bbk;
+				if (i + 1 < programscount) {
+					bbk = _CH_Program [SelectionIndex] [i + 1];
+					nexttimeData = ParseTimeToMinutes (bbk);
+				}
+				
+				byte[][] mbt = new byte[2][];
+				if (CountByteChar (bbt, '^') > 0) {
+					mbt = SplitByCaret (bbt);
+				} else {
+					mbt [0] = bbt;
+				}
+				
+				int[] intt = new int[]{_CH_Date [SelectionIndex],
+					_Current_Channel,
+					dtt,
+					_CH_Date [0],
+					nexttimeData};
+				bool fr, ftl;
+				fr = IsFavorite (intt);
+				ftl = IsReminder (intt);
+				
+				PendingScreen.add (new ChannelEntry (mbt, i % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
+				                           true, fr, ftl, intt));
+				
+				
+			}
+			
+			PendingScreen.reconfigure ();
+			
+			RestoreFocus ();
+			
+			//paint the right thing
+			if (null != e) {
+				PendingScreen.paint (e);
+			}
+			
+			CurrentScreen = PendingScreen;
+			
+			if (IsMenuVisible) {
+				PendingScreen = null;
+			}
+
+		}
+		
+		/// <summary>
+		/// Метод строит экран информационных сообщений о передачах
+		/// </summary>
+		private void BuildInfoScreen()
+		{
+			PreviousState = 4;
+			string s_status = "";
+			string s_description = "";
+			string timestr = getTime().Replace(' ', ':');
+			if(CurrentState == StateBit20)
+			{
+				s_status = ResourceLoader.LoadEmbeddedString(7624) + timestr;
+				s_description = PendingChannelName;
+			}
+			else
+			{
+				s_status = ResourceLoader.LoadEmbeddedString(7640);
+				s_description = timestr;
+			}
+			PendingScreen = new ScreenCanvas(s_status, s_description, SelectionIndex, 0, true);
+			
+			int needDataSize = (ProgramTexts == null) ? 0 : ProgramTexts.Length;
+			
+			int navigpos = 0;
+			string headline = "";
+			byte[] bict;
+			for(;navigpos<needDataSize;navigpos++)
+			{
+				bict = ProgramTexts[navigpos];
+				if(null == bict)
+				{
+					break;
+				}
+				byte pointero = bict[0];
+				if (pointero == '|') {
+					headline = ByteArrayToString(bict).Substring(1);
+					
+					int checkIndex = ProgramCodes[navigpos][1];
+					System.Drawing.Image img = FileStore.getInstance ().loadingScaledImage (ChannelId [checkIndex] + ResourceLoader.LoadEmbeddedString (7668), iconH + 2, iconH + 2);
+					PendingScreen.add( new Djaz.Components.Headline(headline,
+					                                         checkIndex,
+					                                         img) );
+					img = null;
+				}
+				else {
+					
+					byte[][] mbt = new byte[2][];
+					if (CountByteChar (bict, '^') > 0) {
+						mbt = SplitByCaret (bict);
+					} else {
+						mbt [0] = bict;
+					}
+					
+					
+					int[] intt = ProgramCodes[navigpos];
+					
+					bool fr, ftl;
+					fr = IsFavorite (intt);
+					ftl = IsReminder (intt);
+					
+					PendingScreen.add( new ChannelEntry (mbt, 
+					                               navigpos % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
+					                               true, fr, ftl, intt) );
+					
+				}
+			}
+			
+			PendingScreen.reconfigure ();
+			
+			RestoreFocus ();
+			
+			CurrentScreen = PendingScreen;
+			
+			PendingScreen = null;
+
+		}
+		
+		/// <summary>
+		/// Метод показывает экран избранных телепередач
+		/// </summary>
+		private void ShowFavorites ()
+		{
+			BuildFavoritesScreen (null);
+		}
+		
+		/// <summary>
+		/// Метод строит экран избранных телепередач на выбранный день
+		/// </summary>
+		private void BuildFavoritesScreen (System.Drawing.Graphics opt)
+		{
+			while (_Favorite_CH_Date == null) {
+				Thread.Sleep (1);
+			}
+			PreviousState = 4;
+			
+			if (SelectionIndex >= _Favorite_CH_Date.Length) {
+				SelectionIndex = 0;
+			}
+			dateFormat.setDateToFormated((_Favorite_CH_Date[SelectionIndex] + 13560) * 86400000L);
+			
+			string s_status = ResourceLoader.LoadEmbeddedString(7680);
+			string s_description = dateFormat.GetFormatedDate(date_type);
+			PendingScreen = new ScreenCanvas (s_status, s_description, SelectionIndex, PageIndex, true);
+			int rasmer = _Favorite_CH_Program [SelectionIndex].Length;
+			string headline = "";
+			for (int i = 0; i < rasmer; i++) {
+				
+				byte[] bict = _Favorite_CH_Program[SelectionIndex][i];
+				int[] ids = _Favorite_CH_Code[SelectionIndex][i];
+				
+				if (bict[0] == '|') {
+					headline = ByteArrayToString (bict).Substring (1);
+					System.Drawing.Image img = FileStore.getInstance ().loadingScaledImage (ChannelId [ids[1]] + ResourceLoader.LoadEmbeddedString (7702), iconH + 2, iconH + 2);
+					PendingScreen.add (new Djaz.Components.Headline (headline, img));
+				} else {
+					byte[][] mbt = new byte[2][];
+					if (CountByteChar (bict, '^') > 0) {
+						mbt = SplitByCaret (bict);
+					} else {
+						mbt [0] = bict;
+					}
+					
+					bool fr, ftl;
+					fr = IsFavorite (ids);
+					ftl = IsReminder (ids);
+					
+					PendingScreen.add( new ChannelEntry (mbt, i % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
+					                               true, fr, ftl, ids) );
+				}
+				
+			}
+			PendingScreen.reconfigure ();
+			RestoreFocus ();
+			if(opt != null) {
+				PendingScreen.paint(opt);
+			}
+			
+			CurrentScreen = PendingScreen;
+			PendingScreen = null;
+		}
+		
+		/// <summary>
+		/// Метод возвращает набор строк для выведения информации о ПО  в состоянии выбора справки
+		/// </summary>
+		private string[] GetSystemInfo ()
+		{
+			string[] coe =  new string[
+				]{/*0*/ResourceLoader.LoadEmbeddedString(7714) + Assembly.GetExecutingAssembly().GetName().Version.ToString(),
+				/*1*/null,
+				/*2*/ResourceLoader.LoadEmbeddedString(7734),
+				/*3*/ResourceLoader.LoadEmbeddedString(7752),
+				/*4*/ResourceLoader.LoadEmbeddedString(7772),
+				/*5*/null,
+				/*6*/ResourceLoader.LoadEmbeddedString(7836),
+				/*7*/null,
+				/*8*/ResourceLoader.LoadEmbeddedString(7892),
+				/*9*/null,
+				/*10*/ResourceLoader.LoadEmbeddedString(7940),
+				/*11*/ResourceLoader.LoadEmbeddedString(7992),
+				/*12*/ResourceLoader.LoadEmbeddedString(8024),
+				/*13*/null,
+				/*14*/ResourceLoader.LoadEmbeddedString(8064) + (System.GC.GetTotalMemory(false) / 1024).ToString() + ResourceLoader.LoadEmbeddedString(8102),
+				/*15*/null,
+				/*16*/ResourceLoader.LoadEmbeddedString(8118) + MenuTitles[current_platform],
+				};
+			return coe;
+		}
+		
+		/// <summary>
+		/// Метод возвращает набор строк со статистикой трафика и числом файлов в кэше
+		/// </summary>
+		private string[] GetTrafficStats()
+		{
+			string[] trafficLabels = MenuLabels;
+			int i = 1;
+			
+			string traffText;
+			if (traff <= StateBit10)
+			{
+				traffText = traff + ResourceLoader.LoadEmbeddedString(8140);
+			}
+			else
+			{
+				int traffVal = traff / StateBit10;
+				traffText = traffVal + ResourceLoader.LoadEmbeddedString(8154);
+			}
+			trafficLabels[i] = traffText;
+			
+			string[] totalLabels = MenuLabels;
+			int j = 3;
+			
+			string totaltraffText;
+			if ((total_traff + traff) <= StateBit10)
+			{
+				int totaltraffVal = total_traff + traff;
+				totaltraffText = totaltraffVal + ResourceLoader.LoadEmbeddedString(8170);
+			}
+			else
+			{
+				int totaltraffVal = (total_traff + traff) / StateBit10;
+				totaltraffText = totaltraffVal + ResourceLoader.LoadEmbeddedString(8184);
+			}
+			totalLabels[j] = totaltraffText;
+			
+			
+			
+			string[] cacheLabels = MenuLabels;
+			int k = 5;
+			int allfilescnt = FileStore.getInstance().GetNumAllFiles();
+			string allfiles = allfilescnt.ToString();
+			cacheLabels[k] = allfiles;
+			
+			
+			string[] coe = new string[] { 
+				/*0*/ trafficLabels[0] + ResourceLoader.LoadEmbeddedString(8200) + trafficLabels[1],
+				/*1*/ trafficLabels[2] + ResourceLoader.LoadEmbeddedString(8208) + trafficLabels[3],
+				/*2*/null,
+				/*3*/trafficLabels[4] + ResourceLoader.LoadEmbeddedString(8216) + trafficLabels[5]
+			};
+			return coe;
+		}
+		/// <summary>
+		/// Метод возвращает набор элементов для выведения в меню справки
+		/// </summary>
+		private string[] GetMenuItems ()
+		{
+			ChannelEntry focused = (ChannelEntry)CurrentScreen.getFocusedComponents();
+			bool hasIcon = focused.HasIcon();
+			bool optionEnabled = int.Parse (option [12]) > 0;
+			string menuText = ResourceLoader.LoadEmbeddedString(8224);
+			if (!hasIcon && !optionEnabled) {
+				menuText = ResourceLoader.LoadEmbeddedString(8334);
+			}
+			else if (hasIcon && !optionEnabled) {
+				menuText = ResourceLoader.LoadEmbeddedString(8380);
+			}
+			else if (!hasIcon && optionEnabled) {
+				menuText = ResourceLoader.LoadEmbeddedString(8438);
+			}
+			return (str2array(menuText));
+		}
+		
+		/// <summary>
+		/// Метод обработки событий перехода экрана из одного состояния в другое
+		/// </summary>
+		private void ChangeState (int new_state)
+		{
+			switch (new_state) {
+				case 4096:
+					buildChannelScreen();
+					break;
+				case 16384:
+					ResetScreen();
+					break;
+				case 32768:
+					BuildTextEntryScreen ();
+					break;
+				case 524288:
+					BuildHelpScreen ();
+					break;
+				case 1048576:
+					BuildInfoScreen ();
+					break;
+				case 2097152:
+					BuildInfoScreen ();
+					break;
+				case 4194304:
+					BuildLabelScreen (ResourceLoader.LoadEmbeddedString(8536), GetSystemInfo ());
+					break;
+				case 8388608:
+					BuildChannelScreen ();
+					break;
+				case 33554432:
+					ShowFavorites ();
+					break;
+				case 67108864:
+					BuildLabelScreen (ResourceLoader.LoadEmbeddedString(8562), GetTrafficStats ());
+					break;
+				case 134217728:
+					BuildSettingsScreen();
+					break;
+				case 268435456:
+					BuildChannelEditScreen ();
+					break;
+				case 536870912:
+					BuildNewsScreen ();
+					break;
+				case 1073741824:
+					BuildSelectedScreen ();
+					break;
+				case 0:
+					break;
+			}
+			
+			CurrentState = new_state;
+			System.GC.Collect();
+		}
+		
+		/// <summary>
+		/// Метод восстановления фокуса и смещения списка на формируемом экране
+		/// </summary>
+		private void RestoreFocus()
+		{
+			if (IsMenuVisible) {
+				IsMenuVisible = false;
+				PendingScreen.changeFocus (NewsOffset);
+				PendingScreen.bodyOffset = BodyOffset;
+			}
+		}
+		
+		/// <summary>
+		/// Метод восстановления смещения списка на формируемом экране
+		/// </summary>
+		private void RestoreOffset ()
+		{
+			if (IsMenuVisible) {
+				IsMenuVisible = false;
+				PendingScreen.bodyOffset = BodyOffset;
+			}
+		}
+		
+		/// <summary>
+		/// Метод возвращает текст цифровой клавиши
+		/// </summary>
+		private string DigitKeyText (int keyCode)
+		{
+			int[] digitKeys = new int[] { KEY_NUM0, KEY_NUM1, KEY_NUM2, KEY_NUM3, KEY_NUM4,
+				KEY_NUM5, KEY_NUM6, KEY_NUM7, KEY_NUM8, KEY_NUM9 };
+			for (int i = 0; i < digitKeys.Length; i++) {
+				if (keyCode == digitKeys[i]) {
+					return ResourceLoader.LoadEmbeddedString(8580 + i * 6);
+				}
+			}
+			return ResourceLoader.LoadEmbeddedString(8640);
+		}
+		
+		/// <summary>
+		/// Переопределение платформонезависимого метода для ревью словарей клавиш на конкретных платформах
+		/// </summary>
+		public int keyAction (KeyEventArgs pressed_key)
+		{
+			switch (pressed_key.KeyCode) {
+				case Keys.Up:
+					return UP_KEY;
+				case Keys.Down:
+					return DOWN_KEY;
+				case Keys.Enter:
+				case Keys.F23:
+					return JOY_KEY;
+				case Keys.Left:
+					return LEFT_KEY;
+				case Keys.Right:
+					return RIGHT_KEY;
+				case Keys.Clear:
+					return CLEAR_KEY;
+				case Keys.F1:
+					return LEFT_SOFT_KEY;
+				case Keys.F2:
+					return RIGHT_SOFT_KEY;
+				case Keys.D0:
+					return KEY_NUM0;
+				case Keys.D1:
+					return KEY_NUM1;
+				case Keys.D2:
+					return KEY_NUM2;
+				case Keys.D3:
+					return KEY_NUM3;
+				case Keys.D4:
+					return KEY_NUM4;
+				case Keys.D5:
+					return KEY_NUM5;
+				case Keys.D6:
+					return KEY_NUM6;
+				case Keys.D7:
+					return KEY_NUM7;
+				case Keys.D8:
+					return KEY_NUM8;
+				case Keys.D9:
+					return KEY_NUM9;
+				case Keys.F9:
+					return KEY_POUND;
+				case Keys.F8:
+					return KEY_STAR;
+			}
+			return 0;
+		}
+
+			
+		/// <summary>
+		/// Метод вычисления модуля числа
+		/// </summary>
+		private int Absolute(int value)
+		{
+			if (value < 0) {
+				return value*(-1);
+			}
+			else {
+				return value;
+			}
+			
+		}
+
+		/// <summary>
+		/// Метод обработки сенсорных событий мыши.
+		/// </summary>
+		protected override void OnMouseMove (MouseEventArgs e) {
+			
+			if (IsMuted == false) {
+				int x = e.X;
+				int y = e.Y;
+				
+				
+				if (PreviousState == 1) {
+					MaxRows = 5;
+					DefaultRows = 0;
+				} else if (PreviousState == 2) {
+					MaxRows = 2;
+					DefaultRows = 0;
+				} else {
+					MaxRows = 10;
+					DefaultRows = 0;
+				}
+				
+				if (IsAutoSave == true) {
+					IsAutoSave = false;
+					DragStartY = y;
+					DragOffsetX = x;
+				}
+				if (DragOffsetY < 1) {
+					if (Absolute(DragStartY - LastPointerY) > MaxRows && Absolute(DragOffsetX - DragStartX) < MaxRows) {
+						DragOffsetY = 1;
+					} else if (Absolute(DragOffsetX - DragStartX) > MaxRows && Absolute(DragStartY - LastPointerY) < MaxRows) {
+						DragOffsetY = 2;
+					}
+				}
+				
+				switch (DragOffsetY) {
+					case 1:
+						if ((DragDistance >= DefaultRows && (y > LastPointerY)) || (DragDistance >= DefaultRows && (y < LastPointerY))) {
+							BeginDrag ();
+							DragDistance = 0;
+							if (PreviousState == 2) {
+								AlertView.StartPointer (x, y);
+							} else if (PreviousState == 4) {
+								CurrentScreen.StartPointer (x, y);
+							} else if (PreviousState == 1) {
+								CurrentMenu.StartPointer (x, y);
+							}
+						}
+						break;
+					case 2:
+						if (DragDistance > DefaultColumns && x > DragStartX && !IsTextEditing) {
+							BeginDrag ();
+							DragDistance = 0;
+							if (CurrentState == ModeNoProgAlertBuffer || CurrentState == StateBit20) {
+								IsDragging = true;
+								Key (RIGHT_KEY);
+							} else if (IsDragging == false) {
+								Key (LEFT_KEY);
+							}
+						} else if (DragDistance > DefaultColumns && x < DragStartX && !IsTextEditing) {
+							DragDistance = 0;
+							Key (RIGHT_KEY);
+						}
+						break;
+						
+				}
+				
+				LastPointerY = y;
+				DragStartX = x;
+				DragDistance++;
+			}
+			
+		}
+		
+		/// <summary>
+		/// Метод начала перетаскивания: скрывает отрисовку фокуса.
+		/// </summary>
+		private void BeginDrag () {
+			dragged = true;
+			IsColorDirty = false;
+			IsPaused = true;
+			
+			if (PreviousState == 4) {
+				CurrentScreen.PaintFocus = false;
+			} else if (PreviousState == 1) {
+				CurrentMenu.PaintFocus = false;
+			}
+			
+		}
+
+		/// <summary>
+		/// Метод обработки событий отдельного нажатия мыши.
+		/// </summary>
+		protected override void OnMouseUp (MouseEventArgs e) {
+			int x = e.X;
+			int y = e.Y;
+			IsMuted = false;
+			int selected = -1;
+			
+			if(dragged && PreviousState == 4) {
+				CurrentScreen.StartPointerUp (x, y);
+			} else if(dragged && PreviousState == 2) {
+				AlertView.StartPointerUp (x, y);
+			} else if(dragged && PreviousState == 1) {
+				CurrentMenu.StartPointerUp (x, y);
+			}
+			
+			if(CurrentState == ModeFieldPaint || CurrentState == StateBit25 || CurrentState == ModeNoProgAlertBuffer || CurrentState == StateBit20) {
+				IsPaused = true;
+				Repaint();
+			}
+			
+			IsDragging = false;
+			Column = 0;
+			
+			if(PreviousState == 4 &&
+			   CurrentState != ModeProgressFull &&
+			   CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD &&
+			   CurrentScreen.TouchKeyb != null)
+			{
+				if(CurrentState == StateBit15 || CurrentState == StateBit28)
+				{
+					if(CurrentScreen
+					   .TouchKeyb
+					   .pointerReleased(x,
+					                    y) > -1)
+					{
+						Repaint();
+					}
+				}
+			}
+			
+			if (x < TitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+				Key (LEFT_SOFT_KEY);
+			} else if (x > ScreenWidth - SubtitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+				Key (RIGHT_SOFT_KEY);
+			} else if (x > ScreenWidth / 2 - HintWidth / 2 && x < ScreenWidth / 2 + HintWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
+				SelectedMenuLine = menu_line = -1;
+				StartLoadList();
+			} else if (!dragged && PreviousState == 1 && (selected = CurrentMenu.pointerReleased(x, y)) > -1) {
+				HandleMenuSelection (selected);
+			} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.SH - AlertView.titleHeight && x < AlertView.posX + AlertView.SH) {
+				AlertView.isAktive = false;
+				Key (RIGHT_SOFT_KEY);
+			} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.SH - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.SH) {
+				CurrentMenu.isAktive = false;
+				Key (LEFT_SOFT_KEY);
+			} else if (!dragged && PreviousState == 4 && CurrentScreen.pointerReleased(x, y) > -1) {
+				if(CurrentState == StateChannelLoad) {
+					
+					Key(JOY_KEY);
+				} else {
+					stopSpin();
+					key_Released(JOY_KEY);
+					Repaint();
+				}
+				
+			}
+			DragOffsetY = 0;
+			LastPointerY = 0;
+			DragStartX = 0;
+			IsAutoSave = true;
+		}
+
+		/// <summary>
+		/// Метод обработки событий нажатия мыши.
+		/// </summary>
+		protected override void OnMouseDown (MouseEventArgs e) {
+			int x = e.X;
+			int y = e.Y;
+			
+			LastUpdateTicks = Environment.TickCount;
+			
+			LastPointerY = y;
+			DragStartX = x;
+			dragged = false;
+			
+			if(PreviousState == 2) {
+				AlertView.StartPointerDown(x, y);
+			} else if(PreviousState == 1) {
+				CurrentMenu.StartPointerDown(x, y);
+			} else if(PreviousState == 4 && CurrentState != ModeProgressFull) {
+				CurrentScreen.StartPointerDown(x, y);
+				CurrentScreen.PaintFocus = true;
+			}
+
+			if(PreviousState == 4 &&
+			   CurrentState != ModeProgressFull &&
+			   CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD &&
+			   CurrentScreen.TouchKeyb != null)
+			{
+				if(CurrentState == StateBit15 || CurrentState == StateBit28)
+				{
+					if(CurrentScreen
+					   .TouchKeyb
+					   .pointerPressed(x,
+					                   y) > -1)
+					{
+						Repaint();
+					}
+				}
+			}
+			if(IsTextEditing == false) {
+				
+				if(x < TitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+					Column = 1;
+					Repaint();
+					return;
+				} else if(x > ScreenWidth - SubtitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+					Column = 2;
+					Repaint();
+					
+					return;
+				} else if(x > ScreenWidth / 2 - HintWidth / 2 && x < ScreenWidth / 2 + HintWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
+					Column = 3;
+					Repaint();
+					return;
+				} else if (PreviousState == 1 && CurrentMenu.pointerPressed(x, y) > -1) {
+					PausedPaintFocus(250);
+					return;
+				} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.SH - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.SH) {
+					CurrentMenu.isAktive = true;
+					Repaint ();
+					return;
+				} else if (PreviousState == 1 && (y < CurrentMenu.posY || x < CurrentMenu.posX || x > CurrentMenu.posX + CurrentMenu.SH)) {
+					Key (LEFT_SOFT_KEY);
+					return;
+				} else if (PreviousState == 2 && AlertView.pointerPressed(x, y) > -1) {
+					Repaint ();
+					return;
+				} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.SH - AlertView.titleHeight && x < AlertView.posX + AlertView.SH) {
+					AlertView.isAktive = true;
+					Repaint ();
+					return;
+				} else if (PreviousState == 2 && (y < AlertView.posY || y > AlertView.posY + AlertView.VS || x < AlertView.posX || x > AlertView.posX + AlertView.SH)) {
+					new_news = IsDirty = IsFiltered = IsSorted = allert_no_prog = IsSearching = false;
+					if (ReturnState != 0) {
+						ChangeState (ReturnState);
+					} else {
+						buildChannelScreen ();
+						CurrentState = StateChannelLoad;
+					}
+					Repaint ();
+					return;
+				} else if (PreviousState == 4 && (Row = CurrentScreen.pointerPressed(x, y)) > -1) {
+					switch (Row) {
+						case 2 :
+						startSpin (450);
+						key_Pressed (JOY_KEY);
+						break;
+						case 1:
+						PausedRepaint (350);
+						break;
+					}
+					
+					if (((CurrentState == ModeNoProgAlertBuffer) || (CurrentState == StateBit20)) && Row > 2) {
+						SelectChannelIndex (Row - 3);
+						return;
+					}
+				} else if (CurrentState == StateBit25 || CurrentState == ModeFieldPaint) {
+					if (y < ScreenCanvas.TopLine1Height && x < ScreenWidth / 4) {
+						Key (LEFT_KEY);
+						return;
+					} else if (y < ScreenCanvas.TopLine1Height && x > (ScreenWidth) - ScreenWidth / 4) {
+						Key (RIGHT_KEY);
+					}
+				}
+				
+			}
+			
+		}
+
+		/// <summary>
+		/// Метод обработки событий  нажатия клавиши клавиатуры(кнопки).
+		/// </summary>
+		protected override void OnKeyDown (System.Windows.Forms.KeyEventArgs e) {
+			IsFullscreen = false;
+			if (!IsCaptured) {
+				IsCaptured = true;
+				key_Pressed (keyAction (e));
+			}
+		}
+
+		/// <summary>
+		/// Метод обработки событий нажатия клавиши(кнопки). Обобщает события от разных источников.
+		/// </summary>
+		public void key_Pressed (int key) {
+			LastUpdateTicks = Environment.TickCount;
+			IsShowingAlert = false;
+			if (PreviousState == 4 && CurrentState != ModeProgressFull && !CurrentScreen.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
+				CurrentScreen.PaintFocus = true;
+				Repaint();
+			} else if (PreviousState == 1 && !CurrentMenu.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
+				CurrentMenu.PaintFocus = true;
+				Repaint();
+			} else {
+				if(IsTextEditing == false) {
+					if ((key == UP_KEY) || (key == LEFT_KEY) || (key == RIGHT_KEY) || (key == DOWN_KEY)) {
+						QueueKeyRepeat (key);
+						
+					}
+					if ((CurrentState == ModeFieldPaint) || (CurrentState == StateBit25) || (CurrentState == ModeNoProgAlertBuffer) || (CurrentState == StateBit20)) {
+						if (key == JOY_KEY) {
+							
+							SaveNavigationState ();
+							
+							IsPaused = false;
+							
+							if (!IsOverlayShown) {
+								StartTimeProcess (1350);
+							}
+							
+						} else {
+							Key (key);
+						}
+						
+					} else {
+						Key (key);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// Метод обработки событий отпускания клавиши клавиатуры(кнопки).
+		/// </summary>
+		protected override void OnKeyUp (System.Windows.Forms.KeyEventArgs e) {
+			IsCaptured = false;
+			if (!IsFullscreen) {
+				IsFullscreen = true;
+				key_Released (keyAction (e));
+			}
+		}
+
+		/// <summary>
+		/// Метод обработки событий отпускания клавиши(кнопки). Обобщает события от разных источников.
+		/// </summary>
+		public void key_Released (int key) {
+			IsRefreshDone = false;
+			if (CurrentState == ModeFieldPaint || CurrentState == StateBit25 || CurrentState == ModeNoProgAlertBuffer || CurrentState == StateBit20) {
+				if ((IsVisibleMenu == true) && (key == JOY_KEY) && (Environment.TickCount - LastUpdateTicks < 350) && IsTextEditing == false) {
+					stopSpin ();
+					IsPaused = true;
+					Key (key);
+					return;
+				}
+			}
+			if ((CurrentState & ResizeMask) > 0) {
+				IsVisibleMenu = false;
+				return;
+			} else {
+				IsVisibleMenu = true;
+				return;
+			}
+		}
+
+		/// <summary>
+		/// Метод обработки событий непрерывного нажатия клавиши клавиатуры(кнопки).
+		/// </summary>
+		public void keyRepeated (int keyCode) {}
+		
+		/// <summary>
+		/// Метод запоминает состояние навигации (экран возврата, фокус и смещение списка) перед переходом
+		/// </summary>
+		private void SaveNavigationState () {
+			
+			if ((CurrentState & ResizeMask) == 0 && CurrentState != ModeHotKeys) {
+				buildMenuBuffer ();
+				
+				PreviousReturnState = CurrentState;
+			}
+			
+			if(PreviousMenuIndex == 0 && IsRefreshing == false && CurrentState == ModeHotKeys)
+			{
+				ChangeState(PreviousReturnState);
+				Repaint();
+				return;
+			}
+
+			if ((CurrentState == ModeFieldPaint) || (CurrentState == StateBit25) || (CurrentState == StateChannelLoad)
+			    || (CurrentState == ModeNoProgAlertBuffer) || (CurrentState == StateBit20) || (CurrentState == 536870912)
+			    || (CurrentState == StateBit19) || (CurrentState == StateBit22)) {
+				ReturnState = CurrentState;
+				LastKey = CurrentPage;
+				
+				if (CurrentState != StateChannelLoad) {
+					if (CurrentScreen != null) {
+						BodyOffset = CurrentScreen.bodyOffset;
+					}
+				}
+			}
+
+			if ((CurrentState == ModeFieldPaint) || (CurrentState == StateBit25) || (CurrentState == ModeNoProgAlertBuffer)
+			    || (CurrentState == StateBit15) || (CurrentState == StateBit20) || (CurrentState == StateBit23)
+			    || (CurrentState == StateBit30) || (CurrentState == StateBit27) || (CurrentState == StateBit26)) {
+				if (CurrentScreen != null) {
+					NewsOffset = CurrentScreen.focusedIndex;
+					BodyOffset = CurrentScreen.bodyOffset;
+				}
+			}
+
+
+			if ((CurrentState == StateChannelLoad) && (CurrentScreen == null)) {
+				CurrentScreen = new ScreenCanvas ();
+			}
+		}
+	}
+}

@@ -1,0 +1,641 @@
+using System;
+using System.Drawing;
+
+using Microsoft.WindowsCE.Forms;
+using System.Windows.Forms;
+using System.Resources;
+using Microsoft.Drawing;
+
+using App.Menus;
+
+namespace TVControl
+{
+	public partial class outscreen : System.Windows.Forms.Form
+	{
+		public void add2reming(int[] code, byte[] text, bool add)
+		{
+			bool isPending = IsReminder(code);
+			if (add && !isPending)
+			{
+				bool ret = Djaz.Components.PimManadger.getInstance().record(_Name[code[1]], ByteArrayToString(text), 150000L, code);
+				if (ret)
+				{
+					Djaz.Components.Vector tv = new Djaz.Components.Vector();
+					if (_ReminderCode != null)
+					{
+						for (int i = _ReminderCode.Length, j = 0; j < i; ++j)
+						{
+							tv.addElement(_ReminderCode[j]);
+						}
+
+					}
+					tv.addElement(code);
+					int size = tv.size();
+					_ReminderCode = new int[size][];
+					tv.copyInto(_ReminderCode);
+				}
+				else
+				{
+					security_reminder = true;
+					Repaint();
+				}
+			}
+			else if (!add)
+			{
+				if (isPending)
+				{
+					string tt = ByteArrayToString(text);
+					Djaz.Components.PimManadger.getInstance().delete(tt, code);
+					Djaz.Components.Vector tv = new Djaz.Components.Vector();
+					if (_ReminderCode != null)
+					{
+
+						for (int i = _ReminderCode.Length, j = 0; j < i; ++j)
+						{
+							int[] vl = _ReminderCode[j];
+							if (vl[0] != code[0] || vl[1] != code[1] || vl[2] != code[2])
+								tv.addElement(vl);
+						}
+					}
+					int size = tv.size();
+					if (size > 0)
+					{
+						_ReminderCode = new int[size][];
+						tv.copyInto(_ReminderCode);
+					}
+					else
+						_ReminderCode = null;
+				}
+			}
+		}
+
+		public void add2favorite(int[] code, bool add)
+		{
+			bool isPending = true;
+			if (add)
+				isPending = IsFavorite(code);
+			else if (!add)
+			{
+				isPending = IsFavorite(code);
+				isPending = !isPending;
+			}
+			if (!isPending)
+			{
+				Djaz.Components.Vector tv = new Djaz.Components.Vector();
+				int len = 0;
+				if (_FavoriteCode != null)
+				{
+					len = _FavoriteCode.Length;
+					int i = 0;
+					long diff1st;
+					long diff2nd;
+					long diff3rd;
+					bool insert_now = true;
+
+					// to insert sorted, we need take into consideration, insert with respect to each key (M1,M2,M3);
+					while (i < len)
+					{
+						if (insert_now)
+						{
+							diff1st = _FavoriteCode[i][0] - code[0];
+							diff2nd = _FavoriteCode[i][1] - code[1];
+							diff3rd = _FavoriteCode[i][2] - code[2];
+
+							if (diff1st == 0 && diff2nd == 0 && diff3rd == 0) // user removed the favorite keys;
+							{
+								i++;
+								insert_now = false;
+								continue;
+							}
+							else if (diff1st > 0 || (diff1st == 0 && diff2nd > 0) || (diff1st == 0 && diff2nd == 0 && diff3rd >= 0))
+							{
+								// user inserted new favorite keys;
+								tv.addElement(code);
+								insert_now = false;
+							}
+						}
+
+						tv.addElement(_FavoriteCode[i]);
+						i++;
+					}
+					if (insert_now)
+						tv.addElement(code);
+				}
+				else
+					tv.addElement(code);
+
+				len = tv.size();
+				if (len > 0)
+				{
+					_FavoriteCode = new int[len][];
+					tv.copyInto(_FavoriteCode);
+				}
+				else
+					_FavoriteCode = null;
+			}
+		}
+
+		private void buildMenuBuffer()
+		{
+			if (CurrentScreen != null)
+			{
+				ColorIndex = _View;
+				if (menu_buffer_screen == null)
+					menu_buffer_screen = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+				sg_menu_buffer_screen = Graphics.FromImage(menu_buffer_screen);
+				CurrentScreen.paint(sg_menu_buffer_screen);
+			}
+		}
+
+		private void saveShadow()
+		{
+			if (PreviousState == 1)
+			{
+				AlertBuffer = CurrentMenu.shadow;
+				ColorTable = new int[3];
+				ColorTable[0] = CurrentMenu.posX;
+				ColorTable[1] = CurrentMenu.posY;
+				ColorTable[2] = CurrentMenu.titleHeight - 1;
+			}
+		}
+
+		#region event handler;
+
+		protected override void OnPaint(PaintEventArgs e)
+		{
+			if (IsDeactivated)
+				return;
+
+			if ((_View & ResizeMask) == 0)
+				IsContextOpen = true;
+
+			if (IsLogging)
+			{
+				_View = ModeHotKeys;
+				if (PreviousMenuIndex > 0)
+				{
+					SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4496));
+				}
+			}
+			else if (new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
+			{
+				_View = ModeListAlert;
+				SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4512));
+			}
+
+			if (ScreenBuffer == null)
+				ScreenBuffer = new Bitmap(realSH, realVS, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+			using (Graphics g = Graphics.FromImage(ScreenBuffer))
+			{
+				if (IsTimerStopped)
+				{
+					if (AlarmMinutes == MaskTwo)
+					{
+						FocusIndex = TimerCount;
+						ScrollStep = realSH + TimerCount;
+					}
+					else
+					{
+						FocusIndex = TimerCount * (-1);
+						ScrollStep = -realSH - TimerCount;
+					}
+					g.DrawImage(ScreenImage, FocusIndex, 0);
+					g.DrawImage(MenuImage, ScrollStep, 0);
+				}
+				else
+				{
+					if ((_View & ResizeMask) > 0 || _View == ModeKeyboard || _View == ModeListAlert || _View == ModeHotKeys || new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
+					{
+						if (IsContextOpen && menu_buffer_screen != null)
+						{
+							IsContextOpen = false;
+							g.DrawImage(menu_buffer_screen, 0, 0);
+						}
+
+						main_menu_flag = false;
+						context_menu_flag = false;
+					}
+					HasPendingUpdate = false;
+
+					switch (_View)
+					{
+						case 0:
+							ProgressBar.getInstance(null).DrProgressBar(g, 0, null, 0);
+							break;
+
+						case 131072:
+							string[] __c__;
+							if (PreviousMenuIndex == 1)
+								__c__ = str2array(hot_pound_key);
+							else
+								__c__ = str2array(hot_star_key);
+							ShowAlertMenu(ResourceLoader.LoadEmbeddedString(4520), __c__, Djaz.Components.Component.LLEFT, true);
+							AlertView.paint(g);
+							break;
+
+						case 65536:
+							if (new_news)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4538), ResourceLoader.LoadEmbeddedString(4558));
+							else if (IsSearching)
+								PaintAlertText(g, ResourceLoader.LoadEmbeddedString(4608));
+							else if (IsDirty)
+								PaintAlertText(g, ResourceLoader.LoadEmbeddedString(4646));
+							else if (IsShowingAlert)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4686), ResourceLoader.LoadEmbeddedString(4706));
+							else if (IsFiltered)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4750), SearchQuery);
+							else if (IsSorted)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4766), ResourceLoader.LoadEmbeddedString(4786));
+							else if (allert_no_prog)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4834), DisplayText.Substring(0, DisplayText.Length - 2) + ResourceLoader.LoadEmbeddedString(4854));
+							else if (IsRefreshing)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4860), ResourceLoader.LoadEmbeddedString(4890));
+							else if (security_reminder)
+								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(5140), ResourceLoader.LoadEmbeddedString(5160));
+							break;
+
+						case 16384:
+							CurrentScreen.paint(g);
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5346), ResourceLoader.LoadEmbeddedString(5358));
+							break;
+
+						case 262144:
+							SetTitleTexts("", ResourceLoader.LoadEmbeddedString(5374));
+							paintStatusBar(g);
+							AlertView.paint(g);
+							break;
+
+						case 32768:
+							CurrentScreen.paint(g);
+							if (CharScreenPending)
+								charScreen(g);
+							CharScreenPending = false;
+							if (CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD)
+							{
+								if (CurrentScreen.isPaintText())
+									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5388), ResourceLoader.LoadEmbeddedString(5400));
+								else
+									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5418), "");
+							}
+							else if (CurrentScreen.isState())
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5430), ResourceLoader.LoadEmbeddedString(5442));
+							else
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5462), ResourceLoader.LoadEmbeddedString(5474));
+							break;
+
+						case 1:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 1048576:
+							ActiveMenuTitle = null;
+							CurrentScreen.paint(g);
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5494), ResourceLoader.LoadEmbeddedString(5506));
+							break;
+
+						case 2097152:
+							CurrentScreen.paint(g);
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5522), ResourceLoader.LoadEmbeddedString(5534));
+							break;
+
+						case 2:
+							main_menu_opened = true;
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 4194304:
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5550), ResourceLoader.LoadEmbeddedString(5562));
+							CurrentScreen.paint(g);
+							break;
+
+						case 8388608:
+							CurrentScreen.paint(g);
+							if (IsKeyHandled)
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5578), ResourceLoader.LoadEmbeddedString(5594));
+							else if (CurrentScreen.isState())
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5610), ResourceLoader.LoadEmbeddedString(5622));
+							else
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5642), ResourceLoader.LoadEmbeddedString(5654));
+							break;
+
+						case 1073741824:
+							CurrentScreen.paint(g);
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5674), ResourceLoader.LoadEmbeddedString(5690));
+							break;
+
+						case 268435456:
+							CurrentScreen.paint(g);
+							if (CharScreenPending)
+								charScreen(g);
+							CharScreenPending = false;
+							if (CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD)
+							{
+								if (CurrentScreen.isPaintText())
+									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5706), ResourceLoader.LoadEmbeddedString(5722));
+								else
+									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5740), "");
+							}
+							else
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5756), "");
+							break;
+
+						case 134217728:
+							CurrentScreen.paint(g);
+							if ((CurrentScreen.getTypeComponent() == Djaz.Components.Component.CHECKBOX))
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5772), ResourceLoader.LoadEmbeddedString(5784));
+							else
+								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5802), "");
+							break;
+
+						case 4096:
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5814), ResourceLoader.LoadEmbeddedString(5826));
+							CurrentScreen.paint(g);
+							break;
+
+						case 33554432:
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5842), ResourceLoader.LoadEmbeddedString(5854));
+							CurrentScreen.paint(g);
+							break;
+
+						case 67108864:
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5870), ResourceLoader.LoadEmbeddedString(5882));
+							CurrentScreen.paint(g);
+							break;
+
+						case 536870912:
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5898), ResourceLoader.LoadEmbeddedString(5910));
+							CurrentScreen.paint(g);
+							break;
+
+						case 524288:
+							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5926), ResourceLoader.LoadEmbeddedString(5938));
+							CurrentScreen.paint(g);
+							break;
+
+						case 16777216:
+							g.Clip = new Region(new Rectangle(0, 0, realSH, realVS - statusBarHeight));
+							ProgressView.DrProgressBar(g, 0, ErrorText, 0);
+							g.ResetClip();
+							SetTitleTexts("", ResourceLoader.LoadEmbeddedString(5954));
+							break;
+
+						case 4:
+							SetDefaultTitles();
+							CurrentMenu.paint(g);
+							break;
+
+						case 8:
+							SetDefaultTitles();
+							CurrentMenu.paint(g);
+							break;
+
+						case 16:
+							SetDefaultTitles();
+							CurrentMenu.paint(g);
+							break;
+
+						case 32:
+							SetDefaultTitles();
+							CurrentMenu.paint(g);
+							break;
+
+						case 64:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 128:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 256:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 512:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 1024:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 2048:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case 8192:
+							break;
+					}
+
+					CopyGraphics = g;
+					if ((_View & ResizeMask) == 0 && _View != ModeProgressFull)
+						paintStatusBar(g);
+
+					if (IsMuted)
+						drawSpinner(g);
+
+					if (IsLoadingPrograms)
+						PaintProgressBar(g);
+				}
+			}
+
+			Cursor.Current = Cursors.Default;
+			e.Graphics.DrawImage(ScreenBuffer, 0, 0);
+			if (allert_no_prog_buff)
+			{
+				if (_View == ModeNoProgAlertBuffer || _View == ModeFieldPaint)
+				{
+					allert_no_prog_buff = false;
+					allert_no_prog = true;
+					buildMenuBuffer();
+					Repaint();
+				}
+			}
+		}
+
+		protected override void OnPaintBackground(PaintEventArgs e)
+		{
+		}
+		#endregion
+
+		private void computeSpinOffsets()
+		{
+			double PI = Math.PI;
+			double z = font.getHeight() - 5;
+			ProgramColors = new int[8];
+			ChannelColors = new int[8];
+			int m = 0;
+			double i = 2 * PI;
+			while (i > 0)
+			{
+				ProgramColors[m] = (int)(z * Math.Sin(i));
+				ChannelColors[m] = (int)(z * Math.Cos(i));
+				m++;
+				i -= PI / 4;
+			}
+		}
+
+		private void startSpin(long _time)
+		{
+			if (DragStartY > 0)
+			{
+				LastColorTicks = _time;
+				IsColorDirty = true;
+			}
+		}
+
+		private void stopSpin()
+		{
+			IsColorDirty = false;
+			IsRefreshPending = false;
+			IsMuted = false;
+		}
+
+		private void drawSpinner(Graphics g)
+		{
+			for (int i = 0; IsRefreshPending && (i < ColorOffset && ColorOffset < 9); i++)
+			{
+				if (DragStartY < 1)
+					stopSpin();
+				else
+					GraphicsExtension.DrawImageTransparent(g, ball, DragStartX + ProgramColors[i], DragStartY + ChannelColors[i]);
+			}
+			IsRefreshPending = false;
+		}
+
+		protected void paintStatusBar(Graphics g)
+		{
+			g.DrawImage(grd3, 0, realVS - statusBarHeight);
+			int y = realVS - statusBarHeight + (statusBarHeight / 2 - font.getHeight() / 2);
+			int left_width = getStringWidth(TitleText);
+			int right_width = getStringWidth(SubtitleText);
+			int space_width = font.CharWidth(' ');
+
+			int selected_m_flag = 0;
+			int selected_s_flag = 0;
+
+			if (Column == 1)
+			{
+				selected_m_flag = 1;
+				GraphicsExtension.DrawImageTransparent(g, menu_select, -SH / 16, realVS - statusBarHeight);
+			}
+			else if (Column == 2)
+			{
+				selected_s_flag = 1;
+				GraphicsExtension.DrawImageTransparent(g, menu_select, SH - (menu_select_width - SH / 16), realVS - statusBarHeight);
+			}
+			else if (Column == 3)
+			{
+				GraphicsExtension.DrawImageTransparent(g, menu_select, SH / 2 - menu_select_width / 2, realVS - statusBarHeight);
+			}
+			SolidBrush br = new SolidBrush(Color.FromArgb(Djaz.Components.Style.CLOCK_COLOR));
+			System.Drawing.Font ft = font.getFont();
+			g.DrawString(TitleText, ft, br, space_width + selected_m_flag, y + selected_m_flag);
+			g.DrawString(SubtitleText, ft, br, realSH - right_width - space_width - selected_s_flag, y + selected_s_flag);
+			string __t = getTime();
+			int t_width = getStringWidth(__t);
+			if (PreviousMenuIndex == 0 && space_width + left_width < SH / 2 - t_width / 2 && SH / 2 + t_width / 2 < realSH - right_width - space_width)
+			{
+				string t = IsRefreshNeeded ? ResourceLoader.LoadEmbeddedString(5972) : ResourceLoader.LoadEmbeddedString(5966);
+
+				g.DrawString(__t, ft, br, SH / 2 - t_width / 2, y);
+				g.DrawString(t, ft, br, SH / 2 - getStringWidth(t) / 2, y);
+			}
+			else if (PreviousMenuIndex > 0)
+			{
+				string c = (PreviousMenuIndex == 1) ? ResourceLoader.LoadEmbeddedString(5984) : ResourceLoader.LoadEmbeddedString(5978);
+				br = new SolidBrush(Color.White);
+
+				g.DrawString(c + ResourceLoader.LoadEmbeddedString(5990) + ScratchText, ft, br, SH / 2 - getStringWidth(c + ResourceLoader.LoadEmbeddedString(5996)) / 2, y);
+			}
+		}
+
+		private void buildChannelScreen()
+		{
+			PreviousState = 4;
+			SelectImage = new Bitmap(SH, VS, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+			Graphics g = Graphics.FromImage(SelectImage);
+
+			// sets gradient colors;
+			int[] background1 = {0xb4b4b4 , 0xdddddd};
+			int[] background2 = {0xffff00 , 0xffff99};
+			int[] background3 = {0xffff , 0x99ffff};
+			int[] background4 = {0xff00 , 0x77ff77};
+			int[] background5 = {0xff00ff , 0xff99ff};
+			int[] background6 = {0xff0000 , 0xff7777};
+			int[] background7 = {0xff , 0x7777ff};
+			int[] background8 = {0 , 0x444444};
+
+			int[][] backgroundClr = {background1 , background2 , background3 , background4 , background5 , background6 , background7 , background8};
+
+			int max = backgroundClr.Length;
+			int count = SH / max;
+
+			for (int i = 0; i < max; ++i)
+				drawGradient(g, i * count, 0, i * count + count, VS , backgroundClr[i][1] , backgroundClr[i][0] , 1);
+
+			string ti = "";
+			string su = "";
+
+			if (_Current_Channel == 100000)
+			{
+				ti = ResourceLoader.LoadEmbeddedString(6004);
+				su = ResourceLoader.LoadEmbeddedString(6026);
+			}
+			else if (!IsProgramRequested && _Status[_Current_Channel] == 3)
+			{
+				ti = _Name[_Current_Channel];
+				su = ResourceLoader.LoadEmbeddedString(6054);
+			}
+			else if (!IsProgramRequested && _Status[_Current_Channel] == 1)
+			{
+				ti = _Name[_Current_Channel];
+				su = ResourceLoader.LoadEmbeddedString(6096);
+			}
+			else if (_Status[_Current_Channel] == 4)
+			{
+				ti = ResourceLoader.LoadEmbeddedString(6126);
+				su = _Name[_Current_Channel];
+			}
+			else if (IsProgramRequested)
+			{
+				ti = ResourceLoader.LoadEmbeddedString(6166);
+				su = ResourceLoader.LoadEmbeddedString(6186);
+			}
+			PendingScreen = new ScreenCanvas(su, ti, false);
+			PendingScreen.back = SelectImage;
+			PendingScreen.add(new Djaz.Components.Separator((realVS - PendingScreen.titleHeight - statusBarHeight) / 2 - Djaz.Components.Component.getLargeHeight()));
+
+			string[] __k = new string[2];
+			__k[0] = ResourceLoader.LoadEmbeddedString(6228);
+			__k[1] = ResourceLoader.LoadEmbeddedString(6262);
+			string[] keys = __k;
+
+			int bMax = getMaxWidth(keys) + 10;
+			OkButton = new Djaz.Components.Buttons(keys[0], Djaz.Components.Component.CENTER, bMax);
+			CancelButton = new Djaz.Components.Buttons(keys[1], Djaz.Components.Component.CENTER, bMax);
+			PendingScreen.add(OkButton);
+			PendingScreen.add(CancelButton);
+			PendingScreen.reconfigure();
+			CurrentScreen = PendingScreen;
+			PendingScreen = null;
+		}
+
+	}
+}
