@@ -13,6 +13,7 @@ namespace Launcher
 		[MTAThread]
 		private static void Main()
 		{
+			IntPtr mainHandle = outscreen.getInstance().Handle;
 			Thread thread1 = new Thread(new ThreadStart(RunLoadingForm));
 			thread1.Start();
 			Form mainForm = outscreen.getInstance();

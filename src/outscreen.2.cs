@@ -88,7 +88,7 @@ namespace TVControl
 			{
 				if (grd == null)
 				{
-					grd = new Bitmap(outscreen.realSH, height, PixelFormat.Format16bppRgb565);
+					grd = new Bitmap(outscreen.realSH, height, PixelFormat.Format32bppRgb);
 					
 					this.graphics = Graphics.FromImage(grd);
 					this.graphics.Clear(Color.White);
@@ -492,7 +492,6 @@ namespace TVControl
 
 		public static int STRING = 0;
 		public static int BYTE_ARR_ARR = 1;
-		private static outscreen Instance = null;
 
 
 		private int GetStatusBarHeight()

@@ -139,9 +139,9 @@ namespace TVControl
 		{
 			if (CurrentScreen != null)
 			{
-				ColorIndex = _View;
+				ColorIndex = CurrentState;
 				if (menu_buffer_screen == null)
-					menu_buffer_screen = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+					menu_buffer_screen = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 				sg_menu_buffer_screen = Graphics.FromImage(menu_buffer_screen);
 				CurrentScreen.paint(sg_menu_buffer_screen);
 			}
@@ -166,12 +166,12 @@ namespace TVControl
 			if (IsDeactivated)
 				return;
 
-			if ((_View & ResizeMask) == 0)
+			if ((CurrentState & ResizeMask) == 0)
 				IsContextOpen = true;
 
 			if (IsLogging)
 			{
-				_View = ModeHotKeys;
+				CurrentState = ModeHotKeys;
 				if (PreviousMenuIndex > 0)
 				{
 					SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4496));
@@ -179,12 +179,12 @@ namespace TVControl
 			}
 			else if (new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
 			{
-				_View = ModeListAlert;
+				CurrentState = ModeListAlert;
 				SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4512));
 			}
 
 			if (ScreenBuffer == null)
-				ScreenBuffer = new Bitmap(realSH, realVS, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+				ScreenBuffer = new Bitmap(realSH, realVS, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			using (Graphics g = Graphics.FromImage(ScreenBuffer))
 			{
 				if (IsTimerStopped)
@@ -204,7 +204,7 @@ namespace TVControl
 				}
 				else
 				{
-					if ((_View & ResizeMask) > 0 || _View == ModeKeyboard || _View == ModeListAlert || _View == ModeHotKeys || new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
+					if ((CurrentState & ResizeMask) > 0 || CurrentState == StateBit18 || CurrentState == ModeListAlert || CurrentState == ModeHotKeys || new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
 					{
 						if (IsContextOpen && menu_buffer_screen != null)
 						{
@@ -217,7 +217,7 @@ namespace TVControl
 					}
 					HasPendingUpdate = false;
 
-					switch (_View)
+					switch (CurrentState)
 					{
 						case 0:
 							ProgressBar.getInstance(null).DrProgressBar(g, 0, null, 0);
@@ -235,23 +235,23 @@ namespace TVControl
 
 						case 65536:
 							if (new_news)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4538), ResourceLoader.LoadEmbeddedString(4558));
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4538), ResourceLoader.LoadEmbeddedString(4558));
 							else if (IsSearching)
 								PaintAlertText(g, ResourceLoader.LoadEmbeddedString(4608));
 							else if (IsDirty)
 								PaintAlertText(g, ResourceLoader.LoadEmbeddedString(4646));
 							else if (IsShowingAlert)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4686), ResourceLoader.LoadEmbeddedString(4706));
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4686), ResourceLoader.LoadEmbeddedString(4706));
 							else if (IsFiltered)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4750), SearchQuery);
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4750), SearchQuery);
 							else if (IsSorted)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4766), ResourceLoader.LoadEmbeddedString(4786));
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4766), ResourceLoader.LoadEmbeddedString(4786));
 							else if (allert_no_prog)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4834), DisplayText.Substring(0, DisplayText.Length - 2) + ResourceLoader.LoadEmbeddedString(4854));
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4834), DisplayText.Substring(0, DisplayText.Length - 2) + ResourceLoader.LoadEmbeddedString(4854));
 							else if (IsRefreshing)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(4860), ResourceLoader.LoadEmbeddedString(4890));
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4860), ResourceLoader.LoadEmbeddedString(4890));
 							else if (security_reminder)
-								PaintQuestion(g, ResourceLoader.LoadEmbeddedString(5140), ResourceLoader.LoadEmbeddedString(5160));
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(5140), ResourceLoader.LoadEmbeddedString(5160));
 							break;
 
 						case 16384:
@@ -444,7 +444,7 @@ namespace TVControl
 					}
 
 					CopyGraphics = g;
-					if ((_View & ResizeMask) == 0 && _View != ModeProgressFull)
+					if ((CurrentState & ResizeMask) == 0 && CurrentState != ModeProgressFull)
 						paintStatusBar(g);
 
 					if (IsMuted)
@@ -459,7 +459,7 @@ namespace TVControl
 			e.Graphics.DrawImage(ScreenBuffer, 0, 0);
 			if (allert_no_prog_buff)
 			{
-				if (_View == ModeNoProgAlertBuffer || _View == ModeFieldPaint)
+				if (CurrentState == ModeNoProgAlertBuffer || CurrentState == ModeFieldPaint)
 				{
 					allert_no_prog_buff = false;
 					allert_no_prog = true;
@@ -521,7 +521,7 @@ namespace TVControl
 
 		protected void paintStatusBar(Graphics g)
 		{
-			g.DrawImage(grd3, 0, realVS - statusBarHeight);
+			g.DrawImage(BarRightImage, 0, realVS - statusBarHeight);
 			int y = realVS - statusBarHeight + (statusBarHeight / 2 - font.getHeight() / 2);
 			int left_width = getStringWidth(TitleText);
 			int right_width = getStringWidth(SubtitleText);
@@ -533,16 +533,16 @@ namespace TVControl
 			if (Column == 1)
 			{
 				selected_m_flag = 1;
-				GraphicsExtension.DrawImageTransparent(g, menu_select, -SH / 16, realVS - statusBarHeight);
+				GraphicsExtension.DrawImageTransparent(g, menu_select, -ScreenWidth / 16, realVS - statusBarHeight);
 			}
 			else if (Column == 2)
 			{
 				selected_s_flag = 1;
-				GraphicsExtension.DrawImageTransparent(g, menu_select, SH - (menu_select_width - SH / 16), realVS - statusBarHeight);
+				GraphicsExtension.DrawImageTransparent(g, menu_select, ScreenWidth - (menu_select_width - ScreenWidth / 16), realVS - statusBarHeight);
 			}
 			else if (Column == 3)
 			{
-				GraphicsExtension.DrawImageTransparent(g, menu_select, SH / 2 - menu_select_width / 2, realVS - statusBarHeight);
+				GraphicsExtension.DrawImageTransparent(g, menu_select, ScreenWidth / 2 - menu_select_width / 2, realVS - statusBarHeight);
 			}
 			SolidBrush br = new SolidBrush(Color.FromArgb(Djaz.Components.Style.CLOCK_COLOR));
 			System.Drawing.Font ft = font.getFont();
@@ -550,26 +550,26 @@ namespace TVControl
 			g.DrawString(SubtitleText, ft, br, realSH - right_width - space_width - selected_s_flag, y + selected_s_flag);
 			string __t = getTime();
 			int t_width = getStringWidth(__t);
-			if (PreviousMenuIndex == 0 && space_width + left_width < SH / 2 - t_width / 2 && SH / 2 + t_width / 2 < realSH - right_width - space_width)
+			if (PreviousMenuIndex == 0 && space_width + left_width < ScreenWidth / 2 - t_width / 2 && ScreenWidth / 2 + t_width / 2 < realSH - right_width - space_width)
 			{
 				string t = IsRefreshNeeded ? ResourceLoader.LoadEmbeddedString(5972) : ResourceLoader.LoadEmbeddedString(5966);
 
-				g.DrawString(__t, ft, br, SH / 2 - t_width / 2, y);
-				g.DrawString(t, ft, br, SH / 2 - getStringWidth(t) / 2, y);
+				g.DrawString(__t, ft, br, ScreenWidth / 2 - t_width / 2, y);
+				g.DrawString(t, ft, br, ScreenWidth / 2 - getStringWidth(t) / 2, y);
 			}
 			else if (PreviousMenuIndex > 0)
 			{
 				string c = (PreviousMenuIndex == 1) ? ResourceLoader.LoadEmbeddedString(5984) : ResourceLoader.LoadEmbeddedString(5978);
 				br = new SolidBrush(Color.White);
 
-				g.DrawString(c + ResourceLoader.LoadEmbeddedString(5990) + ScratchText, ft, br, SH / 2 - getStringWidth(c + ResourceLoader.LoadEmbeddedString(5996)) / 2, y);
+				g.DrawString(c + ResourceLoader.LoadEmbeddedString(5990) + ScratchText, ft, br, ScreenWidth / 2 - getStringWidth(c + ResourceLoader.LoadEmbeddedString(5996)) / 2, y);
 			}
 		}
 
 		private void buildChannelScreen()
 		{
 			PreviousState = 4;
-			SelectImage = new Bitmap(SH, VS, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+			SelectImage = new Bitmap(ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			Graphics g = Graphics.FromImage(SelectImage);
 
 			// sets gradient colors;
@@ -585,10 +585,10 @@ namespace TVControl
 			int[][] backgroundClr = {background1 , background2 , background3 , background4 , background5 , background6 , background7 , background8};
 
 			int max = backgroundClr.Length;
-			int count = SH / max;
+			int count = ScreenWidth / max;
 
 			for (int i = 0; i < max; ++i)
-				drawGradient(g, i * count, 0, i * count + count, VS , backgroundClr[i][1] , backgroundClr[i][0] , 1);
+				drawGradient(g, i * count, 0, i * count + count, ScreenHeight , backgroundClr[i][1] , backgroundClr[i][0] , 1);
 
 			string ti = "";
 			string su = "";

@@ -1,6 +1,6 @@
 using System.Drawing;
 using System.Windows.Forms;
-using Daldavia.Components;
+using Djaz.Components;
 using Microsoft.Drawing;
 using System.Drawing.Imaging;
 namespace TVControl
@@ -51,11 +51,11 @@ namespace TVControl
                                         ScreenCanvas.ScroolBarWidth, titleHeight, paintAreaHeight - 1,
                                         ComponentsHeight);
             }
-            buff = new Bitmap((ScreenWidth + 1), ScreenHeight, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+            buff = new Bitmap((ScreenWidth + 1), ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             CanvasGraphics = Graphics.FromImage(buff);
      
             outscreen.getInstance().Set_Anons_Pos(posX, posY, ScreenWidth, ScreenHeight);
-            shadow = new Bitmap((ScreenWidth + 1) + 10, ScreenHeight + 1 + 10, PixelFormat.Format16bppRgb555);
+            shadow = new Bitmap((ScreenWidth + 1) + 10, ScreenHeight + 1 + 10, PixelFormat.Format32bppRgb);
             shg = Graphics.FromImage(shadow);
             GraphicsExtension.CopyGraphicsRegion(outscreen.sg_menu_buffer_screen, shg, posX - 5, posY - 5, (ScreenWidth + 1) + 10, ScreenHeight + 1 + 10);
             GraphicsExtension.DrawShadow(shg, 0, 0, shadow.Width, shadow.Height);
@@ -85,7 +85,7 @@ namespace TVControl
         private void drawFrame(Graphics gr)
         {
 
-            myPen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(Daldavia.Components.Style.MENU_FRAME_COLOR));
+            myPen = new System.Drawing.Pen(System.Drawing.Color.FromArgb(Djaz.Components.Style.MENU_FRAME_COLOR));
             gr.DrawRectangle(myPen, 0, titleHeight - 1, ScreenWidth, ScreenHeight - titleHeight);
 
             if (Title != null)
@@ -97,14 +97,14 @@ namespace TVControl
                int posX =  ScreenWidth - ScreenCanvas.close.Width - margin;
                 if (isAktive)
                 {
-                    drawBrush = new SolidBrush(System.Drawing.Color.FromArgb(5274848));
+                    drawBrush = new SolidBrush(System.Drawing.Color.FromArgb(unchecked((int)0xFF507CE0)));
                     gr.FillRectangle(drawBrush, posX - 1, margin - 1, (ScreenCanvas.close.Width + 1), (ScreenCanvas.close.Height + 1));
                     gr.DrawRectangle(myPen, posX - 1, margin - 1, (ScreenCanvas.close.Width + 1), (ScreenCanvas.close.Height + 1));
        
                 }
                 GraphicsExtension.DrawImageTransparent(gr, ScreenCanvas.close, posX, margin);
 
-                drawBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(Daldavia.Components.Style.MENU_NAME_COLOR));
+                drawBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(Djaz.Components.Style.MENU_NAME_COLOR));
                 gr.DrawString(Title, drawFont, drawBrush, (ScreenWidth / 2 - outscreen.getStringWidth(Title) / 2), titleHeight / 2 - outscreen.font.getHeight() / 2 + 1);
             }
         }

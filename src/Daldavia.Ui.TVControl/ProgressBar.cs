@@ -68,7 +68,7 @@ namespace TVControl
             barTop = screenHeight - barHeight;
             barRight = screenWidth;
             dn = screenHeight;
-            buff = new Bitmap(screenWidth, screenHeight, System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+            buff = new Bitmap(screenWidth, screenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             graphics = Graphics.FromImage(buff);
         }
 
@@ -83,7 +83,7 @@ namespace TVControl
 
             if (splash == null)
             {
-                splash = FileStore.getInstance().read_Img(ResourceLoader.LoadEmbeddedString(12636));
+                splash = FileStore.getInstance().ReadImg(ResourceLoader.LoadEmbeddedString(12636));
             }
             graphics.DrawImage(splash, screenWidth / 2 - splash.Width / 2, screenHeight / 2 - splash.Height / 2 - 5);
 

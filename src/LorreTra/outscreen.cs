@@ -467,7 +467,6 @@ namespace TVControl
         private bool IsScrolling;
 
 
-        public static int JOY_KEY;
 
         #region Singleton
 
@@ -637,11 +636,11 @@ namespace TVControl
             this.Alert_screenVS = (realVS - ScreenCanvas.TopLine1Height - statusBarHeight - 14) / LineHeight * LineHeight + AlertCanvas.MenuTopLineHeight;
 
             // RESIZABLE TOPLINE
-            ScreenCanvas.TopLine1Gradient = new System.Drawing.Bitmap(ScreenWidth, ScreenCanvas.TopLine1Height, PixelFormat.Format16bppRgb565);
+            ScreenCanvas.TopLine1Gradient = new System.Drawing.Bitmap(ScreenWidth, ScreenCanvas.TopLine1Height, PixelFormat.Format32bppRgb);
             System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(ScreenCanvas.TopLine1Gradient);
             drawGradient(g, 0, 0, ScreenWidth, ScreenCanvas.TopLine1Height, Style.TOPLINE_GR1_COLOR, Style.TOPLINE_GR2_COLOR, 2);
 
-            ScreenCanvas.TopLine2Gradient = new System.Drawing.Bitmap(ScreenWidth, ScreenCanvas.TopLine2Height, PixelFormat.Format16bppRgb565);
+            ScreenCanvas.TopLine2Gradient = new System.Drawing.Bitmap(ScreenWidth, ScreenCanvas.TopLine2Height, PixelFormat.Format32bppRgb);
             g = System.Drawing.Graphics.FromImage(ScreenCanvas.TopLine2Gradient);
             g.FillGradientRectangle(0, 0, ScreenWidth, ScreenCanvas.TopLine2Height - 1, Style.TOPLINE_2_GR1_COLOR, Style.TOPLINE_2_GR2_COLOR, FillDirection.LeftToRight);
             System.Drawing.Pen p = new System.Drawing.Pen(System.Drawing.Color.FromArgb(Style.TOPLINE_2_FRAME_COLOR));
@@ -652,24 +651,24 @@ namespace TVControl
 
 
 
-            BarRightImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format16bppRgb565);
+            BarRightImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format32bppRgb);
             g = System.Drawing.Graphics.FromImage(BarRightImage);
             g.FillGradientRectangle(0, 0, ScreenWidth, statusBarHeight, Style.TOPLINE_GR1_COLOR, Style.TOPLINE_GR2_COLOR, FillDirection.UpDown);
 
 
-            BarLeftImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format16bppRgb565);
+            BarLeftImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format32bppRgb);
             g = System.Drawing.Graphics.FromImage(BarLeftImage);
             g.FillGradientRectangle(0, 0, ScreenWidth, statusBarHeight, 0x2D2D2D, 0x9C9C9C, FillDirection.UpDown);
 
 
-            ProgressImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format16bppRgb565);
+            ProgressImage = new System.Drawing.Bitmap(ScreenWidth, statusBarHeight, PixelFormat.Format32bppRgb);
             g = System.Drawing.Graphics.FromImage(ProgressImage);
             g.FillGradientRectangle(0, 0, ScreenWidth, statusBarHeight, 0xDE4D4D, 0x6C0605, FillDirection.UpDown);
             g = null;
 
             this.menu_select_width = ScreenWidth / 2 - outscreen.statusBarHeight;
 
-            this.menu_select = FileManager.getInstance().loadingScaledImage_(ResourceLoader.LoadEmbeddedString(4358), menu_select_width, statusBarHeight + 4);
+            this.menu_select = FileStore.getInstance().loadingScaledImage_(ResourceLoader.LoadEmbeddedString(4358), menu_select_width, statusBarHeight + 4);
         }
 
         protected override void OnDeactivate(System.EventArgs e)

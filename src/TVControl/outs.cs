@@ -63,7 +63,7 @@ namespace TVControl
 
 					if(_Status[cn] == 2)
 					{
-					   LoadChannelProgram(_ID[cn],cn);
+					   LoadChannelProgram(ChannelId[cn],cn);
 					   SetStatusText(ResourceLoader.LoadEmbeddedString(9276));
 					   if(NewsBuffer == null) continue;
 					   ParseProgramData(NewsBuffer,true);
@@ -199,7 +199,7 @@ namespace TVControl
 
 					   if (_Current_Channel != cn && _Status[cn]== 2 )
 						{
-						  LoadChannelProgram(_ID[cn],cn);	
+						  LoadChannelProgram(ChannelId[cn],cn);	
 						  SetStatusText(ResourceLoader.LoadEmbeddedString(9310));
 						  if(NewsBuffer == null) continue;
 						  ParseProgramData(NewsBuffer,IsPlaying);
@@ -254,7 +254,7 @@ namespace TVControl
 					_Current_Procces_Channel = r = FavoriteIds[j];
 					if(_Current_Channel != r && _Status[r] == 2)
 					{
-					   LoadChannelProgram(_ID[r],r);	
+					   LoadChannelProgram(ChannelId[r],r);	
 					   SetStatusText(ResourceLoader.LoadEmbeddedString(9330));
 					   if(NewsBuffer == null) continue;
 					   ParseProgramData(NewsBuffer,false);
@@ -404,7 +404,7 @@ namespace TVControl
 					if(current_request==0 || current_request==3)
 					{
 					   _Current_Channel = current_request==0 ? _Selected[fj] : _Current_Channel;
-				       new_req = _ID[_Current_Channel].ToString();
+				       new_req = ChannelId[_Current_Channel].ToString();
 				       string _date = _Date[_Current_Channel];   
 
 				       fn_req = WarningText + 
@@ -624,7 +624,7 @@ namespace TVControl
 
 		public void SaveProcess()
 		{
-		     string fileName = FileManager.getInstance().GetHomePath()+"/Logo/"+ProgramName;
+		     string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+ProgramName;
 			 if (System.IO.File.Exists(fileName)) 
              System.IO.File.Delete(fileName);
 		  
@@ -642,7 +642,7 @@ namespace TVControl
 			ChannelBuffer = Inflate(byteArr);
 			
 			string fn = "img.zip";
-			string fileName = FileManager.getInstance().GetHomePath()+"/Logo/"+ fn;
+			string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+ fn;
 		
             if (System.IO.File.Exists(fileName)) 
                 System.IO.File.Delete(fileName);
@@ -665,7 +665,7 @@ namespace TVControl
 				List<ZipStorer.ZipFileEntry> dir = zip.ReadCentralDir();
 				ZipStorer.ZipFileEntry entrrry;
 				
-				string fp = FileManager.getInstance().GetHomePath()+"/Logo/";
+				string fp = FileStore.getInstance().GetHomePath()+"/Logo/";
 				
 				for(int i=0; i < dir.Count; i++)
 				{
@@ -715,7 +715,7 @@ namespace TVControl
 				int kj=0;
 				for(; kj < _Size; kj++)
 				{
-				  if(_ID[kj]==ids[hh])
+				  if(ChannelId[kj]==ids[hh])
 				  {
 				     have=true;
 				     break;
@@ -744,7 +744,7 @@ namespace TVControl
 
 		  _Size   = tmp; 
 	      _Name   = names; 
-	      _ID     = ids;
+	      ChannelId     = ids;
 	      _Date   = udates;
 		  _Status = statuses;
 		  _TimeShift = timeshifts;
@@ -755,7 +755,7 @@ namespace TVControl
 	    private void PlayCompletionSound()
 		{
 		  if(Int32.Parse(option[1]) == 1)
-		     TSound.PlaySound(FileManager.getInstance().GetHomePath()+@"\wavs\msg1.wav");
+		     TSound.PlaySound(FileStore.getInstance().GetHomePath()+@"\wavs\msg1.wav");
 		}
 		
 		public void HideApp()

@@ -121,7 +121,7 @@ namespace TVControl{
 				IsTextEditing = true;
 				CurrentScreen.VerticalScrool();
 				IsTextEditing = false;
-				CurrentScreen.Dokrutka();
+				CurrentScreen.ApplyScrollMomentum();
 			} else if (PreviousState == 2 && AlertView != null) {
 				IsTextEditing = true;
 				AlertView.VerticalScrool();
@@ -130,7 +130,7 @@ namespace TVControl{
 				IsTextEditing = true;
 				CurrentMenu.VerticalScrool();
 				IsTextEditing = false;
-				CurrentMenu.Dokrutka();
+				CurrentMenu.ApplyScrollMomentum();
 			}
 
 			if (PreviousState == 2 && AlertView != null) {
@@ -145,13 +145,13 @@ namespace TVControl{
 				LastRefreshTicks = System.Environment.TickCount;
 				Repaint(0, realVS - GetStatusBarHeight(), realSH, realVS);
 			}
-			if (ViewMode == ModeNoProgAlertBuffer && !IsTimerEnabled) {
+			if (CurrentState == ModeNoProgAlertBuffer && !IsTimerEnabled) {
 			    TimerTicks = System.Environment.TickCount;
 			    IsTimerEnabled = true;
-			} else if (ViewMode == ModeNoProgAlertBuffer && IsTimerEnabled && System.Environment.TickCount - TimerTicks > 300000) {
+			} else if (CurrentState == ModeNoProgAlertBuffer && IsTimerEnabled && System.Environment.TickCount - TimerTicks > 300000) {
 			    StartLoadList();
 			    TimerTicks = System.Environment.TickCount;
-			} else if (ViewMode != ModeNoProgAlertBuffer) {
+			} else if (CurrentState != ModeNoProgAlertBuffer) {
 			    IsTimerEnabled = false;
 			}
 			if (IsMuted && System.Environment.TickCount - NextRefreshTicks > 80) {
@@ -181,7 +181,7 @@ namespace TVControl{
 			}
 			if (IsFavoriteOnly && System.Environment.TickCount - LastUpdateTicks > FileOffset) {	
 				IsFavoriteOnly = false;
-				if (IsLogRequested) {
+				if (IsLogAppend) {
 					IsLogging = true;
 					Repaint();
 				}
@@ -200,8 +200,8 @@ namespace TVControl{
 			if (System.Environment.TickCount - BackTicks > 400) {
 				IsMenuVisible = true;
 				if (ScreenImage == null) {
-					ScreenImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
-					MenuImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+					ScreenImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+					MenuImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 					TimerInterval = realSH * 2 / 10;
 				}
 				BackGraphics = Graphics.FromImage(ScreenImage);
@@ -211,9 +211,9 @@ namespace TVControl{
 					SelectionIndex++;
 				else
 					SelectionIndex--;
-				if (ViewMode == ModeFieldPaint) {
+				if (CurrentState == ModeFieldPaint) {
 					BuildChannelScreen(BackGraphics);
-				} else if (ViewMode == StateBit25) {
+				} else if (CurrentState == StateBit25) {
 					BuildFavoritesScreen(BackGraphics);
 				}
 				IsTimerStopped = true;
@@ -384,7 +384,7 @@ namespace TVControl{
 		                                    CurrentScreen.setNewSeting(PageIndex, SelectionIndex);
 		                                    IsProgramRequested = false;
 		                                    IsLoadingChannel = false;
-		                                    ViewMode = ModeFieldPaint;
+		                                    CurrentState = ModeFieldPaint;
 		                                    if (PageIndex == SelectionIndex || PageIndex == SelectionIndex + 1) {
 		                                        IsScrolling = true;
 		                                    }
@@ -421,7 +421,7 @@ namespace TVControl{
 		                _Status[_Current_Procces_Channel] = 4;
 		                IsProgramRequested = true;
 		                buildChannelScreen(); 
-		                ViewMode = ReturnState = StateChannelLoad; 
+		                CurrentState = ReturnState = StateChannelLoad; 
 						Repaint();
 
 		            }
@@ -861,7 +861,7 @@ namespace TVControl{
 				if (_FavoriteCode != null) {
 					WriteSaveFile("favorit", SerializeFavorites());
 				} else {
-					FileManager.getInstance().delete_File("favorit");
+					FileStore.getInstance().delete_File("favorit");
 				}
 				break;
 			}
@@ -869,7 +869,7 @@ namespace TVControl{
 				if (search_memory != null) {
 					WriteSaveFile("searches", JoinWithSeparator(search_memory, '|'));
 				} else {
-					FileManager.getInstance().delete_File("searches");
+					FileStore.getInstance().delete_File("searches");
 				}
 				break;
 			}
@@ -882,7 +882,7 @@ namespace TVControl{
 	}
 	
 	private void WriteSaveFile(string name, string mydata) {
-		FileManager.getInstance().save_File(name, mydata);
+		FileStore.getInstance().save_File(name, mydata);
 	}
 
 	///<summary>
@@ -893,7 +893,7 @@ namespace TVControl{
 	///byte[] - Массив байт представляющий записанные данные в ресурсе
 	///</returns>
 	public byte[] restoree(String name) {
-		String buffer = FileManager.getInstance().GetHomePath() + "/"+ name;
+		String buffer = FileStore.getInstance().GetHomePath() + "/Logo/"+ name;
 		if (File.Exists(buffer)) {
 			LogStream = File.OpenRead(buffer);
 			int length = (int) LogStream.Length;

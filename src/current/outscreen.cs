@@ -153,7 +153,7 @@ private void BuildChannelScreen() {
     PendingScreen.add(new Separator());
     int iconWidth = 0;
     for (int i = 0; i < _Size; i++) {
-        Image icon = FileManager.getInstance().loadingScaledImage(ChannelId[i] + ResourceLoader.LoadEmbeddedString(7188), iconH + 2, iconH + 2);
+        Image icon = FileStore.getInstance().loadingScaledImage(ChannelId[i] + ResourceLoader.LoadEmbeddedString(7188), iconH + 2, iconH + 2);
         if (icon != null && iconWidth == 0) {
             iconWidth = icon.Width;
         }
@@ -162,7 +162,7 @@ private void BuildChannelScreen() {
         if (ButtonStates != null) {
             channel.state = ButtonStates[i];
         }
-        if (SelectAllChannels) {
+        if (IsBusy) {
             channel.state = true;
         }
         PendingScreen.add(channel);
@@ -171,7 +171,7 @@ private void BuildChannelScreen() {
         PendingScreen.add(new Separator(8));
         PendingScreen.add(new Labels(ResourceLoader.LoadEmbeddedString(7200)));
     }
-    SelectAllChannels = false;
+    IsBusy = false;
     PendingScreen.add(new Separator());
     PendingScreen.reconfigure();
     RestoreFocus();
@@ -187,7 +187,7 @@ private void BuildSelectedScreen() {
         ChanelLine line = new ChanelLine(_Name[_Selected[i]] + ResourceLoader.LoadEmbeddedString(7372) + FormatUtcOffset(_TimeShift[_Selected[i]]) + ResourceLoader.LoadEmbeddedString(7380));
         PendingScreen.add(line);
     }
-    SelectAllChannels = false;
+    IsBusy = false;
     PendingScreen.add(new Separator());
     PendingScreen.reconfigure();
     if (IsMenuVisible) {
@@ -310,8 +310,8 @@ private void ShowAlertText() {
     int left = realSH / 2 - width / 2;
     int top = ScreenCanvas.TopLine1Height + 7 + space / 2 - alertHeight / 2;
     AlertBackView = new AlertCanvas(ResourceLoader.LoadEmbeddedString(7572), left, top);
-    AlertBackView.VS = alertHeight;
-    AlertBackView.SH = width;
+    AlertBackView.ScreenHeight = alertHeight;
+    AlertBackView.ScreenWidth = width;
     for (int i = 0; i < count; i++) {
         AlertBackView.add(new staticLabel(lines[i], Component.VCENTER, Component.LLEFT));
     }
@@ -336,8 +336,8 @@ private void ShowAlertMenu(string title, string[] lines, int align, bool isMenu)
     int left = realSH / 2 - width / 2;
     int top = ScreenCanvas.TopLine1Height + 7 + space / 2 - alertHeight / 2;
     AlertBackView = new AlertCanvas(title, left, top);
-    AlertBackView.SH = width;
-    AlertBackView.VS = alertHeight;
+    AlertBackView.ScreenWidth = width;
+    AlertBackView.ScreenHeight = alertHeight;
     for (int i = 0; i < count; i++) {
         if (isMenu) {
             AlertBackView.add(new SpecLabel(lines[i]));
@@ -362,8 +362,8 @@ private void ShowOptionMenu() {
     int top = ScreenCanvas.TopLine1Height + 7 + (space / 2 - (menuHeight - MenuCanvas.MenuTopLineHeight) / 2) - MenuCanvas.MenuTopLineHeight;
     int left = realSH / 2 - TransWidth / 2;
     MenuBackView = new MenuCanvas((string)null, left, top);
-    MenuBackView.VS = menuHeight;
-    MenuBackView.SH = TransWidth;
+    MenuBackView.ScreenHeight = menuHeight;
+    MenuBackView.ScreenWidth = TransWidth;
     for (int i = 0; i < count; i++) {
         MenuBackView.add(new Menus(items[i], states[i]));
     }
@@ -403,8 +403,8 @@ private void ShowChannelMenu(string title) {
         int menuWidth = perRow * (icon_size + icon_p) + icon_p - 1;
         int left = realSH / 2 - menuWidth / 2 - 1;
         MenuBackView = new MenuCanvas((string)null, left, top);
-        MenuBackView.VS = menuHeight;
-        MenuBackView.SH = menuWidth;
+        MenuBackView.ScreenHeight = menuHeight;
+        MenuBackView.ScreenWidth = menuWidth;
         MenuBackView.menuP_Offset = icon_p / 2;
         string[] names = new string[perRow];
         int[] ids = new int[perRow];
@@ -434,8 +434,8 @@ private void ShowChannelMenu(string title) {
         int top = ScreenCanvas.TopLine1Height + 7 + space / 2 - menuHeight / 2;
         int left = realSH / 2 - TransWidth / 2;
         MenuBackView = new MenuCanvas(title, left, top);
-        MenuBackView.VS = menuHeight;
-        MenuBackView.SH = TransWidth;
+        MenuBackView.ScreenHeight = menuHeight;
+        MenuBackView.ScreenWidth = TransWidth;
         for (int i = 0; i < count; i++) {
             MenuBackView.add(new Menus(TruncateText(_Name[_Selected[i]]), _Selected_ID[i], false, _Status[_Selected[i]] == 2));
             if (_Selected[i] == _Current_Channel) {
@@ -465,8 +465,8 @@ private void ShowMenuItems(string title, string[] items) {
     int top = ScreenCanvas.TopLine1Height + 7 + space / 2 - menuHeight / 2;
     int left = realSH / 2 - TransWidth / 2;
     MenuBackView = new MenuCanvas(title, left, top);
-    MenuBackView.VS = menuHeight;
-    MenuBackView.SH = TransWidth;
+    MenuBackView.ScreenHeight = menuHeight;
+    MenuBackView.ScreenWidth = TransWidth;
     for (int i = 0; i < count; i++) {
         MenuBackView.add(new Menus(items[i], false));
     }

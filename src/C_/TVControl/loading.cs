@@ -135,11 +135,11 @@ namespace TVControl
             int iconY;
             size = iconY = size % 2 == 0 ? size : size + 1;
             outscreen.iconH = iconY;
-            Daldavia.Components.Checkbox.check = dm(ResourceLoader.LoadEmbeddedString(11078), iconY, size);
-            Daldavia.Components.Switcher.l_arr_a = dm(ResourceLoader.LoadEmbeddedString(11100), iconY, size);
-            Daldavia.Components.Switcher.l_arr_p = dm(ResourceLoader.LoadEmbeddedString(11136), iconY, size);
-            Daldavia.Components.Switcher.r_arr_a = dm(ResourceLoader.LoadEmbeddedString(11174), iconY, size);
-            Daldavia.Components.Switcher.r_arr_p = dm(ResourceLoader.LoadEmbeddedString(11210), iconY, size);
+            Djaz.Components.Checkbox.check = dm(ResourceLoader.LoadEmbeddedString(11078), iconY, size);
+            Djaz.Components.Switcher.l_arr_a = dm(ResourceLoader.LoadEmbeddedString(11100), iconY, size);
+            Djaz.Components.Switcher.l_arr_p = dm(ResourceLoader.LoadEmbeddedString(11136), iconY, size);
+            Djaz.Components.Switcher.r_arr_a = dm(ResourceLoader.LoadEmbeddedString(11174), iconY, size);
+            Djaz.Components.Switcher.r_arr_p = dm(ResourceLoader.LoadEmbeddedString(11210), iconY, size);
             Repaint();
             ScreenCanvas.r_arr_blue = dm(ResourceLoader.LoadEmbeddedString(11248), iconY, size);
             ScreenCanvas.l_arr_blue = dm(ResourceLoader.LoadEmbeddedString(11280), iconY, size);
@@ -147,10 +147,10 @@ namespace TVControl
             ScreenCanvas.l_arr_oran = dm(ResourceLoader.LoadEmbeddedString(11344), iconY, size);
             Repaint();
             ScreenCanvas.close = dm(ResourceLoader.LoadEmbeddedString(11376), size - 4, size - 4);
-            Daldavia.Components.Menus.arr_a = dm(ResourceLoader.LoadEmbeddedString(11398), size - 4, size - 4);
-            Daldavia.Components.Menus.arr_p = dm(ResourceLoader.LoadEmbeddedString(11430), size - 4, size - 4);
-            Daldavia.Components.ChanelLine.arr_down = dm(ResourceLoader.LoadEmbeddedString(11468), iconY, size);
-            Daldavia.Components.ChanelLine.arr_up = dm(ResourceLoader.LoadEmbeddedString(11502), iconY, size);
+            Djaz.Components.Menus.arr_a = dm(ResourceLoader.LoadEmbeddedString(11398), size - 4, size - 4);
+            Djaz.Components.Menus.arr_p = dm(ResourceLoader.LoadEmbeddedString(11430), size - 4, size - 4);
+            Djaz.Components.ChanelLine.arr_down = dm(ResourceLoader.LoadEmbeddedString(11468), iconY, size);
+            Djaz.Components.ChanelLine.arr_up = dm(ResourceLoader.LoadEmbeddedString(11502), iconY, size);
             size = outscreen.font.getHeight() - 4;
             iconY = size % 2 == 0 ? size : size + 1;
             Repaint();
@@ -160,7 +160,7 @@ namespace TVControl
             size = outscreen.font.getHeight() - 11;
             iconY = size % 2 == 0 ? size : size + 1;
             outscreen.ball = dm(ResourceLoader.LoadEmbeddedString(11610), iconY, iconY);
-            Daldavia.Components.PMenus.Ch_Icon_Select = FileStore.getInstance().ReadImg(screen.icon_size == 48 ? ResourceLoader.LoadEmbeddedString(11674) : ResourceLoader.LoadEmbeddedString(11630));
+            Djaz.Components.PMenus.Ch_Icon_Select = FileStore.getInstance().ReadImg(screen.icon_size == 48 ? ResourceLoader.LoadEmbeddedString(11674) : ResourceLoader.LoadEmbeddedString(11630));
             Repaint();
             string channelData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(11718), 0);
             outscreen.search_memory = outscreen.str2array(channelData);
@@ -261,7 +261,7 @@ namespace TVControl
             screen.date_type = int.Parse(screen.option[11]);
             Repaint();
             string[] keyOptions = outscreen.str2array(ResourceLoader.LoadEmbeddedString(11986));
-            Daldavia.Components.TextComponent.CHAR_OPTIONS = generateKeyMap(0, keyOptions);
+            Djaz.Components.TextComponent.CHAR_OPTIONS = generateKeyMap(0, keyOptions);
             keyOptions = null;
             Repaint();
             string favoriteData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(12528), 0);
@@ -286,8 +286,8 @@ namespace TVControl
             outscreen.dateFormat = new DateFormat();
             outscreen.dateFormat.setCorrecting(screen.option[2]);
                         
-            Daldavia.Components.PimManadger.getInstance().pre_time = screen.reminder_pre_timei[int.Parse(screen.option[20])];
-            screen._ReminderCode = Daldavia.Components.PimManadger.getInstance().readCode();
+            Djaz.Components.PimManadger.getInstance().pre_time = screen.reminder_pre_timei[int.Parse(screen.option[20])];
+            screen._ReminderCode = Djaz.Components.PimManadger.getInstance().readCode();
             screen = null;
             Repaint();
 			Launcher.Program.mainReady = true;

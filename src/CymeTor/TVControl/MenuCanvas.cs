@@ -62,7 +62,7 @@ namespace TVControl
             if(Title == null)
                 T = titleHeight - 1;
             
-            shadow = new Bitmap(ScreenWidth + 1 + 10, ScreenHeight + 1 + 10 - T,System.Drawing.Imaging.PixelFormat.Format16bppRgb565);
+            shadow = new Bitmap(ScreenWidth + 1 + 10, ScreenHeight + 1 + 10 - T,System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             shadow_g = Graphics.FromImage(shadow);
             outscreen.sg_menu_buffer_screen.CopyGraphicsRegion(shadow_g, posX - 5, posY - 5 + T, ScreenWidth + 1 + 10, ScreenHeight + 1 + 10);
             shadow_g.DrawShadow(0, 0, shadow.Width, shadow.Height);
@@ -70,7 +70,7 @@ namespace TVControl
 
         public void paint(Graphics gr)
         {
-            drawBrush = new SolidBrush(menuP_Offset < 1 ? Color.White : Color.FromArgb(0x434343));
+            drawBrush = new SolidBrush(menuP_Offset < 1 ? Color.White : Color.FromArgb(unchecked((int)0xFF434343)));
             CanvasGraphics.FillRectangle(drawBrush, 0, titleHeight, ScreenWidth, ScreenHeight - titleHeight);
 
             if (menuP_Offset < 1)
@@ -112,7 +112,7 @@ namespace TVControl
                 int m = ScreenWidth - close.Width - h;
                 if (isAktive)
                 {
-                    drawBrush = new SolidBrush(Color.FromArgb(0x507CE0));
+                    drawBrush = new SolidBrush(Color.FromArgb(unchecked((int)0xFF507CE0)));
                     e.FillRectangle(drawBrush, m - 1, h - 1, close.Width + 1, close.Height + 1);
                     e.DrawRectangle(myPen, m - 1, h - 1, close.Width + 1, close.Height + 1);
                 }

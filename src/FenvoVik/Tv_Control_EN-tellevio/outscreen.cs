@@ -43,7 +43,7 @@ namespace TVControl
             string stext;
             Vector vector; int s; ChannelEntry m_list; bool gobackstate;
             int cha3; int num;
-            if (formState == 2)
+            if (CurrentState == 2)
             {
                 CurrentPage = CurrentMenu.focusedIndex;
                 saveShadow();
@@ -55,7 +55,7 @@ namespace TVControl
                         {
                             IsMainMenu = true;
                             ShowChannelMenu(ResourceLoader.LoadEmbeddedString(8856));
-                            formState = 1;
+                            CurrentState = 1;
                             Repaint();
                         }
                         break;
@@ -64,26 +64,26 @@ namespace TVControl
                         {
                             IsMainMenu = true;
                             ShowMenu(ResourceLoader.LoadEmbeddedString(8872), vibmenuSTR);
-                            formState = 4;
+                            CurrentState = 4;
                             Repaint();
                         }
                         break;
                     case 2:
                         IsMainMenu = true;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8890), loadmenuSTR);
-                        formState = 0x8;
+                        CurrentState = 0x8;
                         Repaint();
                         break;
                     case 3:
                         IsMainMenu = true;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8912), setingmenuSTR);
-                        formState = 0x10;
+                        CurrentState = 0x10;
                         Repaint();
                         break;
                     case 4:
                         IsMainMenu = true;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8934), helpmenuSTR);
-                        formState = 0x20;
+                        CurrentState = 0x20;
                         Repaint();
                         break;
                     case 5:
@@ -98,7 +98,7 @@ namespace TVControl
                 }
                 return;
             }
-            if (formState == 4)
+            if (CurrentState == 4)
             {
                 int mid = CurrentMenu.focusedIndex;
                 switch (mid)
@@ -112,7 +112,7 @@ namespace TVControl
                     case 2:
                         NewsOffset = 0;
                         BuildTextEntryScreen();
-                        formState = StateBit15;
+                        CurrentState = StateBit15;
                         Repaint();
                         break;
                     default:
@@ -120,7 +120,7 @@ namespace TVControl
                 }
                 return;
             }
-            if (formState == 0x8)
+            if (CurrentState == 0x8)
             {
                 int id = CurrentMenu.focusedIndex;
                 switch (id)
@@ -153,7 +153,7 @@ namespace TVControl
                         {
                             SelectedMenuLine = 100;
                             BuildNewsScreen();
-                            formState = 536870912;
+                            CurrentState = 536870912;
                             Repaint();
                         }
                         break;
@@ -161,33 +161,33 @@ namespace TVControl
                         break;
                 }
             }
-            else if (formState == 0x10)
+            else if (CurrentState == 0x10)
             {
                 int ifocus = CurrentMenu.focusedIndex;
                 switch (ifocus)
                 {
                     case 0:
                         BuildSettingsScreen();
-                        formState = StateBit27;
+                        CurrentState = StateBit27;
                         dateFormat.setCorrecting(AllTimeShift);
                         EmptyLabel = dateFormat.GetFormatedDate(10);
                         Repaint();
                         break;
                     case 1:
                         BuildChannelScreen();
-                        formState = StateBit23;
+                        CurrentState = StateBit23;
                         Repaint();
                         break;
                     case 2:
                         BuildSelectedScreen();
-                        formState = StateBit30;
+                        CurrentState = StateBit30;
                         Repaint();
                         break;
                     default:
                         break;
                 }
             }
-            else if (formState == 0x20)
+            else if (CurrentState == 0x20)
             {
                 int aid = CurrentMenu.focusedIndex;
                 switch (aid)
@@ -196,27 +196,27 @@ namespace TVControl
                         SelectedMenuLine = 100;
                         ReminderIndex = PageIndex;
                         BuildHelpScreen();
-                        formState = StateBit19;
+                        CurrentState = StateBit19;
                         Repaint();
                         break;
                     case 1:
                         SelectedMenuLine = 100;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8952), GetTrafficStats());
-                        formState = StateBit26;
+                        CurrentState = StateBit26;
                         Repaint();
                         break;
                     case 2:
                         SelectedMenuLine = 100;
                         ReminderIndex = PageIndex;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8970), GetSystemInfo());
-                        formState = StateBit22;
+                        CurrentState = StateBit22;
                         Repaint();
                         break;
                     default:
                         break;
                 }
             }
-            else if (formState == StateBit6)
+            else if (CurrentState == StateBit6)
             {
                 IsMenuVisible = false;
                 int eid = CurrentMenu.focusedIndex;
@@ -227,10 +227,10 @@ namespace TVControl
                         GoBack();
                         break;
                     case 1:
-                        issettingrequest = true;
+                        IsBusy = true;
                         ButtonStates = null;
                         BuildChannelScreen();
-                        formState = StateBit23;
+                        CurrentState = StateBit23;
                         Repaint();
                         break;
                     case 2:
@@ -248,7 +248,7 @@ namespace TVControl
                         break;
                 }
             }
-            else if (formState == StateBit7)
+            else if (CurrentState == StateBit7)
             {
                 int eid2 = CurrentMenu.focusedIndex;
                 switch (eid2)
@@ -257,7 +257,7 @@ namespace TVControl
                         traff = 0;
                         total_traff = 0;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8996), GetTrafficStats());
-                        formState = StateBit26;
+                        CurrentState = StateBit26;
                         Repaint();
                         break;
                     case 1:
@@ -265,7 +265,7 @@ namespace TVControl
                         GoBack();
                         SetProgress(3);
                         UpdateProgress(ResourceLoader.LoadEmbeddedString(9014), 2);
-                        FileManager.getInstance().deleteAllFile();
+                        FileStore.getInstance().deleteAllFile();
                         menu_line = 998; SaveRecord(1);
                         UpdateProgress(ResourceLoader.LoadEmbeddedString(9050), 3);
                         Delay(400);
@@ -278,7 +278,7 @@ namespace TVControl
                         break;
                 }
             }
-            else if (formState == LiteralCount)
+            else if (CurrentState == LiteralCount)
             {
                 int ireciver = CurrentMenu.focusedIndex;
                 switch (ireciver)
@@ -331,7 +331,7 @@ namespace TVControl
                         break;
                 }
             }
-            else if (formState == StateBit9)
+            else if (CurrentState == StateBit9)
             {
                 num = CurrentMenu.focusedIndex;
                 switch (num)
@@ -381,16 +381,16 @@ namespace TVControl
                         break;
                 }
             }
-            else if (formState == StateBit10)
+            else if (CurrentState == StateBit10)
             {
                 DetailText = search_memory[CurrentMenu.focusedIndex];
                 BuildTextEntryScreen();
-                formState = StateBit15;
+                CurrentState = StateBit15;
                 Repaint();
             }
             else
             {
-                if (formState == StateBit11)
+                if (CurrentState == StateBit11)
                 {
                     int fid = CurrentMenu.focusedIndex;
                     if (fid < 0)
@@ -405,7 +405,7 @@ namespace TVControl
                         IsMenuVisible = true;
                         GoBack();
                         ShowAlertText();
-                        formState = METHOD_9;
+                        CurrentState = StateBit18;
                         Repaint();
                     }
                     else
@@ -490,7 +490,7 @@ namespace TVControl
                         GoBack();
                     }
                 }
-                else if (formState == 1)
+                else if (CurrentState == 1)
                 {
                     menu_line = CurrentMenu.focusedIndex;
                     if (ReturnState == StateBit20 || ReturnState == 536870912 || p != SelectedMenuLine || ColorIndex == StateChannelLoad)
@@ -516,7 +516,7 @@ namespace TVControl
                             if (_Status[ma] != 2)
                             {
                                 buildChannelScreen();
-                                formState = StateChannelLoad;
+                                CurrentState = StateChannelLoad;
                                 _Current_Channel = ma;
                                 Repaint();
                             }
@@ -526,12 +526,12 @@ namespace TVControl
                                 if (ReturnState == StateChannelLoad)
                                 {
                                     buildChannelScreen();
-                                    formState = StateChannelLoad;
+                                    CurrentState = StateChannelLoad;
                                 }
                                 else
                                 {
                                     ResetScreen();
-                                    formState = ModeFieldPaint;
+                                    CurrentState = ModeFieldPaint;
                                 }
                                 NewsOffset = 0;
                                 _Current_Channel = ma;
@@ -552,7 +552,7 @@ namespace TVControl
             IsTimerPaused = false;
             current_request = type;
             CurrentScreen = null;
-            formState = ModeProgressFull;
+            CurrentState = ModeProgressFull;
             WorkKind = 4;
             if (ProgressView == null)
             {
@@ -560,7 +560,7 @@ namespace TVControl
             }
             ProgressView.initialize(realVS, realSH);
             IsLoadingPrograms = true;
-            showPrograms();
+            StartWorker();
         }
 
         private void ApplyChannelChecks()
@@ -606,7 +606,7 @@ namespace TVControl
                     {
                         vector.addElement(i);
                         vector2.addElement(ChannelId[i]);
-                        _Selected_ICON.Add(ChannelId[i], FileManager.getInstance().loadingImage(ChannelId[i] + ResourceLoader.LoadEmbeddedString(9212)));
+                        _Selected_ICON.Add(ChannelId[i], FileStore.getInstance().loadingImage(ChannelId[i] + ResourceLoader.LoadEmbeddedString(9212)));
                     }
                 }
             }
@@ -624,7 +624,7 @@ namespace TVControl
                     {
                         vector.addElement(num);
                         vector2.addElement(_Selected_ID[j]);
-                        _Selected_ICON.Add(_Selected_ID[j], FileManager.getInstance().loadingImage(_Selected_ID[j] + ResourceLoader.LoadEmbeddedString(9224)));
+                        _Selected_ICON.Add(_Selected_ID[j], FileStore.getInstance().loadingImage(_Selected_ID[j] + ResourceLoader.LoadEmbeddedString(9224)));
                     }
                 }
                 for (int l = 0; l < _Size; l++)
@@ -635,7 +635,7 @@ namespace TVControl
                     {
                         vector.addElement(num2);
                         vector2.addElement(num3);
-                        _Selected_ICON.Add(num3, FileManager.getInstance().loadingImage(num3 + ResourceLoader.LoadEmbeddedString(9236)));
+                        _Selected_ICON.Add(num3, FileStore.getInstance().loadingImage(num3 + ResourceLoader.LoadEmbeddedString(9236)));
                     }
                     else if (vector2.indexOf(num3) > -1 && _Status[l] == 0)
                     {

@@ -12,9 +12,9 @@ namespace TVControl
         public void Key(int keyCode) {
             SaveNavigationState();
             if (keyCode == KEY_POUND && PreviousMenuIndex == 0 && CurrentScreen != null
-                    && (currState & ResizeMask) == 0 && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
+                    && (CurrentState & ResizeMask) == 0 && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
                 PreviousMenuIndex = 1;
-                isRePaint = true;
+                IsLogAppend = true;
                 IsShowingAlert = false;
                 IsMenuVisible = true;
                 StartTimeProcess(3000L);
@@ -22,10 +22,10 @@ namespace TVControl
                 return;
             }
             if (keyCode == KEY_STAR && PreviousMenuIndex == 0 && CurrentScreen != null
-                    && (currState & ResizeMask) == 0
+                    && (CurrentState & ResizeMask) == 0
                     && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
                 PreviousMenuIndex = 2;
-                isRePaint = true;
+                IsLogAppend = true;
                 IsShowingAlert = false;
                 IsMenuVisible = true;
                 StartTimeProcess(3000L);
@@ -35,9 +35,9 @@ namespace TVControl
 
             if (PreviousMenuIndex > 0 && keyCode == RIGHT_SOFT_KEY) {
                 PreviousMenuIndex = 0;
-                IsLogging = isRePaint = false;
+                IsLogging = IsLogAppend = false;
                 IsPaused = true;
-                currState = PreviousReturnState;
+                CurrentState = PreviousReturnState;
                 IsMenuVisible = true;
                 Repaint();
                 return;
@@ -46,7 +46,7 @@ namespace TVControl
             if (PreviousMenuIndex == 1
                     && (keyCode == KEY_POUND
                     || keyCode == KEY_STAR || (keyCode >= KEY_NUM0 && keyCode <= KEY_NUM9))) {
-                IsLogging = isRePaint = false;
+                IsLogging = IsLogAppend = false;
                 IsPaused = true;
                 if (keyCode == KEY_POUND) {
                     ScratchText = ResourceLoader.LoadEmbeddedString(8646);
@@ -66,7 +66,7 @@ namespace TVControl
             if (PreviousMenuIndex == 2
                     && (keyCode == KEY_POUND
                     || keyCode == KEY_STAR || (keyCode >= KEY_NUM0 && keyCode <= KEY_NUM9))) {
-                IsLogging = isRePaint = false;
+                IsLogging = IsLogAppend = false;
                 IsPaused = true;
                 if (keyCode == KEY_POUND) {
                     ScratchText = ResourceLoader.LoadEmbeddedString(8658);
@@ -94,7 +94,7 @@ namespace TVControl
                 return;
             }
 
-            switch (currState) {
+            switch (CurrentState) {
 
                 case 1:
                     if (keyCode == RIGHT_SOFT_KEY || keyCode == JOY_KEY
@@ -106,7 +106,7 @@ namespace TVControl
                                 && (keyCode == LEFT_KEY || keyCode == KEY_NUM4) && main_menu_opened) {
                             ShowOptionMenu();
                             HasPendingUpdate = true;
-                            currState = 2;
+                            CurrentState = 2;
                             Repaint();
                             return;
                         }
@@ -143,41 +143,41 @@ namespace TVControl
                         return;
                     }
                     if ((keyCode == LEFT_KEY || keyCode == KEY_NUM4)
-                            && currState != 2 && main_menu_opened) {
+                            && CurrentState != 2 && main_menu_opened) {
                         ShowOptionMenu();
                         HasPendingUpdate = true;
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
                     if (IsLeftKey(keyCode)
-                            && currState != StateBit10
-                            && currState != StateBit6
-                            && currState != StateBit7
-                            && currState != LiteralCount
-                            && currState != StateBit9) {
+                            && CurrentState != StateBit10
+                            && CurrentState != StateBit6
+                            && CurrentState != StateBit7
+                            && CurrentState != LiteralCount
+                            && CurrentState != StateBit9) {
                         IsMenuVisible = true;
                         GoBack();
                         return;
                     }
                     if (IsLeftKey(keyCode)) {
-                        switch (currState) {
+                        switch (CurrentState) {
                             case 64:
                                 BuildChannelScreen();
-                                currState = StateBit23;
+                                CurrentState = StateBit23;
                                 break;
                             case 128:
                                 BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8770), GetTrafficStats());
-                                currState = StateBit26;
+                                CurrentState = StateBit26;
                                 break;
                             case 256:
                                 BuildSettingsScreen();
-                                currState = StateBit27;
+                                CurrentState = StateBit27;
                                 break;
                             case 512:
                             case 1024:
                                 BuildTextEntryScreen();
-                                currState = StateBit15;
+                                CurrentState = StateBit15;
                                 break;
                         }
                         IsMenuVisible = true;
@@ -192,7 +192,7 @@ namespace TVControl
                 case 4096:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
@@ -222,7 +222,7 @@ namespace TVControl
                 case 16384:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
@@ -256,7 +256,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            currState = ON_PLAYER;
+                            CurrentState = StateBit18;
                             Repaint();
                             return;
                         }
@@ -289,7 +289,7 @@ namespace TVControl
                         main_menu_opened = false;
                         ActiveMenuTitle = TextField.getText();
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8670), search_menuSTR);
-                        currState = StateBit9;
+                        CurrentState = StateBit9;
                         Repaint();
                         return;
                     }
@@ -303,7 +303,7 @@ namespace TVControl
                         ActiveMenuTitle = TextField.getText();
                         ShowMenuItems(ResourceLoader.LoadEmbeddedString(8684),
                                 search_memory);
-                        currState = StateBit10;
+                        CurrentState = StateBit10;
                         Repaint();
                     }
                     break;
@@ -332,9 +332,9 @@ namespace TVControl
                             || keyCode == JOY_KEY) {
                         IsMenuVisible = true;
                         ChangeState(ReturnState);
-                        if (currState == ModeFieldPaint
-                                || currState == ModeNoProgAlertBuffer
-                                || currState == StateBit20) {
+                        if (CurrentState == ModeFieldPaint
+                                || CurrentState == ModeNoProgAlertBuffer
+                                || CurrentState == StateBit20) {
                             if (keyCode != RIGHT_SOFT_KEY) {
                                 IsOverlayShown = true;
                             }
@@ -350,7 +350,7 @@ namespace TVControl
                 case 1048576:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
@@ -379,7 +379,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            currState = ON_PLAYER;
+                            CurrentState = StateBit18;
                             Repaint();
                             return;
                         }
@@ -395,7 +395,7 @@ namespace TVControl
                 case 2097152:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
@@ -422,7 +422,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            currState = ON_PLAYER;
+                            CurrentState = StateBit18;
                             Repaint();
                             return;
                         }
@@ -443,7 +443,7 @@ namespace TVControl
                         ButtonStates = GetCheckboxStates();
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8702), chanelsmenuSTR);
-                        currState = StateBit6;
+                        CurrentState = StateBit6;
                         Repaint();
                         return;
                     }
@@ -461,7 +461,7 @@ namespace TVControl
                             || keyCode == KEY_NUM5) {
                         IsMenuVisible = true;
                         BuildChannelEditScreen();
-                        currState = StateBit28;
+                        CurrentState = StateBit28;
                         Repaint();
                         return;
                     }
@@ -480,14 +480,14 @@ namespace TVControl
                             temp.insertElementAt(temp_s, NewsOffset - 2);
                             for (int k = 0; k < size; ++k) {
                                 _Selected[k] = int.Parse((String)temp.elementAt(k));
-                                _Selected_ID[k] = _ID[_Selected[k]];
+                                _Selected_ID[k] = ChannelId[_Selected[k]];
                             }
 
                             IsKeyHandled = true;
                             SavedFocusIndex = NewsOffset - 1;
 
                             BuildSelectedScreen();
-                            currState = StateBit30;
+                            CurrentState = StateBit30;
                             Repaint();
                         }
                         return;
@@ -505,13 +505,13 @@ namespace TVControl
                             temp.insertElementAt(temp_s, NewsOffset);
                             for (int k = 0; k < size; ++k) {
                                 _Selected[k] = int.Parse((String)temp.elementAt(k));
-                                _Selected_ID[k] = _ID[_Selected[k]];
+                                _Selected_ID[k] = ChannelId[_Selected[k]];
                             }
 
                             IsKeyHandled = true;
                             SavedFocusIndex = NewsOffset + 1;
                             BuildSelectedScreen();
-                            currState = StateBit30;
+                            CurrentState = StateBit30;
                             Repaint();
                         }
                         return;
@@ -526,7 +526,7 @@ namespace TVControl
                         _Name[_Selected[NewsOffset - 1]] = TextField.getText();
                         _TimeShift[_Selected[NewsOffset - 1]] = dateFormat.ToTimeShift(BuildLeftSelectionKey());
                         BuildSelectedScreen();
-                        currState = StateBit30;
+                        CurrentState = StateBit30;
                         Repaint();
                         return;
                     }
@@ -539,7 +539,7 @@ namespace TVControl
                     if (keyCode == LEFT_SOFT_KEY) {
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8732), seting_menuSTR);
-                        currState = LiteralCount;
+                        CurrentState = LiteralCount;
                         Repaint();
                         return;
                     }
@@ -551,7 +551,7 @@ namespace TVControl
                 case 33554432:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
@@ -593,7 +593,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            currState = ON_PLAYER;
+                            CurrentState = StateBit18;
                             Repaint();
                             return;
                         }
@@ -612,7 +612,7 @@ namespace TVControl
                     if (keyCode == LEFT_SOFT_KEY) {
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8754), servisemenuSTR);
-                        currState = StateBit7;
+                        CurrentState = StateBit7;
                         Repaint();
                         return;
                     }
@@ -630,7 +630,7 @@ namespace TVControl
                 case 536870912:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        currState = 2;
+                        CurrentState = 2;
                         Repaint();
                         return;
                     }
@@ -662,7 +662,7 @@ namespace TVControl
         private void ConfirmDeleteSelection() {
             if (_Selected != null && _Selected.Length > 0) {
                 ShowChannelMenu(ResourceLoader.LoadEmbeddedString(8788));
-                currState = 1;
+                CurrentState = 1;
             }
             Repaint();
         }
@@ -674,7 +674,7 @@ namespace TVControl
             main_menu_opened = false;
 
             ShowMenuItems(ResourceLoader.LoadEmbeddedString(8804), GetMenuItems());
-            currState = StateBit11;
+            CurrentState = StateBit11;
             Repaint(true);
         }
 
@@ -704,7 +704,7 @@ namespace TVControl
                     } else {
                         SelectedMenuLine = 100;
                         BuildNewsScreen();
-                        currState = 536870912;
+                        CurrentState = 536870912;
                         Repaint();
                     }
                     Repaint();
@@ -747,12 +747,12 @@ namespace TVControl
                 case 120:
                     NewsOffset = 0;
                     BuildTextEntryScreen();
-                    currState = StateBit15;
+                    CurrentState = StateBit15;
                     Repaint();
                     break;
                 case 130:
                     BuildChannelScreen();
-                    currState = StateBit23;
+                    CurrentState = StateBit23;
                     Repaint();
                     break;
                 case 140:
@@ -785,7 +785,7 @@ namespace TVControl
         private void HandleLeftSoftKeyAction() {
             CurrentPage = LastKey;
             if (ReturnState == ModeFieldPaint) {
-                currState = 0;
+                CurrentState = 0;
                 if (ProgressView == null) {
                     ProgressView = ProgressBar.getInstance(this);
                 }
@@ -819,7 +819,7 @@ namespace TVControl
                 ChangeState(ReturnState);
             } else {
                 buildChannelScreen();
-                currState = StateChannelLoad;
+                CurrentState = StateChannelLoad;
                 buildMenuBuffer();
             }
             Repaint(true);
@@ -864,12 +864,12 @@ namespace TVControl
             if (IsProgramRequested || IsLoadingChannel) {
                 if (ReturnState == ModeFieldPaint) {
                     buildChannelScreen();
-                    currState = StateChannelLoad;
+                    CurrentState = StateChannelLoad;
                     Repaint(true);
                     return;
                 }
             }
-            if (currState == StateBit23) {
+            if (CurrentState == StateBit23) {
                 ButtonStates = null;
             }
 
@@ -878,7 +878,7 @@ namespace TVControl
                 ChangeState(ReturnState);
             } else {
                 buildChannelScreen();
-                currState = StateChannelLoad;
+                CurrentState = StateChannelLoad;
             }
             Repaint(true);
         }

@@ -527,16 +527,16 @@ namespace TVControl
 					DragOffsetX = x;
 				}
 				if (DragOffsetY < 1) {
-					if (Absolute(DragStartY - LastPointerY) > MaxRows && Absolute(DragOffsetX - DragStartX) < MaxRows) {
+					if (Absolute(DragStartY - PointerIndex) > MaxRows && Absolute(DragOffsetX - DragStartX) < MaxRows) {
 						DragOffsetY = 1;
-					} else if (Absolute(DragOffsetX - DragStartX) > MaxRows && Absolute(DragStartY - LastPointerY) < MaxRows) {
+					} else if (Absolute(DragOffsetX - DragStartX) > MaxRows && Absolute(DragStartY - PointerIndex) < MaxRows) {
 						DragOffsetY = 2;
 					}
 				}
 				
 				switch (DragOffsetY) {
 					case 1:
-						if ((DragDistance >= DefaultRows && (y > LastPointerY)) || (DragDistance >= DefaultRows && (y < LastPointerY))) {
+						if ((DragDistance >= DefaultRows && (y > PointerIndex)) || (DragDistance >= DefaultRows && (y < PointerIndex))) {
 							BeginDrag ();
 							DragDistance = 0;
 							if (PreviousState == 2) {
@@ -566,7 +566,7 @@ namespace TVControl
 						
 				}
 				
-				LastPointerY = y;
+				PointerIndex = y;
 				DragStartX = x;
 				DragDistance++;
 			}
@@ -640,10 +640,10 @@ namespace TVControl
 				StartLoadList();
 			} else if (!dragged && PreviousState == 1 && (selected = CurrentMenu.pointerReleased(x, y)) > -1) {
 				HandleMenuSelection (selected);
-			} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.SH - AlertView.titleHeight && x < AlertView.posX + AlertView.SH) {
+			} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
 				AlertView.isAktive = false;
 				Key (RIGHT_SOFT_KEY);
-			} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.SH - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.SH) {
+			} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.ScreenWidth - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.ScreenWidth) {
 				CurrentMenu.isAktive = false;
 				Key (LEFT_SOFT_KEY);
 			} else if (!dragged && PreviousState == 4 && CurrentScreen.pointerReleased(x, y) > -1) {
@@ -658,7 +658,7 @@ namespace TVControl
 				
 			}
 			DragOffsetY = 0;
-			LastPointerY = 0;
+			PointerIndex = 0;
 			DragStartX = 0;
 			IsAutoSave = true;
 		}
@@ -672,7 +672,7 @@ namespace TVControl
 			
 			LastUpdateTicks = Environment.TickCount;
 			
-			LastPointerY = y;
+			PointerIndex = y;
 			DragStartX = x;
 			dragged = false;
 			
@@ -719,21 +719,21 @@ namespace TVControl
 				} else if (PreviousState == 1 && CurrentMenu.pointerPressed(x, y) > -1) {
 					PausedPaintFocus(250);
 					return;
-				} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.SH - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.SH) {
+				} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.ScreenWidth - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.ScreenWidth) {
 					CurrentMenu.isAktive = true;
 					Repaint ();
 					return;
-				} else if (PreviousState == 1 && (y < CurrentMenu.posY || x < CurrentMenu.posX || x > CurrentMenu.posX + CurrentMenu.SH)) {
+				} else if (PreviousState == 1 && (y < CurrentMenu.posY || x < CurrentMenu.posX || x > CurrentMenu.posX + CurrentMenu.ScreenWidth)) {
 					Key (LEFT_SOFT_KEY);
 					return;
 				} else if (PreviousState == 2 && AlertView.pointerPressed(x, y) > -1) {
 					Repaint ();
 					return;
-				} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.SH - AlertView.titleHeight && x < AlertView.posX + AlertView.SH) {
+				} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
 					AlertView.isAktive = true;
 					Repaint ();
 					return;
-				} else if (PreviousState == 2 && (y < AlertView.posY || y > AlertView.posY + AlertView.VS || x < AlertView.posX || x > AlertView.posX + AlertView.SH)) {
+				} else if (PreviousState == 2 && (y < AlertView.posY || y > AlertView.posY + AlertView.ScreenHeight || x < AlertView.posX || x > AlertView.posX + AlertView.ScreenWidth)) {
 					new_news = IsDirty = IsFiltered = IsSorted = allert_no_prog = IsSearching = false;
 					if (ReturnState != 0) {
 						ChangeState (ReturnState);
