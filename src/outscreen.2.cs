@@ -259,6 +259,7 @@ namespace TVControl
 						{
 								FrameCount = 0;
 								int byteCount = ReadBits(ubyte, 16);
+								SaveIndex += 2;
 								Array.Copy(ubyte, SaveIndex, buf, bytePos, byteCount);
 								SaveIndex += byteCount;
 								bytePos += byteCount;

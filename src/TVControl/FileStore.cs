@@ -1,0 +1,89 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Reflection;
+using System.Text;
+
+namespace TVControl
+{
+	public class FileStore
+	{
+		private static FileStore instance;
+
+		public static FileStore getInstance() {
+			if (instance == null)
+				instance = new FileStore();
+			return instance;
+		}
+
+		public string GetHomePath() {
+			string home = Environment.GetEnvironmentVariable("TVCONTROL_HOME");
+			if (string.IsNullOrEmpty(home))
+				home = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+			Directory.CreateDirectory(Path.Combine(home, "Logo"));
+			return home;
+		}
+
+		private string LogoPath() {
+			return GetHomePath() + "/Logo";
+		}
+
+		public string read_File(string name, int mode) {
+			string path = GetHomePath() + "/" + name;
+			return File.Exists(path) ? File.ReadAllText(path, Encoding.UTF8) : null;
+		}
+
+		public void save_File(string name, string data) {
+			File.WriteAllText(GetHomePath() + "/" + name, data, new UTF8Encoding(false));
+		}
+
+		public void delete_File(string name) {
+			File.Delete(GetHomePath() + "/" + name);
+		}
+
+		public int GetNumAllFiles() {
+			return Directory.GetFiles(LogoPath()).Length;
+		}
+
+		public void deleteAllFile() {
+			foreach (string f in Directory.GetFiles(LogoPath()))
+				File.Delete(f);
+		}
+
+		public Bitmap loadingImage(string name) {
+			string path = LogoPath() + "/" + name;
+			if (!File.Exists(path))
+				return null;
+			return LoadBitmap(new MemoryStream(File.ReadAllBytes(path)));
+		}
+
+		public Image loadingScaledImage(string name, int w, int h) {
+			return Scale(loadingImage(name), w, h);
+		}
+
+		public Bitmap ReadImg(string name) {
+			Stream s = Assembly.GetExecutingAssembly().GetManifestResourceStream("art." + name);
+			return s == null ? null : LoadBitmap(s);
+		}
+
+		public Image loadingScaledImage_(string name, int w, int h) {
+			return Scale(ReadImg(name), w, h);
+		}
+
+		// a 32bpp copy, so that the stream can be closed and the file is not kept locked
+		private static Bitmap LoadBitmap(Stream s) {
+			using (s)
+			using (Bitmap src = new Bitmap(s))
+				return Scale(src, src.Width, src.Height);
+		}
+
+		private static Bitmap Scale(Image src, int w, int h) {
+			if (src == null)
+				return null;
+			Bitmap dst = new Bitmap(w, h);
+			using (Graphics g = Graphics.FromImage(dst))
+				g.DrawImage(src, new Rectangle(0, 0, w, h), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel);
+			return dst;
+		}
+	}
+}
