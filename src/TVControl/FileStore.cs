@@ -81,8 +81,10 @@ namespace TVControl
 			if (src == null)
 				return null;
 			Bitmap dst = new Bitmap(w, h);
-			using (Graphics g = Graphics.FromImage(dst))
+			using (Graphics g = Graphics.FromImage(dst)) {
+				g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
 				g.DrawImage(src, new Rectangle(0, 0, w, h), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel);
+			}
 			return dst;
 		}
 	}

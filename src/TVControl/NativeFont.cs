@@ -48,7 +48,8 @@ namespace TVControl
 		public int stringWidth(string s) {
 			if (s.Length == 0)
 				return 0;
-			return (int)Math.Ceiling(mg.MeasureString(s, font, PointF.Empty, format).Width);
+			lock (mg)
+				return (int)Math.Ceiling(mg.MeasureString(s, font, PointF.Empty, format).Width);
 		}
 
 		public int stringWidth(byte[] buff) {
@@ -56,7 +57,8 @@ namespace TVControl
 		}
 
 		public SizeF SmallStringW(string s) {
-			return mg.MeasureString(s, small, PointF.Empty, format);
+			lock (mg)
+				return mg.MeasureString(s, small, PointF.Empty, format);
 		}
 
 		public void setClip(int x, int y, int w, int h) {

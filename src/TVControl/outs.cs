@@ -313,6 +313,7 @@ namespace TVControl
 							   session=false;
 						       ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9358)+_Name[r]));
 							   int[] asss = new int[5];
+							   asss[1]=r;
 							   ReminderList.addElement(asss);
 							}
 						

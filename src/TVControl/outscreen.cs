@@ -825,7 +825,7 @@ namespace TVControl{
 	}
 	private String SerializeSelection() {
 	    string ret = "";
-	    for (int y = 0; y < _Selected.Length; ++y) {
+	    for (int y = 0; _Selected != null && y < _Selected.Length; ++y) {
 	        ret += _Selected[y];
 	        ret += '|';
 	        ret += _Selected_ID[y];

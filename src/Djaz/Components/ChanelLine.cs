@@ -1,4 +1,5 @@
 using System.Drawing;
+using Microsoft.Drawing;
 using TVControl;
 
 namespace Djaz.Components
@@ -37,8 +38,8 @@ namespace Djaz.Components
             {
                 paintFocusBar(g, 1, screenY, w - 2, height);
                 int ay = screenY + (height - a) / 2;
-                if (arr_up != null) g.DrawImage(arr_up, 4, ay, a, a);
-                if (arr_down != null) g.DrawImage(arr_down, w - a - 4, ay, a, a);
+                if (arr_up != null) GraphicsExtension.DrawImageTransparent(g, arr_up, 4, ay);
+                if (arr_down != null) GraphicsExtension.DrawImageTransparent(g, arr_down, w - a - 4, ay);
             }
             else
             {

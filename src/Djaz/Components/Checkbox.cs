@@ -1,4 +1,5 @@
 using System.Drawing;
+using Microsoft.Drawing;
 
 namespace Djaz.Components
 {
@@ -57,7 +58,7 @@ namespace Djaz.Components
             {
                 if (check != null)
                 {
-                    g.DrawImage(check, x + 1, y + 1, s - 1, s - 1);
+                    GraphicsExtension.DrawImageTransparent(g, check, x + 1, y + 1);
                 }
                 else
                 {

@@ -1,4 +1,5 @@
 using System.Drawing;
+using Microsoft.Drawing;
 
 namespace Djaz.Components
 {
@@ -73,7 +74,7 @@ namespace Djaz.Components
                     g.FillRectangle(new SolidBrush(Color.FromArgb(unchecked((int)0xFFFFA045))), x - icon_p / 2, y - icon_p / 2, icon_size + icon_p, icon_size + icon_p);
                     if (Ch_Icon_Select != null)
                     {
-                        g.DrawImage(Ch_Icon_Select, x + (icon_size - Ch_Icon_Select.Width) / 2, y + (icon_size - Ch_Icon_Select.Height) / 2, Ch_Icon_Select.Width, Ch_Icon_Select.Height);
+                        GraphicsExtension.DrawImageTransparent(g, Ch_Icon_Select, x + (icon_size - Ch_Icon_Select.Width) / 2, y + (icon_size - Ch_Icon_Select.Height) / 2);
                     }
                 }
                 if (icons[i] != null)

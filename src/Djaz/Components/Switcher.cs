@@ -1,4 +1,5 @@
 using System.Drawing;
+using Microsoft.Drawing;
 using TVControl;
 
 namespace Djaz.Components
@@ -60,8 +61,8 @@ namespace Djaz.Components
             int ay = screenY + (lineH - a) / 2;
             Image l = selected > 1 ? l_arr_a : l_arr_p;
             Image r = selected < items.Length ? r_arr_a : r_arr_p;
-            if (l != null) g.DrawImage(l, x + 2, ay, a, a);
-            if (r != null) g.DrawImage(r, x + w - a - 2, ay, a, a);
+            if (l != null) GraphicsExtension.DrawImageTransparent(g, l, x + 2, ay);
+            if (r != null) GraphicsExtension.DrawImageTransparent(g, r, x + w - a - 2, ay);
             string s = items[selected - 1];
             drawText(g, s, Style.MAIN_TEXT_COLOR, x + (w - outscreen.getStringWidth(s)) / 2, textY(screenY, lineH));
         }

@@ -20,7 +20,7 @@ namespace Djaz.Components
             }
             else
             {
-                setLineHeight(1);
+                height = TVControl.outscreen.LineHeight;
             }
         }
 
