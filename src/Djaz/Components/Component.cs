@@ -74,7 +74,8 @@ namespace Djaz.Components
 
         public void requestPaintFocus()
         {
-            if (!PaintFocus) { PaintFocus = true; BufferDispose(); }
+            PaintFocus = true;
+            BufferDispose();
         }
 
         public void releasePaintFocus()

@@ -492,7 +492,7 @@ namespace TVControl
                 }
                 else if (CurrentState == 1)
                 {
-                    menu_line = CurrentMenu.focusedIndex;
+                    menu_line = Get_ID_Pos(p);
                     if (ReturnState == StateBit20 || ReturnState == 536870912 || p != SelectedMenuLine || ColorIndex == StateChannelLoad)
                     {
                         SelectedMenuLine = p;
