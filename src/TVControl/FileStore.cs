@@ -77,14 +77,15 @@ namespace TVControl
 				return Scale(src, src.Width, src.Height);
 		}
 
+		// nearest-neighbour, pixel by pixel: keeps the art's key colour exact up to the edges
 		private static Bitmap Scale(Image src, int w, int h) {
 			if (src == null)
 				return null;
+			Bitmap from = src as Bitmap ?? new Bitmap(src);
 			Bitmap dst = new Bitmap(w, h);
-			using (Graphics g = Graphics.FromImage(dst)) {
-				g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.NearestNeighbor;
-				g.DrawImage(src, new Rectangle(0, 0, w, h), 0, 0, src.Width, src.Height, GraphicsUnit.Pixel);
-			}
+			for (int y = 0; y < h; y++)
+				for (int x = 0; x < w; x++)
+					dst.SetPixel(x, y, from.GetPixel(x * from.Width / w, y * from.Height / h));
 			return dst;
 		}
 	}
