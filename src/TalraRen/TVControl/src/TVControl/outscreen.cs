@@ -505,7 +505,7 @@ namespace TVControl
 		/// </summary>
 		protected override void OnMouseMove (MouseEventArgs e) {
 			
-			if (IsMuted == false) {
+			if (IsMuted == false && e.Button != MouseButtons.None) {
 				int x = e.X;
 				int y = e.Y;
 				
