@@ -436,6 +436,7 @@ namespace TVControl
 					    {
 						   new_news=true;
 						   newsID = n0;
+						   respon.Close();
 						   break;
 					    }
 					}
@@ -576,6 +577,7 @@ namespace TVControl
 					 }
 			    Delay(500);
 
+				if(!new_news)
 				if(ReturnState == ModeFieldPaint)
 				{
 				   CurrentState = 0;

@@ -191,8 +191,8 @@ namespace TVControl{
 			}
 
 			if (RefrType >= 0) {
-				this.Refresh();
 				RefrType = -1;
+				this.Refresh();
 			}
 		}
 		
@@ -619,7 +619,7 @@ namespace TVControl{
                 prevSpace = i - nextSpace;
                 byte[] buffer = new byte[prevSpace];
                 Array.Copy(tempBuf, nextSpace, buffer, 0, prevSpace);
-                if (getStringWidth(buffer) >= width) {
+                if (getStringWidth(buffer) >= width && dummy != null) {
                     temp.addElement(dummy);
                     dummy = null;
                     i = nextSpace = strSize + 1;
@@ -911,7 +911,7 @@ namespace TVControl{
 			size = _FavoriteCode.Length;	
 			for(int i=0; i<size; i++){
 				int[] buf = (int[])_FavoriteCode[i];
-				if(buf[2] != chanel){
+				if(buf[1] != chanel){
 					_temp.addElement(buf);
 				}
 			}
