@@ -9,7 +9,6 @@ namespace Djaz.Components
         public static Image arr_up;
         public static Image arr_down;
         private string text;
-        private bool wasFocused;
 
         public ChanelLine(string text)
         {
@@ -50,26 +49,12 @@ namespace Djaz.Components
 
         public override int pointerPressed(int x, int y)
         {
-            if (!hit(x, y)) return -1;
-            wasFocused = isFocusOwner();
-            return 0;
+            return hit(x, y) ? 0 : -1;
         }
 
-        // a tap on an arrow of the focused line moves the channel like LEFT/RIGHT
         public override int pointerReleased(int x, int y)
         {
-            if (!hit(x, y)) return -1;
-            int zone = arrowSize() + 8;
-            if (wasFocused && x < zone)
-            {
-                outscreen.getInstance().Key(outscreen.LEFT_KEY);
-            }
-            else if (wasFocused && x > SH - ScroolBarWidth - zone)
-            {
-                outscreen.getInstance().Key(outscreen.RIGHT_KEY);
-            }
-            wasFocused = false;
-            return 0;
+            return hit(x, y) ? 0 : -1;
         }
     }
 }
