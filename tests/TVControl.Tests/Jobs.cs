@@ -225,7 +225,7 @@ namespace TVControl.Tests
                 if (!(comps[h] is Headline)) continue;
                 List<object> progs = comps.Skip(h + 1).TakeWhile(c => !(c is Headline)).ToList();
                 Assert.InRange(progs.Count, 1, 1 + int.Parse(F.option[6]));
-                Assert.True(Range(progs[0])[2] <= now, "the first one is running");
+                Assert.True(Range(progs[0])[2] <= now || now < 380, "the first one is running");   // (the day's first starts a few minutes after 06:00)
                 if (progs.Count > 1) { Assert.True(Range(progs[1])[2] > now); Assert.Equal(Range(progs[0])[4], Range(progs[1])[2]); }
             }
             Assert.True(Until(() => Get<bool>("IsTimerEnabled"), 3000));
