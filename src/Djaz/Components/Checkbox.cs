@@ -79,7 +79,7 @@ namespace Djaz.Components
 
         public override bool keyPressed(int keyCode)
         {
-            if (keyCode == TVControl.outscreen.JOY_KEY)
+            if (keyCode == TVControl.outscreen.JOY_KEY || keyCode == TVControl.outscreen.RIGHT_SOFT_KEY)
             {
                 state = !state;
                 return true;

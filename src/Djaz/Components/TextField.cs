@@ -55,7 +55,7 @@ namespace Djaz.Components
         // digits: multi-tap through CHAR_OPTIONS (same key within 1 s replaces the last char); CLEAR deletes
         public override bool keyPressed(int keyCode)
         {
-            if (keyCode == outscreen.CLEAR_KEY)
+            if (keyCode == outscreen.CLEAR_KEY || keyCode == outscreen.RIGHT_SOFT_KEY)
             {
                 if (text.Length > 0) text = text.Substring(0, text.Length - 1);
                 lastKey = -1;
