@@ -9,6 +9,7 @@ namespace TVControl
 	public class FileStore
 	{
 		private static FileStore instance;
+		private string home;
 
 		public static FileStore getInstance() {
 			if (instance == null)
@@ -17,10 +18,12 @@ namespace TVControl
 		}
 
 		public string GetHomePath() {
-			string home = Environment.GetEnvironmentVariable("TVCONTROL_HOME");
-			if (string.IsNullOrEmpty(home))
-				home = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
-			Directory.CreateDirectory(Path.Combine(home, "Logo"));
+			if (home == null) {
+				home = Environment.GetEnvironmentVariable("TVCONTROL_HOME");
+				if (string.IsNullOrEmpty(home))
+					home = Path.GetDirectoryName(Assembly.GetEntryAssembly().Location);
+				Directory.CreateDirectory(Path.Combine(home, "Logo"));
+			}
 			return home;
 		}
 
@@ -74,7 +77,7 @@ namespace TVControl
 		private static Bitmap LoadBitmap(Stream s) {
 			using (s)
 			using (Bitmap src = new Bitmap(s))
-				return Scale(src, src.Width, src.Height);
+				return new Bitmap(src);
 		}
 
 		// nearest-neighbour, pixel by pixel: keeps the art's key colour exact up to the edges

@@ -1,4 +1,3 @@
-using System.Collections;
 using System.Drawing;
 
 namespace Djaz.Components
@@ -10,32 +9,8 @@ namespace Djaz.Components
         public Labels(string text)
         {
             type = LABEL;
-            lines = wrap(text, SH - 8 - ScroolBarWidth);
+            lines = TVControl.outscreen.Split(text, SH - 8 - ScroolBarWidth);
             setLineHeight(lines.Length);
-        }
-
-        private static string[] wrap(string text, int width)
-        {
-            ArrayList result = new ArrayList();
-            foreach (string para in text.Split('\n'))
-            {
-                string line = "";
-                foreach (string word in para.Split(' '))
-                {
-                    string next = line.Length == 0 ? word : line + " " + word;
-                    if (line.Length > 0 && TVControl.outscreen.getStringWidth(next) > width)
-                    {
-                        result.Add(line);
-                        line = word;
-                    }
-                    else
-                    {
-                        line = next;
-                    }
-                }
-                result.Add(line);
-            }
-            return (string[])result.ToArray(typeof(string));
         }
 
         public override void paint(Graphics g)
