@@ -442,16 +442,16 @@ namespace TVControl
 					}
 
 					MemoryStream ms = new MemoryStream();
-					if(IsTimerPaused) break;
+					if(IsTimerPaused) { respon.Close(); break; }
 
 					UpdateProgress(fj != 0 ? HintText+fj+"/"+req_len : "Получение ответа "
 					, 3);
-					if(IsTimerPaused) break;
+					if(IsTimerPaused) { respon.Close(); break; }
 
 					System.IO.Stream rs = respon.GetResponseStream();
 					string content_lenn = respon.Headers.Get("Content-Length");
 					int cont_len = content_lenn == null ? 0 : Int32.Parse(content_lenn);
-					if(IsTimerPaused) break;
+					if(IsTimerPaused) { respon.Close(); break; }
 					
 					if(cont_len > 0)
 					{
@@ -465,7 +465,7 @@ namespace TVControl
 					    int len_for_100Parts = (cont_len>=130) ? 130 : cont_len;
 
 					    SetProgress(len_for_100Parts);
-					   if(IsTimerPaused) break;
+					   if(IsTimerPaused) { respon.Close(); break; }
 
 					   UpdateProgress(HintText+fj+"/"+req_len
 					    , 5);
@@ -487,7 +487,7 @@ namespace TVControl
 						}
 
 					    buffer = ms.ToArray();
-					    if(IsTimerPaused) break;
+					    if(IsTimerPaused) { respon.Close(); break; }
 
                         SetStatusText(HintText+(fj+1)+"/"+req_len);
 

@@ -9,7 +9,8 @@ Listens on 127.0.0.1 and prints one line when ready. SIGTERM or Ctrl-C stops it.
 
     GET /list                  channel list, cp1251 "id|name|id|name|...|"
     GET /p?...&c=<id>...&o=p   programmes of channel c: gzip of cp1251
-                               "<start hex>|<days>|<id>|MMMM Title[^Description]|...|"
+                               "<start hex>|<days>|<id>|MMMM Title[^Description]|...|",
+                               the ^Description only when the query holds tv ("&tv")
                                headers X-replase (news number), X-Compress (data date), Content-Length
     GET /news                  cp1251 "|<number>|<title>|<date>|<line>|...|<line>"
     GET /icons?s=<size>        gzip of a zip of "<id>.png", size x size, one per channel
@@ -106,12 +107,12 @@ def field(minute, title, desc):
     return "%04d %s%s|" % (minute, title, "^" + desc if desc else "")
 
 
-def programme_text(cid, now=None):
+def programme_text(cid, descriptions, now=None):
     """Header, DAYS whole TV days, then one closing field: the program (ParseProgramData) closes a day
     when the time wraps past 06:00 or at the last field, and drops that last field, so the closing
-    field is the next day's 06:00 programme."""
+    field is the next day's 06:00 programme. Titles alone unless descriptions are asked for."""
     start = first_tv_day(now)
-    items = template()
+    items = [(m, t, d if descriptions else "") for m, t, d in template()]
     parts = ["%08x|%02d|%d|" % (int(start.timestamp()), DAYS, cid)]
     for d in range(DAYS):
         date = (start + datetime.timedelta(days=d)).date()
@@ -219,7 +220,7 @@ class Handler(BaseHTTPRequestHandler):
             headers.append(("X-Compress", ""))
             self.send(b"", headers=headers)  # unknown channel: Content-Length 0
             return
-        text, start = programme_text(cid)
+        text, start = programme_text(cid, "tv" in query)
         headers.append(("X-Compress", start.strftime("%Y%m%d")))
         self.send(gzip.compress(text.encode(ENCODING, "replace")), headers=headers)
 

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -66,6 +67,14 @@ namespace TVControl.Tests
             F.Invoke(new Action(() => F.FormClosing += (s, e) => {
                 if (e.CloseReason == CloseReason.ApplicationExitCall && !AllowExit) { ExitCalls++; e.Cancel = true; }
             }));
+        }
+
+        [DllImport("libc")] static extern int kill(int pid, int sig);
+        // kill -STOP / -CONT on the server stand-in: while stopped, a request waits for its answer
+        public void PauseServer(bool pause)
+        {
+            Assert.True(server != null, "another server answers on 8765: the tests need their own");
+            kill(server.Id, pause ? 19 : 18);
         }
 
         static bool PortOpen()

@@ -141,6 +141,38 @@ namespace TVControl.Tests
             }
             Assert.Equal(string.Concat(Enumerable.Repeat(day + "|2|0|0|", 8)), Rec("data2"));
             WaitState(0x200000);                         // then what is on air now
+            Func<int, bool> described = ch => T.Cp1251.GetString(File.ReadAllBytes(Logo(F.ChannelId[ch].ToString()))).Contains("^");
+            Assert.Equal("0", F.option[13]);             // "Загружать анонсы" is off at first: titles alone
+            Assert.DoesNotContain(Selected, ch => described(ch));
+            for (int n = 0; n < 2; n++)                  // F2 cancels while the server holds its answer back, twice
+            {
+                Escape();
+                A.PauseServer(true);
+                try
+                {
+                    MainMenu(2, 1);
+                    Assert.True(Until(() => State == 0x1000000, 5000), "downloading");
+                    Thread.Sleep(1000);
+                    Press(F2);
+                }
+                finally { A.PauseServer(false); }
+                Assert.True(Until(() => State == 0x10000 && Get<bool>("IsSorted")), "the download was cancelled");
+                Idle();
+                Press(F2);
+            }
+            Escape();
+            MainMenu(3, 0);                              // Settings > settings: "Загружать анонсы", save
+            WaitState(0x8000000);
+            Focus(15);
+            Press(JOY);
+            Press(F1); Pick(0);
+            Assert.Equal("1", F.option[13]);
+            Idle();
+            Escape();
+            MainMenu(2, 1);                              // a download still completes, now with the descriptions
+            Idle();
+            Assert.True(Selected.All(described), "downloaded again with the descriptions");
+            WaitState(0x200000);
         }
 
         // the channel's days as the server sent them (no time shift): "HH:MM Title[^Description]" per programme, split at 06:00
