@@ -393,6 +393,7 @@ namespace TVControl
 				int req_len = current_request==0 ? _Selected.Length : 1;
 		
 				HttpWebRequest net;
+				HttpWebResponse respon = null;
 				
 				try
 				{
@@ -426,7 +427,7 @@ namespace TVControl
 					net.Method = "GET";
 					net.ContentType = "text/plain";
 					net.UserAgent = ResourceLoader.LoadEmbeddedString(9498);
-					HttpWebResponse respon = (HttpWebResponse)net.GetResponse();
+					respon = (HttpWebResponse)net.GetResponse();
 					
 					if(current_request==0 || current_request==3)
 					{
@@ -436,22 +437,21 @@ namespace TVControl
 					    {
 						   new_news=true;
 						   newsID = n0;
-						   respon.Close();
 						   break;
 					    }
 					}
 
 					MemoryStream ms = new MemoryStream();
-					if(IsTimerPaused) { respon.Close(); break; }
+					if(IsTimerPaused) break;
 
 					UpdateProgress(fj != 0 ? HintText+fj+"/"+req_len : "Получение ответа "
 					, 3);
-					if(IsTimerPaused) { respon.Close(); break; }
+					if(IsTimerPaused) break;
 
 					System.IO.Stream rs = respon.GetResponseStream();
 					string content_lenn = respon.Headers.Get("Content-Length");
 					int cont_len = content_lenn == null ? 0 : Int32.Parse(content_lenn);
-					if(IsTimerPaused) { respon.Close(); break; }
+					if(IsTimerPaused) break;
 					
 					if(cont_len > 0)
 					{
@@ -465,7 +465,7 @@ namespace TVControl
 					    int len_for_100Parts = (cont_len>=130) ? 130 : cont_len;
 
 					    SetProgress(len_for_100Parts);
-					   if(IsTimerPaused) { respon.Close(); break; }
+					   if(IsTimerPaused) break;
 
 					   UpdateProgress(HintText+fj+"/"+req_len
 					    , 5);
@@ -487,7 +487,7 @@ namespace TVControl
 						}
 
 					    buffer = ms.ToArray();
-					    if(IsTimerPaused) { respon.Close(); break; }
+					    if(IsTimerPaused) break;
 
                         SetStatusText(HintText+(fj+1)+"/"+req_len);
 
@@ -548,6 +548,7 @@ namespace TVControl
 				}
 				finally
 				{
+				  if(respon != null) respon.Close();
 				  PlayCompletionSound();
 				  if(current_request==1 && !IsTimerPaused)
 				  {
