@@ -122,12 +122,17 @@ namespace TVControl.Tests
         protected int State { get { return Get<int>("CurrentState"); } }
         protected ScreenCanvas Screen { get { return Get<ScreenCanvas>("CurrentScreen"); } }
         protected MenuCanvas Menu { get { return Get<MenuCanvas>("CurrentMenu"); } }
-        protected object Call(string name, params object[] args)
+        // a method of the program by name and argument count, on this thread; Call runs it on the UI thread
+        protected static object Invoke(outscreen f, string name, params object[] args)
         {
             MethodInfo m = typeof(outscreen).GetMethods(BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static)
                 .First(x => x.Name == name && x.GetParameters().Length == args.Length);
+            try { return m.Invoke(f, args); } catch (TargetInvocationException e) { throw e.InnerException; }
+        }
+        protected object Call(string name, params object[] args)
+        {
             object r = null;
-            Ui(() => { try { r = m.Invoke(F, args); } catch (TargetInvocationException e) { throw e.InnerException; } });
+            Ui(() => r = Invoke(F, name, args));
             return r;
         }
 

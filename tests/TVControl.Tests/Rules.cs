@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading;
 using Djaz.Components;
@@ -14,13 +13,6 @@ namespace TVControl.Tests
     // The rules the jobs rest on, on the same running program.
     public partial class TV
     {
-        static object Invoke(outscreen f, string name, params object[] args)
-        {
-            MethodInfo m = typeof(outscreen).GetMethods(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance)
-                .First(x => x.Name == name && x.GetParameters().Length == args.Length);
-            try { return m.Invoke(f, args); } catch (TargetInvocationException e) { throw e.InnerException; }
-        }
-
         static byte[] Gzip(byte[] data)
         {
             var ms = new MemoryStream();
