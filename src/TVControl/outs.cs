@@ -207,7 +207,7 @@ namespace TVControl
 						  max_p = IsPlaying ? 1 : _CH_Date_tmp.Length;
 						  result_process = 1;
 					   } 
-					   else if (_Current_Channel != cn && _Status[cn] == 1)
+					   else if (_Current_Channel != cn && _Status[cn] != 2)
 					        continue;
 					
 					   if (_Current_Channel == cn)
@@ -277,22 +277,23 @@ namespace TVControl
 					
 					  if(_Favorite_CH_Program == null)
 					  {
-					     _Favorite_CH_Program = new Byte[fa_n][][];
-					     _Favorite_CH_Code = new int[fa_n][][];
-					     _Favorite_CH_Date = new int[fa_n];
+					     _Favorite_CH_Program = new Byte[fav_all_days.Length][][];
+					     _Favorite_CH_Code = new int[fav_all_days.Length][][];
+					     _Favorite_CH_Date = new int[fav_all_days.Length];
 					  }
 								 					
 					for(int d=0; d < fa_n ; d++)
 					{
 					  session = true;
+					  int k = IndexOfValue(favDays[d],fav_all_days);
 
-					  if(_Favorite_CH_Program != null && _Favorite_CH_Program[d] != null)
+					  if(_Favorite_CH_Program != null && _Favorite_CH_Program[k] != null)
 					  {
-				       ProgramList = ToVector(_Favorite_CH_Program[d]);
-				       ReminderList = ToVector(_Favorite_CH_Code[d]);
+				       ProgramList = ToVector(_Favorite_CH_Program[k]);
+				       ReminderList = ToVector(_Favorite_CH_Code[k]);
 					  }
 					  
-					  _Favorite_CH_Date[d] = favDays[d];
+					  _Favorite_CH_Date[k] = favDays[d];
 					  int en = IndexOfValue(favDays[d],da);
 					  int glen = chPrograms[en].Length;
 					  
@@ -334,11 +335,11 @@ namespace TVControl
 					  
 					 
 					  int tttt=ProgramList.size();
-					  _Favorite_CH_Program[d] = new Byte[tttt][];
-					  ProgramList.copyInto(_Favorite_CH_Program[d]);
+					  _Favorite_CH_Program[k] = new Byte[tttt][];
+					  ProgramList.copyInto(_Favorite_CH_Program[k]);
 					  ProgramList.removeAllElements();
-					  _Favorite_CH_Code[d] = new int[tttt][];
-					  ReminderList.copyInto(_Favorite_CH_Code[d]);
+					  _Favorite_CH_Code[k] = new int[tttt][];
+					  ReminderList.copyInto(_Favorite_CH_Code[k]);
 					  ReminderList.removeAllElements();
 						
 				    }
@@ -351,6 +352,9 @@ namespace TVControl
 				       if(_Favorite_CH_Program[kkk] != null)
 					   {
 					         PageIndex++;
+					         _Favorite_CH_Program[PageIndex] = _Favorite_CH_Program[kkk];
+					         _Favorite_CH_Code[PageIndex] = _Favorite_CH_Code[kkk];
+					         _Favorite_CH_Date[PageIndex] = _Favorite_CH_Date[kkk];
 					   }
 				     }
 				   

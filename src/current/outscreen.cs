@@ -385,7 +385,7 @@ private void ShowChannelMenu(string title) {
         int rows = 0;
         int currentId = -1;
         for (int i = 0; i < count; i++) {
-            if (inRow == perRow || i == count - 1) {
+            if (inRow == perRow) {
                 rows++;
                 inRow = 0;
             }
@@ -394,6 +394,7 @@ private void ShowChannelMenu(string title) {
                 focus = rows;
                 currentId = _Selected_ID[i];
             }
+            if (i == count - 1) rows++;
         }
         int height = rows * (icon_size + icon_p) + MenuCanvas.MenuTopLineHeight;
         int space = realVS - ScreenCanvas.TopLine1Height - statusBarHeight - 16;

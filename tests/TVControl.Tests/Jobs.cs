@@ -281,11 +281,14 @@ namespace TVControl.Tests
             Focus(4);
             Press(JOY);                                  // today only
             Assert.True(((Checkbox)Screen.components.elementAt(4)).state);
+            int gone = Selected.Last(i => i != F._Current_Channel);
+            F._Status[gone] = 3;                         // a channel the server had no programme for is not searched
             Press(F1); Pick(0);                          // find
             Idle();
+            F._Status[gone] = 2;
             WaitState(0x100000);
             var expect = new List<string>();
-            foreach (int ch in Selected)
+            foreach (int ch in Selected.Where(i => i != gone))
             {
                 List<string> hits = ServerDays(F.ChannelId[ch])[0].Where(p => p.ToUpper().Contains("ТОК")).ToList();
                 if (hits.Count > 0) expect.Add(outscreen._Name[ch] + " за " + Date(Today, "dd.MM"));
@@ -339,6 +342,22 @@ namespace TVControl.Tests
             Assert.Equal(new[] { outscreen._Name[ch] }, Comps(Screen).OfType<Headline>().Select(Txt));
             Assert.Equal(new[] { Shown(e), Shown(e2) }, Entries(Screen).Select(Shown));
             Assert.All(Entries(Screen), x => Assert.True((bool)G(x, "isFavorite")));
+            int other = Selected.First(i => i != ch);    // another channel downloaded yesterday (its days end a day earlier) with today's favourite,
+            string file = Logo(F.ChannelId[other].ToString()), text = T.Cp1251.GetString(File.ReadAllBytes(file));
+            Func<int, int, int, int[]> first = (c, n, d) => { string p = ServerDays(F.ChannelId[c])[n][0]; return new[] { d, c, int.Parse(p.Substring(0, 2)) * 60 + int.Parse(p.Substring(3, 2)), Today, 0 }; };
+            int[] older = first(other, 1, Today), last = first(ch, 6, Today + 6);   // and a favourite on the last day, which only this channel has
+            File.WriteAllText(file, (Convert.ToInt64(text.Substring(0, 8), 16) - 86400).ToString("x8") + text.Substring(8), T.Cp1251);
+            F.add2favorite(older, true);
+            F.add2favorite(last, true);
+            try
+            {
+                MainMenu(1, 0);
+                Idle();
+                WaitState(0x2000000);
+                Assert.Equal(new[] { Today, day, Today + 6 }, F._Favorite_CH_Date.Take(Get<int>("PageIndex") + 1));
+                Assert.Equal(new[] { outscreen._Name[other] }, Comps(Screen).OfType<Headline>().Select(Txt));
+            }
+            finally { F.add2favorite(older, false); F.add2favorite(last, false); File.WriteAllText(file, text, T.Cp1251); }
         }
 
         [Fact]
@@ -395,6 +414,16 @@ namespace TVControl.Tests
                 Assert.Equal(pick, F._Current_Channel);
             }
             finally { F.option[22] = "0"; }
+            int[] all = Selected;                        // one channel more than a row holds: the grid is two rows high
+            int perRow = (int)G(rows[0], "count"), cell = (int)G(rows[0], "icon_size") + (int)G(rows[0], "icon_p");
+            F._Selected = all.Take(perRow + 1).ToArray();
+            try
+            {
+                Press(F2);
+                Assert.True(Menu.ScreenHeight >= 2 * cell, "the menu is " + Menu.ScreenHeight + " high");
+                Press(F1);
+            }
+            finally { F._Selected = all; }
         }
 
         [Fact]
@@ -588,6 +617,12 @@ namespace TVControl.Tests
             Assert.Equal(2, State);
             Tap(2, 2);                                   // beside the menu: closed
             Assert.Equal(0x4000, State);
+            MainMenu(4, 1);                              // a screen shorter than the paint area stays at the top when dragged
+            WaitState(0x4000000);
+            Mouse("OnMouseDown", w / 2, 200);
+            for (int i = 1; i <= 5; i++) { Mouse("OnMouseMove", w / 2, 200 - 10 * i); Assert.Equal(0, Screen.bodyOffset); }
+            Mouse("OnMouseUp", w / 2, 150);
+            Escape();
         }
 
         // the last two close the program: the first one's Application.Exit is refused (FormClosing), the last one's is not

@@ -403,7 +403,7 @@ namespace TVControl
             }
             else if (bodyOffset > ComponentsHeight - paintAreaHeight)
             {
-                bodyOffset = ComponentsHeight - paintAreaHeight;
+                bodyOffset = Math.Max(0, ComponentsHeight - paintAreaHeight);
                 scrollVelocity = 0;
             }
         }
