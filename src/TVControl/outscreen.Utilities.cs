@@ -995,6 +995,17 @@ namespace TVControl{
 	public int get_lenn(String str) {
 		return CountPipes(str.ToCharArray());
 	}
+	public static string[] str2array(string s) {
+		if (s == null || s.Length == 0)
+			return new string[0];
+		string[] parts = s.Split('|');
+		if (s.EndsWith("|")) {
+			string[] items = new string[parts.Length - 1];
+			Array.Copy(parts, items, items.Length);
+			return items;
+		}
+		return parts;
+	}
 	public int[] strArray2IntArray(string[] str) {
 		int length = str.Length;
 		int[] buf = new int[length];

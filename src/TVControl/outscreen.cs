@@ -784,6 +784,15 @@ namespace TVControl
                 }
             }
         }
+        private void PrepareChannels()
+        {
+            string logo = FileStore.getInstance().GetHomePath() + "/Logo/";
+            for (int i = 0; i < _Size; i++)
+            {
+                if (_Status[i] == 2 && !System.IO.File.Exists(logo + ChannelId[i]))
+                    _Status[i] = 1;
+            }
+        }
         private void PlayChannel(int e)
         {
             if (e > -1)
