@@ -23,7 +23,7 @@ namespace TVControl
 		/// </summary>
 		private void BuildChannelScreen (System.Drawing.Graphics e)
 		{
-			PreviousState = 4;
+			ActiveCanvas = CanvasScreen;
 			if (IsLocked) {
 				IsLocked = false;
 				int dayscount = _CH_Date.Length;
@@ -103,11 +103,11 @@ namespace TVControl
 		/// </summary>
 		private void BuildInfoScreen()
 		{
-			PreviousState = 4;
+			ActiveCanvas = CanvasScreen;
 			string s_status = "";
 			string s_description = "";
 			string timestr = getTime().Replace(' ', ':');
-			if(CurrentState == StateBit20)
+			if(CurrentState == StateSearchResults)
 			{
 				s_status = ResourceLoader.LoadEmbeddedString(7624) + timestr;
 				s_description = PendingChannelName;
@@ -191,7 +191,7 @@ namespace TVControl
 			while (_Favorite_CH_Date == null) {
 				Thread.Sleep (1);
 			}
-			PreviousState = 4;
+			ActiveCanvas = CanvasScreen;
 			
 			if (SelectionIndex >= _Favorite_CH_Date.Length) {
 				SelectionIndex = 0;
@@ -275,13 +275,13 @@ namespace TVControl
 			int i = 1;
 			
 			string traffText;
-			if (traff <= StateBit10)
+			if (traff <= 1024)
 			{
 				traffText = traff + ResourceLoader.LoadEmbeddedString(8140);
 			}
 			else
 			{
-				int traffVal = traff / StateBit10;
+				int traffVal = traff / 1024;
 				traffText = traffVal + ResourceLoader.LoadEmbeddedString(8154);
 			}
 			trafficLabels[i] = traffText;
@@ -290,14 +290,14 @@ namespace TVControl
 			int j = 3;
 			
 			string totaltraffText;
-			if ((total_traff + traff) <= StateBit10)
+			if ((total_traff + traff) <= 1024)
 			{
 				int totaltraffVal = total_traff + traff;
 				totaltraffText = totaltraffVal + ResourceLoader.LoadEmbeddedString(8170);
 			}
 			else
 			{
-				int totaltraffVal = (total_traff + traff) / StateBit10;
+				int totaltraffVal = (total_traff + traff) / 1024;
 				totaltraffText = totaltraffVal + ResourceLoader.LoadEmbeddedString(8184);
 			}
 			totalLabels[j] = totaltraffText;
@@ -346,49 +346,49 @@ namespace TVControl
 		private void ChangeState (int new_state)
 		{
 			switch (new_state) {
-				case 4096:
+				case StateChannelLoad:
 					buildChannelScreen();
 					break;
-				case 16384:
+				case StateChannelDay:
 					ResetScreen();
 					break;
-				case 32768:
+				case StateSearchEntry:
 					BuildTextEntryScreen ();
 					break;
-				case 524288:
+				case StateHelp:
 					BuildHelpScreen ();
 					break;
-				case 1048576:
+				case StateSearchResults:
 					BuildInfoScreen ();
 					break;
-				case 2097152:
+				case StateNowOnAir:
 					BuildInfoScreen ();
 					break;
-				case 4194304:
+				case StateAbout:
 					BuildLabelScreen (ResourceLoader.LoadEmbeddedString(8536), GetSystemInfo ());
 					break;
-				case 8388608:
+				case StateChannelList:
 					BuildChannelScreen ();
 					break;
-				case 33554432:
+				case StateFavorites:
 					ShowFavorites ();
 					break;
-				case 67108864:
+				case StateTraffic:
 					BuildLabelScreen (ResourceLoader.LoadEmbeddedString(8562), GetTrafficStats ());
 					break;
-				case 134217728:
+				case StateSettings:
 					BuildSettingsScreen();
 					break;
-				case 268435456:
+				case StateChannelEdit:
 					BuildChannelEditScreen ();
 					break;
-				case 536870912:
+				case StateNews:
 					BuildNewsScreen ();
 					break;
-				case 1073741824:
+				case StateSelectedChannels:
 					BuildSelectedScreen ();
 					break;
-				case 0:
+				case StateNone:
 					break;
 			}
 			
@@ -510,10 +510,10 @@ namespace TVControl
 				int y = e.Y;
 				
 				
-				if (PreviousState == 1) {
+				if (ActiveCanvas == CanvasMenu) {
 					MaxRows = 5;
 					DefaultRows = 0;
-				} else if (PreviousState == 2) {
+				} else if (ActiveCanvas == CanvasAlert) {
 					MaxRows = 2;
 					DefaultRows = 0;
 				} else {
@@ -539,11 +539,11 @@ namespace TVControl
 						if ((DragDistance >= DefaultRows && (y > PointerIndex)) || (DragDistance >= DefaultRows && (y < PointerIndex))) {
 							BeginDrag ();
 							DragDistance = 0;
-							if (PreviousState == 2) {
+							if (ActiveCanvas == CanvasAlert) {
 								AlertView.StartPointer (x, y);
-							} else if (PreviousState == 4) {
+							} else if (ActiveCanvas == CanvasScreen) {
 								CurrentScreen.StartPointer (x, y);
-							} else if (PreviousState == 1) {
+							} else if (ActiveCanvas == CanvasMenu) {
 								CurrentMenu.StartPointer (x, y);
 							}
 						}
@@ -552,7 +552,7 @@ namespace TVControl
 						if (DragDistance > DefaultColumns && x > DragStartX && !IsTextEditing) {
 							BeginDrag ();
 							DragDistance = 0;
-							if (CurrentState == ModeNoProgAlertBuffer || CurrentState == StateBit20) {
+							if (CurrentState == StateNowOnAir || CurrentState == StateSearchResults) {
 								IsDragging = true;
 								Key (RIGHT_KEY);
 							} else if (IsDragging == false) {
@@ -581,9 +581,9 @@ namespace TVControl
 			IsColorDirty = false;
 			IsPaused = true;
 			
-			if (PreviousState == 4) {
+			if (ActiveCanvas == CanvasScreen) {
 				CurrentScreen.PaintFocus = false;
-			} else if (PreviousState == 1) {
+			} else if (ActiveCanvas == CanvasMenu) {
 				CurrentMenu.PaintFocus = false;
 			}
 			
@@ -598,15 +598,15 @@ namespace TVControl
 			IsMuted = false;
 			int selected = -1;
 			
-			if(dragged && PreviousState == 4) {
+			if(dragged && ActiveCanvas == CanvasScreen) {
 				CurrentScreen.StartPointerUp (x, y);
-			} else if(dragged && PreviousState == 2) {
+			} else if(dragged && ActiveCanvas == CanvasAlert) {
 				AlertView.StartPointerUp (x, y);
-			} else if(dragged && PreviousState == 1) {
+			} else if(dragged && ActiveCanvas == CanvasMenu) {
 				CurrentMenu.StartPointerUp (x, y);
 			}
 			
-			if(CurrentState == ModeFieldPaint || CurrentState == StateBit25 || CurrentState == ModeNoProgAlertBuffer || CurrentState == StateBit20) {
+			if(CurrentState == StateChannelDay || CurrentState == StateFavorites || CurrentState == StateNowOnAir || CurrentState == StateSearchResults) {
 				IsPaused = true;
 				Repaint();
 			}
@@ -614,12 +614,12 @@ namespace TVControl
 			IsDragging = false;
 			Column = 0;
 			
-			if(PreviousState == 4 &&
-			   CurrentState != ModeProgressFull &&
+			if(ActiveCanvas == CanvasScreen &&
+			   CurrentState != StateDownload &&
 			   CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD &&
 			   CurrentScreen.TouchKeyb != null)
 			{
-				if(CurrentState == StateBit15 || CurrentState == StateBit28)
+				if(CurrentState == StateSearchEntry || CurrentState == StateChannelEdit)
 				{
 					if(CurrentScreen
 					   .TouchKeyb
@@ -638,15 +638,15 @@ namespace TVControl
 			} else if (x > ScreenWidth / 2 - HintWidth / 2 && x < ScreenWidth / 2 + HintWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
 				SelectedMenuLine = menu_line = -1;
 				StartLoadList();
-			} else if (!dragged && PreviousState == 1 && (selected = CurrentMenu.pointerReleased(x, y)) > -1) {
+			} else if (!dragged && ActiveCanvas == CanvasMenu && (selected = CurrentMenu.pointerReleased(x, y)) > -1) {
 				HandleMenuSelection (selected);
-			} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
+			} else if (ActiveCanvas == CanvasAlert && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
 				AlertView.isAktive = false;
 				Key (RIGHT_SOFT_KEY);
-			} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.ScreenWidth - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.ScreenWidth) {
+			} else if (ActiveCanvas == CanvasMenu && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.ScreenWidth - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.ScreenWidth) {
 				CurrentMenu.isAktive = false;
 				Key (LEFT_SOFT_KEY);
-			} else if (!dragged && PreviousState == 4 && CurrentScreen.pointerReleased(x, y) > -1) {
+			} else if (!dragged && ActiveCanvas == CanvasScreen && CurrentScreen.pointerReleased(x, y) > -1) {
 				if(CurrentState == StateChannelLoad) {
 					
 					Key(JOY_KEY);
@@ -676,21 +676,21 @@ namespace TVControl
 			DragStartX = x;
 			dragged = false;
 			
-			if(PreviousState == 2) {
+			if(ActiveCanvas == CanvasAlert) {
 				AlertView.StartPointerDown(x, y);
-			} else if(PreviousState == 1) {
+			} else if(ActiveCanvas == CanvasMenu) {
 				CurrentMenu.StartPointerDown(x, y);
-			} else if(PreviousState == 4 && CurrentState != ModeProgressFull) {
+			} else if(ActiveCanvas == CanvasScreen && CurrentState != StateDownload) {
 				CurrentScreen.StartPointerDown(x, y);
 				CurrentScreen.PaintFocus = true;
 			}
 
-			if(PreviousState == 4 &&
-			   CurrentState != ModeProgressFull &&
+			if(ActiveCanvas == CanvasScreen &&
+			   CurrentState != StateDownload &&
 			   CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD &&
 			   CurrentScreen.TouchKeyb != null)
 			{
-				if(CurrentState == StateBit15 || CurrentState == StateBit28)
+				if(CurrentState == StateSearchEntry || CurrentState == StateChannelEdit)
 				{
 					if(CurrentScreen
 					   .TouchKeyb
@@ -716,26 +716,26 @@ namespace TVControl
 					Column = 3;
 					Repaint();
 					return;
-				} else if (PreviousState == 1 && CurrentMenu.pointerPressed(x, y) > -1) {
+				} else if (ActiveCanvas == CanvasMenu && CurrentMenu.pointerPressed(x, y) > -1) {
 					PausedPaintFocus(250);
 					return;
-				} else if (PreviousState == 1 && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.ScreenWidth - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.ScreenWidth) {
+				} else if (ActiveCanvas == CanvasMenu && y > CurrentMenu.posY && y < CurrentMenu.posY + CurrentMenu.titleHeight && x > CurrentMenu.posX + CurrentMenu.ScreenWidth - CurrentMenu.titleHeight && x < CurrentMenu.posX + CurrentMenu.ScreenWidth) {
 					CurrentMenu.isAktive = true;
 					Repaint ();
 					return;
-				} else if (PreviousState == 1 && (y < CurrentMenu.posY || x < CurrentMenu.posX || x > CurrentMenu.posX + CurrentMenu.ScreenWidth)) {
+				} else if (ActiveCanvas == CanvasMenu && (y < CurrentMenu.posY || x < CurrentMenu.posX || x > CurrentMenu.posX + CurrentMenu.ScreenWidth)) {
 					Key (LEFT_SOFT_KEY);
 					return;
-				} else if (PreviousState == 2 && AlertView.pointerPressed(x, y) > -1) {
+				} else if (ActiveCanvas == CanvasAlert && AlertView.pointerPressed(x, y) > -1) {
 					Repaint ();
 					return;
-				} else if (PreviousState == 2 && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
+				} else if (ActiveCanvas == CanvasAlert && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
 					AlertView.isAktive = true;
 					Repaint ();
 					return;
-				} else if (PreviousState == 2 && (y < AlertView.posY || y > AlertView.posY + AlertView.ScreenHeight || x < AlertView.posX || x > AlertView.posX + AlertView.ScreenWidth)) {
+				} else if (ActiveCanvas == CanvasAlert && (y < AlertView.posY || y > AlertView.posY + AlertView.ScreenHeight || x < AlertView.posX || x > AlertView.posX + AlertView.ScreenWidth)) {
 					new_news = IsDirty = IsFiltered = IsSorted = allert_no_prog = IsSearching = false;
-					if (ReturnState != 0) {
+					if (ReturnState != StateNone) {
 						ChangeState (ReturnState);
 					} else {
 						buildChannelScreen ();
@@ -743,7 +743,7 @@ namespace TVControl
 					}
 					Repaint ();
 					return;
-				} else if (PreviousState == 4 && (Row = CurrentScreen.pointerPressed(x, y)) > -1) {
+				} else if (ActiveCanvas == CanvasScreen && (Row = CurrentScreen.pointerPressed(x, y)) > -1) {
 					switch (Row) {
 						case 2 :
 						startSpin (450);
@@ -754,11 +754,11 @@ namespace TVControl
 						break;
 					}
 					
-					if (((CurrentState == ModeNoProgAlertBuffer) || (CurrentState == StateBit20)) && Row > 2) {
+					if (((CurrentState == StateNowOnAir) || (CurrentState == StateSearchResults)) && Row > 2) {
 						SelectChannelIndex (Row - 3);
 						return;
 					}
-				} else if (CurrentState == StateBit25 || CurrentState == ModeFieldPaint) {
+				} else if (CurrentState == StateFavorites || CurrentState == StateChannelDay) {
 					if (y < ScreenCanvas.TopLine1Height && x < ScreenWidth / 4) {
 						Key (LEFT_KEY);
 						return;
@@ -788,10 +788,10 @@ namespace TVControl
 		public void key_Pressed (int key) {
 			LastUpdateTicks = Environment.TickCount;
 			IsShowingAlert = false;
-			if (PreviousState == 4 && CurrentState != ModeProgressFull && !CurrentScreen.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
+			if (ActiveCanvas == CanvasScreen && CurrentState != StateDownload && !CurrentScreen.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
 				CurrentScreen.PaintFocus = true;
 				Repaint();
-			} else if (PreviousState == 1 && !CurrentMenu.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
+			} else if (ActiveCanvas == CanvasMenu && !CurrentMenu.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
 				CurrentMenu.PaintFocus = true;
 				Repaint();
 			} else {
@@ -800,7 +800,7 @@ namespace TVControl
 						QueueKeyRepeat (key);
 						
 					}
-					if ((CurrentState == ModeFieldPaint) || (CurrentState == StateBit25) || (CurrentState == ModeNoProgAlertBuffer) || (CurrentState == StateBit20)) {
+					if ((CurrentState == StateChannelDay) || (CurrentState == StateFavorites) || (CurrentState == StateNowOnAir) || (CurrentState == StateSearchResults)) {
 						if (key == JOY_KEY) {
 							
 							SaveNavigationState ();
@@ -838,7 +838,7 @@ namespace TVControl
 		/// </summary>
 		public void key_Released (int key) {
 			IsRefreshDone = false;
-			if (CurrentState == ModeFieldPaint || CurrentState == StateBit25 || CurrentState == ModeNoProgAlertBuffer || CurrentState == StateBit20) {
+			if (CurrentState == StateChannelDay || CurrentState == StateFavorites || CurrentState == StateNowOnAir || CurrentState == StateSearchResults) {
 				if ((IsVisibleMenu == true) && (key == JOY_KEY) && (Environment.TickCount - LastUpdateTicks < 350) && IsTextEditing == false) {
 					stopSpin ();
 					IsPaused = true;
@@ -846,7 +846,7 @@ namespace TVControl
 					return;
 				}
 			}
-			if ((CurrentState & ResizeMask) > 0) {
+			if ((CurrentState & MenuMask) > 0) {
 				IsVisibleMenu = false;
 				return;
 			} else {
@@ -865,22 +865,22 @@ namespace TVControl
 		/// </summary>
 		private void SaveNavigationState () {
 			
-			if ((CurrentState & ResizeMask) == 0 && CurrentState != ModeHotKeys) {
+			if ((CurrentState & MenuMask) == 0 && CurrentState != StateHotKeys) {
 				buildMenuBuffer ();
 				
 				PreviousReturnState = CurrentState;
 			}
 			
-			if(PreviousMenuIndex == 0 && IsRefreshing == false && CurrentState == ModeHotKeys)
+			if(PreviousMenuIndex == 0 && IsRefreshing == false && CurrentState == StateHotKeys)
 			{
 				ChangeState(PreviousReturnState);
 				Repaint();
 				return;
 			}
 
-			if ((CurrentState == ModeFieldPaint) || (CurrentState == StateBit25) || (CurrentState == StateChannelLoad)
-			    || (CurrentState == ModeNoProgAlertBuffer) || (CurrentState == StateBit20) || (CurrentState == 536870912)
-			    || (CurrentState == StateBit19) || (CurrentState == StateBit22)) {
+			if ((CurrentState == StateChannelDay) || (CurrentState == StateFavorites) || (CurrentState == StateChannelLoad)
+			    || (CurrentState == StateNowOnAir) || (CurrentState == StateSearchResults) || (CurrentState == StateNews)
+			    || (CurrentState == StateHelp) || (CurrentState == StateAbout)) {
 				ReturnState = CurrentState;
 				LastKey = CurrentPage;
 				
@@ -891,9 +891,9 @@ namespace TVControl
 				}
 			}
 
-			if ((CurrentState == ModeFieldPaint) || (CurrentState == StateBit25) || (CurrentState == ModeNoProgAlertBuffer)
-			    || (CurrentState == StateBit15) || (CurrentState == StateBit20) || (CurrentState == StateBit23)
-			    || (CurrentState == StateBit30) || (CurrentState == StateBit27) || (CurrentState == StateBit26)) {
+			if ((CurrentState == StateChannelDay) || (CurrentState == StateFavorites) || (CurrentState == StateNowOnAir)
+			    || (CurrentState == StateSearchEntry) || (CurrentState == StateSearchResults) || (CurrentState == StateChannelList)
+			    || (CurrentState == StateSelectedChannels) || (CurrentState == StateSettings) || (CurrentState == StateTraffic)) {
 				if (CurrentScreen != null) {
 					NewsOffset = CurrentScreen.focusedIndex;
 					BodyOffset = CurrentScreen.bodyOffset;

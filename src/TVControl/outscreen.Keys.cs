@@ -12,7 +12,7 @@ namespace TVControl
         public void Key(int keyCode) {
             SaveNavigationState();
             if (keyCode == KEY_POUND && PreviousMenuIndex == 0 && CurrentScreen != null
-                    && (CurrentState & ResizeMask) == 0 && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
+                    && (CurrentState & MenuMask) == 0 && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
                 PreviousMenuIndex = 1;
                 IsLogAppend = true;
                 IsShowingAlert = false;
@@ -22,7 +22,7 @@ namespace TVControl
                 return;
             }
             if (keyCode == KEY_STAR && PreviousMenuIndex == 0 && CurrentScreen != null
-                    && (CurrentState & ResizeMask) == 0
+                    && (CurrentState & MenuMask) == 0
                     && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
                 PreviousMenuIndex = 2;
                 IsLogAppend = true;
@@ -96,7 +96,7 @@ namespace TVControl
 
             switch (CurrentState) {
 
-                case 1:
+                case MenuChannels:
                     if (keyCode == RIGHT_SOFT_KEY || keyCode == JOY_KEY
                             || keyCode == (int.Parse(option[22]) != 0 ? RIGHT_KEY : -21329)
                             || keyCode == KEY_NUM5 || keyCode == KEY_NUM6) {
@@ -106,7 +106,7 @@ namespace TVControl
                                 && (keyCode == LEFT_KEY || keyCode == KEY_NUM4) && main_menu_opened) {
                             ShowOptionMenu();
                             HasPendingUpdate = true;
-                            CurrentState = 2;
+                            CurrentState = MenuMain;
                             Repaint();
                             return;
                         }
@@ -125,17 +125,17 @@ namespace TVControl
                     }
                     break;
 
-                case 2:
-                case 4:
-                case 8:
-                case 16:
-                case 32:
-                case 64:
-                case 128:
-                case 256:
-                case 512:
-                case 1024:
-                case 2048:
+                case MenuMain:
+                case MenuView:
+                case MenuLoad:
+                case MenuSettings:
+                case MenuHelp:
+                case MenuChannelList:
+                case MenuService:
+                case MenuSettingsSave:
+                case MenuSearch:
+                case MenuSearchHistory:
+                case MenuProgram:
                     if (keyCode == RIGHT_SOFT_KEY || keyCode == JOY_KEY
                             || keyCode == RIGHT_KEY || keyCode == KEY_NUM5
                             || keyCode == KEY_NUM6) {
@@ -143,41 +143,41 @@ namespace TVControl
                         return;
                     }
                     if ((keyCode == LEFT_KEY || keyCode == KEY_NUM4)
-                            && CurrentState != 2 && main_menu_opened) {
+                            && CurrentState != MenuMain && main_menu_opened) {
                         ShowOptionMenu();
                         HasPendingUpdate = true;
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
                     if (IsLeftKey(keyCode)
-                            && CurrentState != StateBit10
-                            && CurrentState != StateBit6
-                            && CurrentState != StateBit7
-                            && CurrentState != LiteralCount
-                            && CurrentState != StateBit9) {
+                            && CurrentState != MenuSearchHistory
+                            && CurrentState != MenuChannelList
+                            && CurrentState != MenuService
+                            && CurrentState != MenuSettingsSave
+                            && CurrentState != MenuSearch) {
                         IsMenuVisible = true;
                         GoBack();
                         return;
                     }
                     if (IsLeftKey(keyCode)) {
                         switch (CurrentState) {
-                            case 64:
+                            case MenuChannelList:
                                 BuildChannelScreen();
-                                CurrentState = StateBit23;
+                                CurrentState = StateChannelList;
                                 break;
-                            case 128:
+                            case MenuService:
                                 BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8770), GetTrafficStats());
-                                CurrentState = StateBit26;
+                                CurrentState = StateTraffic;
                                 break;
-                            case 256:
+                            case MenuSettingsSave:
                                 BuildSettingsScreen();
-                                CurrentState = StateBit27;
+                                CurrentState = StateSettings;
                                 break;
-                            case 512:
-                            case 1024:
+                            case MenuSearch:
+                            case MenuSearchHistory:
                                 BuildTextEntryScreen();
-                                CurrentState = StateBit15;
+                                CurrentState = StateSearchEntry;
                                 break;
                         }
                         IsMenuVisible = true;
@@ -189,10 +189,10 @@ namespace TVControl
                     }
                     break;
 
-                case 4096:
+                case StateChannelLoad:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
@@ -219,10 +219,10 @@ namespace TVControl
                     }
                     break;
 
-                case 16384:
+                case StateChannelDay:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
@@ -256,7 +256,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            CurrentState = StateBit18;
+                            CurrentState = StateDescription;
                             Repaint();
                             return;
                         }
@@ -284,12 +284,12 @@ namespace TVControl
                     }
                     break;
 
-                case 32768:
+                case StateSearchEntry:
                     if (keyCode == LEFT_SOFT_KEY) {
                         main_menu_opened = false;
                         ActiveMenuTitle = TextField.getText();
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8670), search_menuSTR);
-                        CurrentState = StateBit9;
+                        CurrentState = MenuSearch;
                         Repaint();
                         return;
                     }
@@ -303,12 +303,12 @@ namespace TVControl
                         ActiveMenuTitle = TextField.getText();
                         ShowMenuItems(ResourceLoader.LoadEmbeddedString(8684),
                                 search_memory);
-                        CurrentState = StateBit10;
+                        CurrentState = MenuSearchHistory;
                         Repaint();
                     }
                     break;
 
-                case 65536:
+                case StateAlert:
                     if (AlertView.Key(keyCode)) {
                         Repaint();
                         return;
@@ -317,7 +317,7 @@ namespace TVControl
                             || keyCode == JOY_KEY) {
                         new_news = IsSearching = IsDirty = IsShowingAlert = IsFiltered = IsSorted = IsRefreshing
                                 = allert_no_prog = security_reminder = false;
-                        if (ReturnState != 0) {
+                        if (ReturnState != StateNone) {
                             ChangeState(ReturnState);
                         } else {
                             SelectedMenuLine = menu_line = -1;
@@ -327,14 +327,14 @@ namespace TVControl
                     }
                     break;
 
-                case 262144:
+                case StateDescription:
                     if (keyCode == RIGHT_SOFT_KEY
                             || keyCode == JOY_KEY) {
                         IsMenuVisible = true;
                         ChangeState(ReturnState);
-                        if (CurrentState == ModeFieldPaint
-                                || CurrentState == ModeNoProgAlertBuffer
-                                || CurrentState == StateBit20) {
+                        if (CurrentState == StateChannelDay
+                                || CurrentState == StateNowOnAir
+                                || CurrentState == StateSearchResults) {
                             if (keyCode != RIGHT_SOFT_KEY) {
                                 IsOverlayShown = true;
                             }
@@ -347,10 +347,10 @@ namespace TVControl
                     }
                     break;
 
-                case 1048576:
+                case StateSearchResults:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
@@ -379,7 +379,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            CurrentState = StateBit18;
+                            CurrentState = StateDescription;
                             Repaint();
                             return;
                         }
@@ -392,10 +392,10 @@ namespace TVControl
                     }
                     break;
 
-                case 2097152:
+                case StateNowOnAir:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
@@ -422,7 +422,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            CurrentState = StateBit18;
+                            CurrentState = StateDescription;
                             Repaint();
                             return;
                         }
@@ -435,7 +435,7 @@ namespace TVControl
                     }
                     break;
 
-                case 8388608:
+                case StateChannelList:
                     if (IsKeyHandled) {
                         return;
                     }
@@ -443,7 +443,7 @@ namespace TVControl
                         ButtonStates = GetCheckboxStates();
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8702), chanelsmenuSTR);
-                        CurrentState = StateBit6;
+                        CurrentState = MenuChannelList;
                         Repaint();
                         return;
                     }
@@ -452,7 +452,7 @@ namespace TVControl
                     }
                     break;
 
-                case 1073741824:
+                case StateSelectedChannels:
                     if (keyCode == LEFT_SOFT_KEY) {
                         HandleLeftSoftKeyAction();
                         return;
@@ -461,7 +461,7 @@ namespace TVControl
                             || keyCode == KEY_NUM5) {
                         IsMenuVisible = true;
                         BuildChannelEditScreen();
-                        CurrentState = StateBit28;
+                        CurrentState = StateChannelEdit;
                         Repaint();
                         return;
                     }
@@ -487,7 +487,7 @@ namespace TVControl
                             SavedFocusIndex = NewsOffset - 1;
 
                             BuildSelectedScreen();
-                            CurrentState = StateBit30;
+                            CurrentState = StateSelectedChannels;
                             Repaint();
                         }
                         return;
@@ -511,7 +511,7 @@ namespace TVControl
                             IsKeyHandled = true;
                             SavedFocusIndex = NewsOffset + 1;
                             BuildSelectedScreen();
-                            CurrentState = StateBit30;
+                            CurrentState = StateSelectedChannels;
                             Repaint();
                         }
                         return;
@@ -521,12 +521,12 @@ namespace TVControl
                     }
                     break;
 
-                case 268435456:
+                case StateChannelEdit:
                     if (keyCode == LEFT_SOFT_KEY) {
                         _Name[_Selected[NewsOffset - 1]] = TextField.getText();
                         _TimeShift[_Selected[NewsOffset - 1]] = dateFormat.ToTimeShift(BuildLeftSelectionKey());
                         BuildSelectedScreen();
-                        CurrentState = StateBit30;
+                        CurrentState = StateSelectedChannels;
                         Repaint();
                         return;
                     }
@@ -535,11 +535,11 @@ namespace TVControl
                     }
                     break;
 
-                case 134217728:
+                case StateSettings:
                     if (keyCode == LEFT_SOFT_KEY) {
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8732), seting_menuSTR);
-                        CurrentState = LiteralCount;
+                        CurrentState = MenuSettingsSave;
                         Repaint();
                         return;
                     }
@@ -548,10 +548,10 @@ namespace TVControl
                     }
                     break;
 
-                case 33554432:
+                case StateFavorites:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
@@ -593,7 +593,7 @@ namespace TVControl
                             IsMenuVisible = true;
                             GoBack();
                             ShowAlertText();
-                            CurrentState = StateBit18;
+                            CurrentState = StateDescription;
                             Repaint();
                             return;
                         }
@@ -608,11 +608,11 @@ namespace TVControl
                     }
                     break;
 
-                case 67108864:
+                case StateTraffic:
                     if (keyCode == LEFT_SOFT_KEY) {
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8754), servisemenuSTR);
-                        CurrentState = StateBit7;
+                        CurrentState = MenuService;
                         Repaint();
                         return;
                     }
@@ -625,12 +625,12 @@ namespace TVControl
                     }
                     break;
 
-                case 524288:
-                case 4194304:
-                case 536870912:
+                case StateHelp:
+                case StateAbout:
+                case StateNews:
                     if (keyCode == LEFT_SOFT_KEY) {
                         ShowOptionMenu();
-                        CurrentState = 2;
+                        CurrentState = MenuMain;
                         Repaint();
                         return;
                     }
@@ -644,7 +644,7 @@ namespace TVControl
                     }
                     break;
 
-                case 16777216:
+                case StateDownload:
                     if (keyCode == RIGHT_SOFT_KEY) {
                         IsTimerPaused = true;
                     }
@@ -662,7 +662,7 @@ namespace TVControl
         private void ConfirmDeleteSelection() {
             if (_Selected != null && _Selected.Length > 0) {
                 ShowChannelMenu(ResourceLoader.LoadEmbeddedString(8788));
-                CurrentState = 1;
+                CurrentState = MenuChannels;
             }
             Repaint();
         }
@@ -674,7 +674,7 @@ namespace TVControl
             main_menu_opened = false;
 
             ShowMenuItems(ResourceLoader.LoadEmbeddedString(8804), GetMenuItems());
-            CurrentState = StateBit11;
+            CurrentState = MenuProgram;
             Repaint(true);
         }
 
@@ -704,7 +704,7 @@ namespace TVControl
                     } else {
                         SelectedMenuLine = 100;
                         BuildNewsScreen();
-                        CurrentState = 536870912;
+                        CurrentState = StateNews;
                         Repaint();
                     }
                     Repaint();
@@ -747,12 +747,12 @@ namespace TVControl
                 case 120:
                     NewsOffset = 0;
                     BuildTextEntryScreen();
-                    CurrentState = StateBit15;
+                    CurrentState = StateSearchEntry;
                     Repaint();
                     break;
                 case 130:
                     BuildChannelScreen();
-                    CurrentState = StateBit23;
+                    CurrentState = StateChannelList;
                     Repaint();
                     break;
                 case 140:
@@ -784,8 +784,8 @@ namespace TVControl
 
         private void HandleLeftSoftKeyAction() {
             CurrentPage = LastKey;
-            if (ReturnState == ModeFieldPaint) {
-                CurrentState = 0;
+            if (ReturnState == StateChannelDay) {
+                CurrentState = StateNone;
                 if (ProgressView == null) {
                     ProgressView = ProgressBar.getInstance(this);
                 }
@@ -815,7 +815,7 @@ namespace TVControl
                 return;
             }
             IsRefreshing = true;
-            if (ReturnState != 0) {
+            if (ReturnState != StateNone) {
                 ChangeState(ReturnState);
             } else {
                 buildChannelScreen();
@@ -862,19 +862,19 @@ namespace TVControl
 
         private void GoBack() {
             if (IsProgramRequested || IsLoadingChannel) {
-                if (ReturnState == ModeFieldPaint) {
+                if (ReturnState == StateChannelDay) {
                     buildChannelScreen();
                     CurrentState = StateChannelLoad;
                     Repaint(true);
                     return;
                 }
             }
-            if (CurrentState == StateBit23) {
+            if (CurrentState == StateChannelList) {
                 ButtonStates = null;
             }
 
             CurrentPage = LastKey;
-            if (ReturnState != 0) {
+            if (ReturnState != StateNone) {
                 ChangeState(ReturnState);
             } else {
                 buildChannelScreen();

@@ -43,7 +43,7 @@ namespace TVControl
             string stext;
             Vector vector; int s; ChannelEntry m_list; bool gobackstate;
             int cha3; int num;
-            if (CurrentState == 2)
+            if (CurrentState == MenuMain)
             {
                 CurrentPage = CurrentMenu.focusedIndex;
                 saveShadow();
@@ -55,7 +55,7 @@ namespace TVControl
                         {
                             IsMainMenu = true;
                             ShowChannelMenu(ResourceLoader.LoadEmbeddedString(8856));
-                            CurrentState = 1;
+                            CurrentState = MenuChannels;
                             Repaint();
                         }
                         break;
@@ -64,26 +64,26 @@ namespace TVControl
                         {
                             IsMainMenu = true;
                             ShowMenu(ResourceLoader.LoadEmbeddedString(8872), vibmenuSTR);
-                            CurrentState = 4;
+                            CurrentState = MenuView;
                             Repaint();
                         }
                         break;
                     case 2:
                         IsMainMenu = true;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8890), loadmenuSTR);
-                        CurrentState = 0x8;
+                        CurrentState = MenuLoad;
                         Repaint();
                         break;
                     case 3:
                         IsMainMenu = true;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8912), setingmenuSTR);
-                        CurrentState = 0x10;
+                        CurrentState = MenuSettings;
                         Repaint();
                         break;
                     case 4:
                         IsMainMenu = true;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8934), helpmenuSTR);
-                        CurrentState = 0x20;
+                        CurrentState = MenuHelp;
                         Repaint();
                         break;
                     case 5:
@@ -98,7 +98,7 @@ namespace TVControl
                 }
                 return;
             }
-            if (CurrentState == 4)
+            if (CurrentState == MenuView)
             {
                 int mid = CurrentMenu.focusedIndex;
                 switch (mid)
@@ -112,7 +112,7 @@ namespace TVControl
                     case 2:
                         NewsOffset = 0;
                         BuildTextEntryScreen();
-                        CurrentState = StateBit15;
+                        CurrentState = StateSearchEntry;
                         Repaint();
                         break;
                     default:
@@ -120,7 +120,7 @@ namespace TVControl
                 }
                 return;
             }
-            if (CurrentState == 0x8)
+            if (CurrentState == MenuLoad)
             {
                 int id = CurrentMenu.focusedIndex;
                 switch (id)
@@ -153,7 +153,7 @@ namespace TVControl
                         {
                             SelectedMenuLine = 100;
                             BuildNewsScreen();
-                            CurrentState = 536870912;
+                            CurrentState = StateNews;
                             Repaint();
                         }
                         break;
@@ -161,33 +161,33 @@ namespace TVControl
                         break;
                 }
             }
-            else if (CurrentState == 0x10)
+            else if (CurrentState == MenuSettings)
             {
                 int ifocus = CurrentMenu.focusedIndex;
                 switch (ifocus)
                 {
                     case 0:
                         BuildSettingsScreen();
-                        CurrentState = StateBit27;
+                        CurrentState = StateSettings;
                         dateFormat.setCorrecting(AllTimeShift);
                         EmptyLabel = dateFormat.GetFormatedDate(10);
                         Repaint();
                         break;
                     case 1:
                         BuildChannelScreen();
-                        CurrentState = StateBit23;
+                        CurrentState = StateChannelList;
                         Repaint();
                         break;
                     case 2:
                         BuildSelectedScreen();
-                        CurrentState = StateBit30;
+                        CurrentState = StateSelectedChannels;
                         Repaint();
                         break;
                     default:
                         break;
                 }
             }
-            else if (CurrentState == 0x20)
+            else if (CurrentState == MenuHelp)
             {
                 int aid = CurrentMenu.focusedIndex;
                 switch (aid)
@@ -196,27 +196,27 @@ namespace TVControl
                         SelectedMenuLine = 100;
                         ReminderIndex = PageIndex;
                         BuildHelpScreen();
-                        CurrentState = StateBit19;
+                        CurrentState = StateHelp;
                         Repaint();
                         break;
                     case 1:
                         SelectedMenuLine = 100;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8952), GetTrafficStats());
-                        CurrentState = StateBit26;
+                        CurrentState = StateTraffic;
                         Repaint();
                         break;
                     case 2:
                         SelectedMenuLine = 100;
                         ReminderIndex = PageIndex;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8970), GetSystemInfo());
-                        CurrentState = StateBit22;
+                        CurrentState = StateAbout;
                         Repaint();
                         break;
                     default:
                         break;
                 }
             }
-            else if (CurrentState == StateBit6)
+            else if (CurrentState == MenuChannelList)
             {
                 IsMenuVisible = false;
                 int eid = CurrentMenu.focusedIndex;
@@ -230,7 +230,7 @@ namespace TVControl
                         IsBusy = true;
                         ButtonStates = null;
                         BuildChannelScreen();
-                        CurrentState = StateBit23;
+                        CurrentState = StateChannelList;
                         Repaint();
                         break;
                     case 2:
@@ -248,7 +248,7 @@ namespace TVControl
                         break;
                 }
             }
-            else if (CurrentState == StateBit7)
+            else if (CurrentState == MenuService)
             {
                 int eid2 = CurrentMenu.focusedIndex;
                 switch (eid2)
@@ -257,7 +257,7 @@ namespace TVControl
                         traff = 0;
                         total_traff = 0;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8996), GetTrafficStats());
-                        CurrentState = StateBit26;
+                        CurrentState = StateTraffic;
                         Repaint();
                         break;
                     case 1:
@@ -278,7 +278,7 @@ namespace TVControl
                         break;
                 }
             }
-            else if (CurrentState == LiteralCount)
+            else if (CurrentState == MenuSettingsSave)
             {
                 int ireciver = CurrentMenu.focusedIndex;
                 switch (ireciver)
@@ -331,7 +331,7 @@ namespace TVControl
                         break;
                 }
             }
-            else if (CurrentState == StateBit9)
+            else if (CurrentState == MenuSearch)
             {
                 num = CurrentMenu.focusedIndex;
                 switch (num)
@@ -381,16 +381,16 @@ namespace TVControl
                         break;
                 }
             }
-            else if (CurrentState == StateBit10)
+            else if (CurrentState == MenuSearchHistory)
             {
                 DetailText = search_memory[CurrentMenu.focusedIndex];
                 BuildTextEntryScreen();
-                CurrentState = StateBit15;
+                CurrentState = StateSearchEntry;
                 Repaint();
             }
             else
             {
-                if (CurrentState == StateBit11)
+                if (CurrentState == MenuProgram)
                 {
                     int fid = CurrentMenu.focusedIndex;
                     if (fid < 0)
@@ -405,7 +405,7 @@ namespace TVControl
                         IsMenuVisible = true;
                         GoBack();
                         ShowAlertText();
-                        CurrentState = StateBit18;
+                        CurrentState = StateDescription;
                         Repaint();
                     }
                     else
@@ -490,10 +490,10 @@ namespace TVControl
                         GoBack();
                     }
                 }
-                else if (CurrentState == 1)
+                else if (CurrentState == MenuChannels)
                 {
                     menu_line = Get_ID_Pos(p);
-                    if (ReturnState == StateBit20 || ReturnState == 536870912 || p != SelectedMenuLine || ColorIndex == StateChannelLoad)
+                    if (ReturnState == StateSearchResults || ReturnState == StateNews || p != SelectedMenuLine || ColorIndex == StateChannelLoad)
                     {
                         SelectedMenuLine = p;
                         cha = -1;
@@ -531,7 +531,7 @@ namespace TVControl
                                 else
                                 {
                                     ResetScreen();
-                                    CurrentState = ModeFieldPaint;
+                                    CurrentState = StateChannelDay;
                                 }
                                 NewsOffset = 0;
                                 _Current_Channel = ma;
@@ -552,7 +552,7 @@ namespace TVControl
             IsTimerPaused = false;
             current_request = type;
             CurrentScreen = null;
-            CurrentState = ModeProgressFull;
+            CurrentState = StateDownload;
             WorkKind = 4;
             if (ProgressView == null)
             {

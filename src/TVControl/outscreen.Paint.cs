@@ -149,7 +149,7 @@ namespace TVControl
 
 		private void saveShadow()
 		{
-			if (PreviousState == 1)
+			if (ActiveCanvas == CanvasMenu)
 			{
 				AlertBuffer = CurrentMenu.shadow;
 				ColorTable = new int[3];
@@ -166,12 +166,12 @@ namespace TVControl
 			if (IsDeactivated)
 				return;
 
-			if ((CurrentState & ResizeMask) == 0)
+			if ((CurrentState & MenuMask) == 0)
 				IsContextOpen = true;
 
 			if (IsLogging)
 			{
-				CurrentState = ModeHotKeys;
+				CurrentState = StateHotKeys;
 				if (PreviousMenuIndex > 0)
 				{
 					SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4496));
@@ -179,7 +179,7 @@ namespace TVControl
 			}
 			else if (new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
 			{
-				CurrentState = ModeListAlert;
+				CurrentState = StateAlert;
 				SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4512));
 			}
 
@@ -204,7 +204,7 @@ namespace TVControl
 				}
 				else
 				{
-					if ((CurrentState & ResizeMask) > 0 || CurrentState == StateBit18 || CurrentState == ModeListAlert || CurrentState == ModeHotKeys || new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
+					if ((CurrentState & MenuMask) > 0 || CurrentState == StateDescription || CurrentState == StateAlert || CurrentState == StateHotKeys || new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
 					{
 						if (IsContextOpen && menu_buffer_screen != null)
 						{
@@ -219,11 +219,11 @@ namespace TVControl
 
 					switch (CurrentState)
 					{
-						case 0:
+						case StateNone:
 							ProgressBar.getInstance(null).DrProgressBar(g, 0, null, 0);
 							break;
 
-						case 131072:
+						case StateHotKeys:
 							string[] __c__;
 							if (PreviousMenuIndex == 1)
 								__c__ = str2array(hot_pound_key);
@@ -233,7 +233,7 @@ namespace TVControl
 							AlertView.paint(g);
 							break;
 
-						case 65536:
+						case StateAlert:
 							if (new_news)
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4538), ResourceLoader.LoadEmbeddedString(4558));
 							else if (IsSearching)
@@ -254,18 +254,18 @@ namespace TVControl
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(5140), ResourceLoader.LoadEmbeddedString(5160));
 							break;
 
-						case 16384:
+						case StateChannelDay:
 							CurrentScreen.paint(g);
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5346), ResourceLoader.LoadEmbeddedString(5358));
 							break;
 
-						case 262144:
+						case StateDescription:
 							SetTitleTexts("", ResourceLoader.LoadEmbeddedString(5374));
 							paintStatusBar(g);
 							AlertView.paint(g);
 							break;
 
-						case 32768:
+						case StateSearchEntry:
 							CurrentScreen.paint(g);
 							if (CharScreenPending)
 								charScreen(g);
@@ -283,36 +283,36 @@ namespace TVControl
 								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5462), ResourceLoader.LoadEmbeddedString(5474));
 							break;
 
-						case 1:
+						case MenuChannels:
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 1048576:
+						case StateSearchResults:
 							ActiveMenuTitle = null;
 							CurrentScreen.paint(g);
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5494), ResourceLoader.LoadEmbeddedString(5506));
 							break;
 
-						case 2097152:
+						case StateNowOnAir:
 							CurrentScreen.paint(g);
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5522), ResourceLoader.LoadEmbeddedString(5534));
 							break;
 
-						case 2:
+						case MenuMain:
 							main_menu_opened = true;
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 4194304:
+						case StateAbout:
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5550), ResourceLoader.LoadEmbeddedString(5562));
 							CurrentScreen.paint(g);
 							break;
 
-						case 8388608:
+						case StateChannelList:
 							CurrentScreen.paint(g);
 							if (IsKeyHandled)
 								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5578), ResourceLoader.LoadEmbeddedString(5594));
@@ -322,12 +322,12 @@ namespace TVControl
 								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5642), ResourceLoader.LoadEmbeddedString(5654));
 							break;
 
-						case 1073741824:
+						case StateSelectedChannels:
 							CurrentScreen.paint(g);
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5674), ResourceLoader.LoadEmbeddedString(5690));
 							break;
 
-						case 268435456:
+						case StateChannelEdit:
 							CurrentScreen.paint(g);
 							if (CharScreenPending)
 								charScreen(g);
@@ -343,7 +343,7 @@ namespace TVControl
 								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5756), "");
 							break;
 
-						case 134217728:
+						case StateSettings:
 							CurrentScreen.paint(g);
 							if ((CurrentScreen.getTypeComponent() == Djaz.Components.Component.CHECKBOX))
 								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5772), ResourceLoader.LoadEmbeddedString(5784));
@@ -351,100 +351,100 @@ namespace TVControl
 								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5802), "");
 							break;
 
-						case 4096:
+						case StateChannelLoad:
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5814), ResourceLoader.LoadEmbeddedString(5826));
 							CurrentScreen.paint(g);
 							break;
 
-						case 33554432:
+						case StateFavorites:
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5842), ResourceLoader.LoadEmbeddedString(5854));
 							CurrentScreen.paint(g);
 							break;
 
-						case 67108864:
+						case StateTraffic:
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5870), ResourceLoader.LoadEmbeddedString(5882));
 							CurrentScreen.paint(g);
 							break;
 
-						case 536870912:
+						case StateNews:
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5898), ResourceLoader.LoadEmbeddedString(5910));
 							CurrentScreen.paint(g);
 							break;
 
-						case 524288:
+						case StateHelp:
 							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5926), ResourceLoader.LoadEmbeddedString(5938));
 							CurrentScreen.paint(g);
 							break;
 
-						case 16777216:
+						case StateDownload:
 							g.Clip = new Region(new Rectangle(0, 0, realSH, realVS - statusBarHeight));
 							ProgressView.DrProgressBar(g, 0, ErrorText, 0);
 							g.ResetClip();
 							SetTitleTexts("", ResourceLoader.LoadEmbeddedString(5954));
 							break;
 
-						case 4:
+						case MenuView:
 							SetDefaultTitles();
 							CurrentMenu.paint(g);
 							break;
 
-						case 8:
+						case MenuLoad:
 							SetDefaultTitles();
 							CurrentMenu.paint(g);
 							break;
 
-						case 16:
+						case MenuSettings:
 							SetDefaultTitles();
 							CurrentMenu.paint(g);
 							break;
 
-						case 32:
+						case MenuHelp:
 							SetDefaultTitles();
 							CurrentMenu.paint(g);
 							break;
 
-						case 64:
-							SetDefaultTitles();
-							paintStatusBar(g);
-							CurrentMenu.paint(g);
-							break;
-
-						case 128:
+						case MenuChannelList:
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 256:
+						case MenuService:
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 512:
+						case MenuSettingsSave:
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 1024:
+						case MenuSearch:
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 2048:
+						case MenuSearchHistory:
 							SetDefaultTitles();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
-						case 8192:
+						case MenuProgram:
+							SetDefaultTitles();
+							paintStatusBar(g);
+							CurrentMenu.paint(g);
+							break;
+
+						case StateBit13:
 							break;
 					}
 
 					CopyGraphics = g;
-					if ((CurrentState & ResizeMask) == 0 && CurrentState != ModeProgressFull)
+					if ((CurrentState & MenuMask) == 0 && CurrentState != StateDownload)
 						paintStatusBar(g);
 
 					if (IsMuted)
@@ -459,7 +459,7 @@ namespace TVControl
 			e.Graphics.DrawImage(ScreenBuffer, 0, 0);
 			if (allert_no_prog_buff)
 			{
-				if (CurrentState == ModeNoProgAlertBuffer || CurrentState == ModeFieldPaint)
+				if (CurrentState == StateNowOnAir || CurrentState == StateChannelDay)
 				{
 					allert_no_prog_buff = false;
 					allert_no_prog = true;
@@ -568,7 +568,7 @@ namespace TVControl
 
 		private void buildChannelScreen()
 		{
-			PreviousState = 4;
+			ActiveCanvas = CanvasScreen;
 			SelectImage = new Bitmap(ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			Graphics g = Graphics.FromImage(SelectImage);
 

@@ -12,7 +12,7 @@ using Microsoft.WindowsCE.Forms;
 public partial class outscreen : Form {  
 
 private void BuildSettingsScreen() {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(6290));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6312)));
     string offset = FormatUtcOffset(int.Parse(option[5]));
@@ -81,7 +81,7 @@ private void BuildSettingsScreen() {
 }
 
 private void BuildLabelScreen(string title, string[] lines) {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(title);
     PendingScreen.add(new Separator());
     for (int count = lines.Length, i = 0; i < count; i++) {
@@ -99,7 +99,7 @@ private void BuildLabelScreen(string title, string[] lines) {
 }
 
 private void BuildHelpScreen() {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(6970));
     string[][] sections = new string[3][];
     sections[0] = str2array(help_key);
@@ -123,7 +123,7 @@ private void BuildHelpScreen() {
 }
 
 private void BuildNewsScreen() {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7140));
     int lineCount = news_text.Length;
     PendingScreen.add(new staticLabel(ByteArrayToString(news_text[2])));
@@ -148,7 +148,7 @@ private void BuildNewsScreen() {
 
 private void BuildChannelScreen() {
     Cursor.Current = Cursors.WaitCursor;
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7158));
     PendingScreen.add(new Separator());
     int iconWidth = 0;
@@ -180,7 +180,7 @@ private void BuildChannelScreen() {
 }
 
 private void BuildSelectedScreen() {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7334));
     PendingScreen.add(new Separator());
     for (int count = _Selected.Length, i = 0; i < count; i++) {
@@ -223,7 +223,7 @@ private int[] FindSwitcherIndexes(string offset) {
 }
 
 private void BuildChannelEditScreen() {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7392));
     PendingScreen.add(new Separator(12));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(7426)));
@@ -245,7 +245,7 @@ private void BuildChannelEditScreen() {
 }
 
 private void BuildTextEntryScreen() {
-    PreviousState = 4;
+    ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7490));
     PendingScreen.add(new Separator(12));
     TextField = new TextField(40, 131);
@@ -299,7 +299,7 @@ public void setCharScreen(char ch, char[] lines, int cw, int screenY) {
 }
 
 private void ShowAlertText() {
-    PreviousState = 2;
+    ActiveCanvas = CanvasAlert;
     IsBuilding = false;
     string[] lines = (string[])split(AlertText, realSH - 24, STRING);
     int count = lines.Length;
@@ -321,7 +321,7 @@ private void ShowAlertText() {
 }
 
 private void ShowAlertMenu(string title, string[] lines, int align, bool isMenu) {
-    PreviousState = 2;
+    ActiveCanvas = CanvasAlert;
     IsBuilding = false;
     int count = lines.Length;
     int height = count * (isMenu ? MenuLineHeight : LineHeight) + MenuCanvas.MenuTopLineHeight;
@@ -351,7 +351,7 @@ private void ShowAlertMenu(string title, string[] lines, int align, bool isMenu)
 }
 
 private void ShowOptionMenu() {
-    PreviousState = 1;
+    ActiveCanvas = CanvasMenu;
     IsBuilding = false;
     string[] items = str2array(menuSeSTR);
     bool[] states = menuSe_STR;
@@ -374,7 +374,7 @@ private void ShowOptionMenu() {
 }
 
 private void ShowChannelMenu(string title) {
-    PreviousState = 1;
+    ActiveCanvas = CanvasMenu;
     IsBuilding = false;
     int count = _Selected.Length;
     int focus = 0;
@@ -457,7 +457,7 @@ private void ShowMenu(string title, string items) {
 }
 
 private void ShowMenuItems(string title, string[] items) {
-    PreviousState = 1;
+    ActiveCanvas = CanvasMenu;
     IsBuilding = false;
     int count = items.Length;
     int height = count * MenuLineHeight + MenuCanvas.MenuTopLineHeight;

@@ -54,7 +54,7 @@ namespace TVControl{
 		}
 		
 		public void ServiseRepaint() {
-			if (PreviousState == 2 || PreviousState == 1)
+			if (ActiveCanvas == CanvasAlert || ActiveCanvas == CanvasMenu)
 				Invalidate(RefreshRect);
 			else
 				Refresh();
@@ -103,55 +103,55 @@ namespace TVControl{
 					IsAlarmSet = false;
 					IsAlarmRinging = true;
 				}
-				if (PreviousState == 4 && CurrentScreen != null) {
+				if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 					RefrType = 0;
 				}
 			} else if (IsAlarmRinging) {
 				IsTimerStopped = false;
 				IsAlarmRinging = false;
 				IsAlarmEnabled = true;
-				if (PreviousState == 4 && CurrentScreen != null) {
+				if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 					RefrType = 0;
 				}
 			} else if (IsAlarmEnabled) {
 				IsAlarmEnabled = false;
 				IsTextEditing = false;
 			}
-			else if (PreviousState == 4 && CurrentScreen != null) {
+			else if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 				IsTextEditing = true;
 				CurrentScreen.VerticalScrool();
 				IsTextEditing = false;
 				CurrentScreen.ApplyScrollMomentum();
-			} else if (PreviousState == 2 && AlertView != null) {
+			} else if (ActiveCanvas == CanvasAlert && AlertView != null) {
 				IsTextEditing = true;
 				AlertView.VerticalScrool();
 				IsTextEditing = false;
-			} else if (PreviousState == 1 && CurrentMenu != null) {
+			} else if (ActiveCanvas == CanvasMenu && CurrentMenu != null) {
 				IsTextEditing = true;
 				CurrentMenu.VerticalScrool();
 				IsTextEditing = false;
 				CurrentMenu.ApplyScrollMomentum();
 			}
 
-			if (PreviousState == 2 && AlertView != null) {
+			if (ActiveCanvas == CanvasAlert && AlertView != null) {
 				AlertView.StatusBarShadow();
-			} else if (PreviousState == 1 && CurrentMenu != null) {
+			} else if (ActiveCanvas == CanvasMenu && CurrentMenu != null) {
 				CurrentMenu.StatusBarShadow();
-			} else if (PreviousState == 4 && CurrentScreen != null) {
+			} else if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 				CurrentScreen.StatusBarShadow();
 			}
-			if (!dragged && System.Environment.TickCount - LastRefreshTicks > 1200 && PreviousState == 4 && CurrentScreen != null && !IsRefreshDone && !IsLoadingPrograms && PreviousMenuIndex == 0 && !IsAlarmSet && !CurrentScreen.runing_scrool && !IsRefreshing) {
+			if (!dragged && System.Environment.TickCount - LastRefreshTicks > 1200 && ActiveCanvas == CanvasScreen && CurrentScreen != null && !IsRefreshDone && !IsLoadingPrograms && PreviousMenuIndex == 0 && !IsAlarmSet && !CurrentScreen.runing_scrool && !IsRefreshing) {
 				IsRefreshNeeded = !IsRefreshNeeded;
 				LastRefreshTicks = System.Environment.TickCount;
 				Repaint(0, realVS - GetStatusBarHeight(), realSH, realVS);
 			}
-			if (CurrentState == ModeNoProgAlertBuffer && !IsTimerEnabled) {
+			if (CurrentState == StateNowOnAir && !IsTimerEnabled) {
 			    TimerTicks = System.Environment.TickCount;
 			    IsTimerEnabled = true;
-			} else if (CurrentState == ModeNoProgAlertBuffer && IsTimerEnabled && System.Environment.TickCount - TimerTicks > 300000) {
+			} else if (CurrentState == StateNowOnAir && IsTimerEnabled && System.Environment.TickCount - TimerTicks > 300000) {
 			    StartLoadList();
 			    TimerTicks = System.Environment.TickCount;
-			} else if (CurrentState != ModeNoProgAlertBuffer) {
+			} else if (CurrentState != StateNowOnAir) {
 			    IsTimerEnabled = false;
 			}
 			if (IsMuted && System.Environment.TickCount - NextRefreshTicks > 80) {
@@ -211,9 +211,9 @@ namespace TVControl{
 					SelectionIndex++;
 				else
 					SelectionIndex--;
-				if (CurrentState == ModeFieldPaint) {
+				if (CurrentState == StateChannelDay) {
 					BuildChannelScreen(BackGraphics);
-				} else if (CurrentState == StateBit25) {
+				} else if (CurrentState == StateFavorites) {
 					BuildFavoritesScreen(BackGraphics);
 				}
 				IsTimerStopped = true;
@@ -323,7 +323,7 @@ namespace TVControl{
 		                        case 2:
 		                            break;
 		                        case 0: {
-		                            timel = long.Parse(ByteArrayToString(buffer), (NumberStyles)StateBit9) * 1000;
+		                            timel = long.Parse(ByteArrayToString(buffer), NumberStyles.AllowHexSpecifier) * 1000;
 		                            break;
 		                        }
 		                        case 1: {
@@ -384,7 +384,7 @@ namespace TVControl{
 		                                    CurrentScreen.setNewSeting(PageIndex, SelectionIndex);
 		                                    IsProgramRequested = false;
 		                                    IsLoadingChannel = false;
-		                                    CurrentState = ModeFieldPaint;
+		                                    CurrentState = StateChannelDay;
 		                                    if (PageIndex == SelectionIndex || PageIndex == SelectionIndex + 1) {
 		                                        IsScrolling = true;
 		                                    }

@@ -150,7 +150,7 @@ namespace TVControl
 						ReminderList.copyInto(ProgramCodes);
 
 						BuildInfoScreen();
-					    CurrentState = ModeNoProgAlertBuffer;
+					    CurrentState = StateNowOnAir;
 						Repaint();
 				   }
 				   
@@ -225,7 +225,7 @@ namespace TVControl
 				if(!IsChannelLocked)
 				{
 				   BuildTextEntryScreen();
-				   CurrentState = StateBit15;
+				   CurrentState = StateSearchEntry;
 				   IsSearching=true;
 				}
 				Repaint(true);
@@ -361,7 +361,7 @@ namespace TVControl
 					 if(PageIndex > -1 )
 					 {
 					   	 ShowFavorites();
-						 CurrentState = StateBit25;
+						 CurrentState = StateFavorites;
 						 Repaint(true);
 					 }
 					 
@@ -371,7 +371,7 @@ namespace TVControl
 	
 				if(PageIndex < 0)
 				{
-				  if(ReturnState != StateBit25)
+				  if(ReturnState != StateFavorites)
 				     ChangeState(ReturnState);
                   else
 				  {
@@ -556,16 +556,16 @@ namespace TVControl
 				  PlayCompletionSound();
 				  if(current_request==1 && !IsTimerPaused)
 				  {
-		              ReturnState = ModeFieldPaint;
+		              ReturnState = StateChannelDay;
 		              BuildNewsScreen();
-		              CurrentState = 536870912;
+		              CurrentState = StateNews;
 		              WorkKind = 5;
 					  Repaint(true);
 				  }
 				  else if((current_request==4 || current_request==5) && !IsTimerPaused)
 				  {
 				      BuildChannelScreen();
-				      CurrentState = StateBit23;
+				      CurrentState = StateChannelList;
 				      WorkKind = 5;
 				      Repaint(true);
 				  }
@@ -583,9 +583,9 @@ namespace TVControl
 			    Delay(500);
 
 				if(!new_news)
-				if(ReturnState == ModeFieldPaint)
+				if(ReturnState == StateChannelDay)
 				{
-				   CurrentState = 0;
+				   CurrentState = StateNone;
    				   PlayChannel(_Selected[menu_line]);
 			    }
 			    else
@@ -1010,7 +1010,7 @@ namespace TVControl
 					ReminderList.copyInto(ProgramCodes);
 
 					BuildInfoScreen();
-					CurrentState = StateBit20;
+					CurrentState = StateSearchResults;
 					
 					if(WorkSource==0)
 					   SetStatusText(ResourceLoader.LoadEmbeddedString(10302));

@@ -18,43 +18,43 @@ namespace TVControl
     {
 
         private int CurrentState;
-        private int PreviousState;
+        private int ActiveCanvas;
 
         private const int StateChannelLoad = 0x1000;
         private const int StateBit13 = 0x2000;
-        private const int ModeFieldPaint = 0x4000;
-        private const int StateBit15 = 0x8000;
-        private const int ModeListAlert = 0x10000;
-        private const int ModeHotKeys = 0x20000;
-        private const int StateBit18 = 0x40000;
-        private const int StateBit19 = 0x80000;
-        private const int StateBit20 = 0x100000;
-        private const int ModeNoProgAlertBuffer = 0x200000;
-        private const int StateBit22 = 0x400000;
-        private const int StateBit23 = 0x800000;
-        private const int ModeProgressFull = 0x1000000;
-        private const int StateBit25 = 0x2000000;
-        private const int StateBit26 = 0x4000000;
-        private const int StateBit27 = 0x8000000;
-        private const int StateBit28 = 0x10000000;
-        private const int StateBit29 = 0x20000000;
-        private const int StateBit30 = 0x40000000;
+        private const int StateChannelDay = 0x4000;
+        private const int StateSearchEntry = 0x8000;
+        private const int StateAlert = 0x10000;
+        private const int StateHotKeys = 0x20000;
+        private const int StateDescription = 0x40000;
+        private const int StateHelp = 0x80000;
+        private const int StateSearchResults = 0x100000;
+        private const int StateNowOnAir = 0x200000;
+        private const int StateAbout = 0x400000;
+        private const int StateChannelList = 0x800000;
+        private const int StateDownload = 0x1000000;
+        private const int StateFavorites = 0x2000000;
+        private const int StateTraffic = 0x4000000;
+        private const int StateSettings = 0x8000000;
+        private const int StateChannelEdit = 0x10000000;
+        private const int StateNews = 0x20000000;
+        private const int StateSelectedChannels = 0x40000000;
         private const int StateNone = 0x0;
-        private const int StateBit0 = 0x1;
-        private const int StateBit1 = 0x2;
-        private const int StateBit2 = 0x4;
-        private const int StateBit3 = 0x8;
-        private const int StateBit4 = 0x10;
-        private const int StateBit5 = 0x20;
-        private const int StateBit6 = 0x40;
-        private const int StateBit7 = 0x80;
-        private const int LiteralCount = 0x100;
-        private const int StateBit9 = 0x200;
-        private const int StateBit10 = 0x400;
-        private const int StateBit11 = 0x800;
-        private const int ModeBit0 = 0x1;
-        private const int ModeBit1 = 0x2;
-        private const int ModeBit2 = 0x4;
+        private const int MenuChannels = 0x1;
+        private const int MenuMain = 0x2;
+        private const int MenuView = 0x4;
+        private const int MenuLoad = 0x8;
+        private const int MenuSettings = 0x10;
+        private const int MenuHelp = 0x20;
+        private const int MenuChannelList = 0x40;
+        private const int MenuService = 0x80;
+        private const int MenuSettingsSave = 0x100;
+        private const int MenuSearch = 0x200;
+        private const int MenuSearchHistory = 0x400;
+        private const int MenuProgram = 0x800;
+        private const int CanvasMenu = 0x1;
+        private const int CanvasAlert = 0x2;
+        private const int CanvasScreen = 0x4;
 
         public static int ScreenWidth;
         public static int ScreenHeight;
@@ -484,7 +484,7 @@ namespace TVControl
         #endregion Singleton
 
 
-        private int ResizeMask = 4095;
+        private int MenuMask = 4095;
 
         private String[] MenuTitles = { ResourceLoader.LoadEmbeddedString(1520), ResourceLoader.LoadEmbeddedString(1552) };
         public String AppVersion = ResourceLoader.LoadEmbeddedString(1572);
@@ -595,7 +595,7 @@ namespace TVControl
             else
             {
                 this.ScreenMode = ResourceLoader.LoadEmbeddedString(4280);
-                icon_size = StateBit6;
+                icon_size = 64;
                 icon_p = 10;
             }
         }
@@ -617,12 +617,12 @@ namespace TVControl
 
                 ChangeState(CurrentState);
 
-                if ((CurrentState & ResizeMask) > 0)
+                if ((CurrentState & MenuMask) > 0)
                 {
                     // modal
                     GoBack();
                 }
-                if (CurrentState == StateBit18)
+                if (CurrentState == StateDescription)
                 {
                     Key(JOY_KEY);
                 }
@@ -675,14 +675,14 @@ namespace TVControl
         {
             this.IsDeactivated = true;
             this.KeyPreview = false;
-            if (CurrentState != ModeProgressFull)
+            if (CurrentState != StateDownload)
             {
-                if ((CurrentState & ResizeMask) > 0)
+                if ((CurrentState & MenuMask) > 0)
                 {
                     GoBack();
                 }
 
-                if (CurrentState == StateBit18)
+                if (CurrentState == StateDescription)
                 {
                     Key(JOY_KEY);
                 }
@@ -704,7 +704,7 @@ namespace TVControl
             if (!IsInitialized)
             {
                 this.IsInitialized = true;
-                this.CurrentState = 0;
+                this.CurrentState = StateNone;
 
                 // если включена системная иконка в трее, запустть её
                 if (int.Parse(this.option[21]) > 0)
@@ -736,7 +736,7 @@ namespace TVControl
             }
             else
             {
-                if (this.CurrentState != ModeProgressFull)
+                if (this.CurrentState != StateDownload)
                 {
                     aTimer.Enabled = true;
                 }
@@ -756,7 +756,7 @@ namespace TVControl
                 this.IsLoadingChannel = true;
                 this.WorkerThread = null;
                 buildChannelScreen();
-                this.CurrentState = this.ReturnState = 0x1000;
+                this.CurrentState = this.ReturnState = StateChannelLoad;
                 Repaint(true);
                 return;
             }
@@ -808,7 +808,7 @@ namespace TVControl
                 {
                     this.IsLoadingChannel = true;
                     buildChannelScreen();
-                    this.CurrentState = 4096;
+                    this.CurrentState = StateChannelLoad;
                     Repaint(true);
                 }
             }
@@ -879,7 +879,7 @@ namespace TVControl
                 SelectImage = null;
             }
 
-            if (CurrentState != ModeProgressFull && CurrentState != 0x0)
+            if (CurrentState != StateDownload && CurrentState != StateNone)
             {
                 if (!ProgressBar.disposed)
                 {
