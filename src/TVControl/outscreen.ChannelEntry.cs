@@ -16,11 +16,11 @@ namespace TVControl
 		{
 			public bool isFavorite;
 			public bool hasReminder;
-			public int[] Range;
+			public int[] Code;
 			private int backColor;
-			private byte[] titleBytes;
+			private byte[] timeBytes;
 			public byte[] TextBytes;
-			public byte[] IconData;
+			public byte[] Description;
 			private int labelWidth;
 			private int lineCount;
 			private int spacing;
@@ -29,38 +29,38 @@ namespace TVControl
 			private int progressPercent;
 			private bool inRange;
 
-			public ChannelEntry(byte[][] cIDnCnameNTitle, int cYaxis, bool isFocusable)
+			public ChannelEntry(byte[][] entryParts, int backgroundColor, bool isFocusable)
 			{
-				Initialize(cIDnCnameNTitle, cYaxis, isFocusable, false, false, null);
+				Initialize(entryParts, backgroundColor, isFocusable, false, false, null);
 			}
 
-			public ChannelEntry(byte[][] cIDnCnameNTitle, int cYaxis, bool isFocusable, bool _favorite, bool _reminder, int[] _position)
+			public ChannelEntry(byte[][] entryParts, int backgroundColor, bool isFocusable, bool _favorite, bool _reminder, int[] _position)
 			{
-				Initialize(cIDnCnameNTitle, cYaxis, isFocusable, _favorite, _reminder, _position);
+				Initialize(entryParts, backgroundColor, isFocusable, _favorite, _reminder, _position);
 			}
 
-			private void Initialize(byte[][] cIDnCnameNTitle, int cYaxis, bool isFocusable, bool _favorite, bool _reminder, int[] _position)
+			private void Initialize(byte[][] entryParts, int backgroundColor, bool isFocusable, bool _favorite, bool _reminder, int[] _position)
 			{
 				type = LINE;
-				IconData = cIDnCnameNTitle[1];
-				backColor = cYaxis;
+				Description = entryParts[1];
+				backColor = backgroundColor;
 				focusable = isFocusable;
 				isFavorite = _favorite;
 				hasReminder = _reminder;
-				Range = _position;
+				Code = _position;
 
-				int length = cIDnCnameNTitle[0].Length;
+				int length = entryParts[0].Length;
 
-				titleBytes = new byte[5];
-				Array.Copy(cIDnCnameNTitle[0], 0, titleBytes, 0, 5);
+				timeBytes = new byte[5];
+				Array.Copy(entryParts[0], 0, timeBytes, 0, 5);
 				TextBytes = new byte[length - 6];
-				Array.Copy(cIDnCnameNTitle[0], 6, TextBytes, 0, length - 6);
+				Array.Copy(entryParts[0], 6, TextBytes, 0, length - 6);
 
 				labelWidth = getStringWidth(ResourceLoader.LoadEmbeddedString(10820));
 				spacing = getStringWidth(ResourceLoader.LoadEmbeddedString(10836)) / 3;
 
 				int offset = 0;
-				if (HasIcon())
+				if (HasDescription())
 				{
 					offset += 10;
 				}
@@ -127,11 +127,11 @@ namespace TVControl
 					//channel
 					setClip(1, 0, labelWidth, height);
 					drawBrush = new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR));
-					outscreen.font.drawString(this.graphics, titleBytes, 2, topHAdj, true, drawBrush, 0);
+					outscreen.font.drawString(this.graphics, timeBytes, 2, topHAdj, true, drawBrush, 0);
 
 					//icons
 					int offset = 0;
-					if (HasIcon())
+					if (HasDescription())
 					{
 						GraphicsExtension.DrawImageTransparent(this.graphics, outscreen.anons_icon, offset + labelWidth + 2, topIAdj);
 						offset += iconHeight + 2;
@@ -157,9 +157,9 @@ namespace TVControl
 				g.DrawImage(grd, 0, screenY);
 			}
 
-			public bool HasIcon()
+			public bool HasDescription()
 			{
-				return IconData != null;
+				return Description != null;
 			}
 
 			public override bool keyPressed(int keyCode)
@@ -212,7 +212,7 @@ namespace TVControl
 
 		private byte[] Inflate(byte[] ubyte)
 		{
-				SaveIndex = FrameCount = (FrameIndex = 0);
+				InflatePos = BitCount = (BitBuffer = 0);
 
 				if (ReadBits(ubyte, 16) == 35615)
 				{
@@ -220,33 +220,33 @@ namespace TVControl
 				}
 				int nextSkip = ReadBits(ubyte, 8);
 
-				SaveIndex += 6;
-				if ((nextSkip & MaskEight) != 0)
+				InflatePos += 6;
+				if ((nextSkip & FlagExtra) != 0)
 				{
-						SaveIndex += ReadBits(ubyte, 16);
+						InflatePos += ReadBits(ubyte, 16);
 				}
 
-				if ((nextSkip & MaskSixteen) != 0)
+				if ((nextSkip & FlagName) != 0)
 				{
-						while (ubyte[SaveIndex++] != 0);
+						while (ubyte[InflatePos++] != 0);
 				}
 
-				if ((nextSkip & MaskThirtyTwo) != 0)
+				if ((nextSkip & FlagComment) != 0)
 				{
-						while (ubyte[SaveIndex++] != 0);
+						while (ubyte[InflatePos++] != 0);
 				}
 
-				if ((nextSkip & MaskFour) != 0)
+				if ((nextSkip & FlagHeaderCrc) != 0)
 				{
-						SaveIndex += 2;
+						InflatePos += 2;
 				}
-				int sourceIndex = SaveIndex;
-				SaveIndex = ubyte.Length - 4;
+				int sourceIndex = InflatePos;
+				InflatePos = ubyte.Length - 4;
 
 				byte[] buf = new byte[ ReadBits(ubyte, 16) | ReadBits(ubyte, 16) << 16];
 
 				int bytePos = 0;
-				SaveIndex = sourceIndex;
+				InflatePos = sourceIndex;
 				int bfinal = 0;
 				int ftype = 0;
 				do
@@ -255,39 +255,39 @@ namespace TVControl
 						ftype = ReadBits(ubyte, 2);
 
 						SetStatusText(null);
-						if (ftype == LoadIndex)
+						if (ftype == StoredBlockType)
 						{
-								FrameCount = 0;
+								BitCount = 0;
 								int byteCount = ReadBits(ubyte, 16);
-								SaveIndex += 2;
-								Array.Copy(ubyte, SaveIndex, buf, bytePos, byteCount);
-								SaveIndex += byteCount;
+								InflatePos += 2;
+								Array.Copy(ubyte, InflatePos, buf, bytePos, byteCount);
+								InflatePos += byteCount;
 								bytePos += byteCount;
 						}
 						else
 						{
 								int[] tree; // 所有字母的霍夫曼树
 								int[] distree; // 距离的霍夫曼树
-								if (ftype == ShiftTwo) // dynamic compress
+								if (ftype == DynamicBlockType) // dynamic compress
 								{
 										int huffLiteral = ReadBits(ubyte, 5) + 257;
 										int huffDist = ReadBits(ubyte, 5) + 1;
 										int huffLen = ReadBits(ubyte, 4) + 4;
-										byte[] huffmanPath = new byte[ButtonMask + 1];
+										byte[] huffmanPath = new byte[MaxCodeLengthCode + 1];
 
 										for (int i = 0; i < huffLen; i++)
 										{
 												huffmanPath[CodeLengthOrder[i]] = (byte)ReadBits(ubyte, 3);
 										}
 
-										int[] huffTree = BuildHuffmanTable(huffmanPath, ButtonMask);
+										int[] huffTree = BuildHuffmanTable(huffmanPath, MaxCodeLengthCode);
 
 										tree = BuildHuffmanTable(ReadCodeLengths(ubyte, huffTree, huffLiteral), huffLiteral - 1);
 										distree = BuildHuffmanTable(ReadCodeLengths(ubyte, huffTree, huffDist), huffDist - 1);
 								}
 								else // static huffman
 								{
-										byte[] allPath = new byte[VisibleMask + 1];
+										byte[] allPath = new byte[MaxLiteralCode + 1];
 										for (int i = 0; i < 144; i++)
 										{
 												allPath[i] = 8;
@@ -305,7 +305,7 @@ namespace TVControl
 												allPath[i] = 8;
 										}
 
-										byte[] distancePath = new byte[InfoMask + 1];
+										byte[] distancePath = new byte[MaxDistanceCode + 1];
 
 
 										for (int i = 0; i < distancePath.Length; i++)
@@ -313,22 +313,22 @@ namespace TVControl
 												distancePath[i] = 5;
 										}
 
-										tree = BuildHuffmanTable(allPath, VisibleMask);
-										distree = BuildHuffmanTable(distancePath, InfoMask);
+										tree = BuildHuffmanTable(allPath, MaxLiteralCode);
+										distree = BuildHuffmanTable(distancePath, MaxDistanceCode);
 								}
 
 								int varHuff;
 								int huffExtratBits = 0;
 								int huffNextBits = 0;
 								
-								while ((varHuff = DecodeSymbol(ubyte, tree)) != ModeMask)
+								while ((varHuff = DecodeSymbol(ubyte, tree)) != EndOfBlock)
 								{
-										if (varHuff > ModeMask)
+										if (varHuff > EndOfBlock)
 										{
 												varHuff -= 257; // huff value
 												int huffLen = LengthBase[varHuff];
 
-												if ((huffExtratBits = ChannelTypes[varHuff]) > 0)
+												if ((huffExtratBits = LengthExtraBits[varHuff]) > 0)
 												{
 														huffLen += ReadBits(ubyte, huffExtratBits);
 												}
@@ -336,7 +336,7 @@ namespace TVControl
 												varHuff = DecodeSymbol(ubyte, distree); //dist value
 												int offSet = DistanceBase[varHuff];
 
-												if ((huffNextBits = DistanceCodes[varHuff]) > 0)
+												if ((huffNextBits = DistanceExtraBits[varHuff]) > 0)
 												{
 														offSet += ReadBits(ubyte, huffNextBits);
 												}
@@ -363,20 +363,20 @@ namespace TVControl
 		private int ReadBits(byte[] data, int nextBits) // 位段操作--以前需要位的个数
 		{
 				int value;
-				if (FrameCount != 0)
+				if (BitCount != 0)
 				{
-						value = FrameIndex >> FrameCount;
+						value = BitBuffer >> BitCount;
 				}
 				else
 				{
-						value = FrameIndex = data[SaveIndex++] & 0xFF;//读8位
+						value = BitBuffer = data[InflatePos++] & 0xFF;//读8位
 				}
-				for (int bit = 8 - FrameCount; bit < nextBits; bit += 8)
+				for (int bit = 8 - BitCount; bit < nextBits; bit += 8)
 				{
-						FrameIndex = data[SaveIndex++] & 0xFF;
-						value |= FrameIndex << bit;
+						BitBuffer = data[InflatePos++] & 0xFF;
+						value |= BitBuffer << bit;
 				}
-				FrameCount = (FrameCount + nextBits) & 7;
+				BitCount = (BitCount + nextBits) & 7;
 				return value & ((1 << nextBits) - 1);
 		}
 		private int DecodeSymbol(byte[] data, int[] tree)
@@ -384,12 +384,12 @@ namespace TVControl
 				int huffValue = tree[0];
 				while (huffValue >= 0)
 				{
-						if (FrameCount == 0)
+						if (BitCount == 0)
 						{
-								FrameIndex = data[SaveIndex++] & 0xFF;
+								BitBuffer = data[InflatePos++] & 0xFF;
 						}
-						huffValue = ((FrameIndex & (1 << FrameCount)) == 0) ? tree[huffValue >> 16] : tree[huffValue & 0xFFFF];
-						FrameCount = (FrameCount + 1) & 7;
+						huffValue = ((BitBuffer & (1 << BitCount)) == 0) ? tree[huffValue >> 16] : tree[huffValue & 0xFFFF];
+						BitCount = (BitCount + 1) & 7;
 				}
 				return huffValue & 0xFFFF;
 		}
@@ -427,7 +427,7 @@ namespace TVControl
 		// * number of code lengths (code domain)
 		private int[] BuildHuffmanTable(byte[] codeLen, int domain)
 		{
-				int[] bl_count = new int[ShiftSixteen + 1];
+				int[] bl_count = new int[MaxCodeBits + 1];
 				int codeNum;
 				for (codeNum = 0; codeNum < codeLen.Length; codeNum++)
 				{
@@ -436,14 +436,14 @@ namespace TVControl
 
 				int code = 0;
 				bl_count[0] = 0;
-				int[] next_code = new int[ShiftSixteen + 1];
+				int[] next_code = new int[MaxCodeBits + 1];
 				int length;
-				for (length = 1; length <= ShiftSixteen; length++)
+				for (length = 1; length <= MaxCodeBits; length++)
 				{
 						next_code[length] = code = (code + bl_count[length - 1]) << 1;
 				}
 
-				int[] tree = new int[(domain << 1) + ShiftSixteen];
+				int[] tree = new int[(domain << 1) + MaxCodeBits];
 				int treeOff = 1;
 				for (int kB = 0; kB <= domain; kB++)
 				{
@@ -500,28 +500,28 @@ namespace TVControl
 			return statusBarHeight;
 		}
 
-		private void SetStatusText(string lvP9YsTgJC)
+		private void SetStatusText(string message)
 		{
-			UpdateProgress(lvP9YsTgJC, -1);
+			UpdateProgress(message, -1);
 		}
 
-		private void UpdateProgress(string lvP9YsTgJC, int sdfRKM2qQI)
+		private void UpdateProgress(string message, int step)
 		{
-			if (lvP9YsTgJC != null)
+			if (message != null)
 			{
-				ScratchBuffer = lvP9YsTgJC;
+				ProgressText = message;
 			}
-			if (sdfRKM2qQI < 0)
+			if (step < 0)
 			{
-				ProgramCount++;
+				ProgressValue++;
 			}
 			else
 			{
-				ProgramCount = sdfRKM2qQI;
+				ProgressValue = step;
 			}
-			if(IsScrolling)
+			if(IsDayReady)
 			{
-				IsScrolling = false;
+				IsDayReady = false;
 				Repaint(true);
 			}
 			else
@@ -531,26 +531,26 @@ namespace TVControl
 			Application.DoEvents();
 		}
 
-		private void BeginProgress(int xO9ot5xc7x)
+		private void BeginProgress(int maximum)
 		{
-			ScrollRow = xO9ot5xc7x;
-			ProgramCount = 0;
+			ProgressMax = maximum;
+			ProgressValue = 0;
 		}
 
-		private void SetProgress(int SwMpWfk5wU)
+		private void SetProgress(int maximum)
 		{
-			ScrollRow = SwMpWfk5wU;
+			ProgressMax = maximum;
 			switch (WorkKind)
 			{
 				case 0:
-					ScrollRow = SwMpWfk5wU + 4;
-					DefaultHour = ScrollRow;
+					ProgressMax = maximum + 4;
+					DayProgressMax = ProgressMax;
 					break;
 				case 2:
 				case 4:
 				case 1:
 				case 3:
-					ScrollRow = SwMpWfk5wU;
+					ProgressMax = maximum;
 					break;
 			}
 		}
@@ -559,12 +559,12 @@ namespace TVControl
 		{
 			int startW = ScreenWidth;
 			if (WorkKind == 4)
-				startW = (ScreenWidth - getStringWidth(SubtitleText)) - (font.CharWidth('I') * 3);
+				startW = (ScreenWidth - getStringWidth(RightKeyText)) - (font.CharWidth('I') * 3);
 			
-			if (ScrollRow == 0)
-				ScrollRow = 1;
+			if (ProgressMax == 0)
+				ProgressMax = 1;
 
-			int itemW = (startW * ProgramCount) / ScrollRow;
+			int itemW = (startW * ProgressValue) / ProgressMax;
 			if (itemW > startW)
 				itemW = startW;
 			g.DrawImage(BarLeftImage, startW - ScreenWidth, ScreenHeight - statusBarHeight);
@@ -577,7 +577,7 @@ namespace TVControl
 
 
 			g.DrawImage(ProgressImage, itemW - ScreenWidth, ScreenHeight - statusBarHeight);
-			g.DrawString(ScratchBuffer, font.getFont(), new SolidBrush(Color.White), font.CharWidth('I'), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));
+			g.DrawString(ProgressText, font.getFont(), new SolidBrush(Color.White), font.CharWidth('I'), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));
 		}
 	}
 }

@@ -24,11 +24,11 @@ namespace TVControl
 		private void BuildChannelScreen (System.Drawing.Graphics e)
 		{
 			ActiveCanvas = CanvasScreen;
-			if (IsLocked) {
-				IsLocked = false;
+			if (IsGoToDate) {
+				IsGoToDate = false;
 				int dayscount = _CH_Date.Length;
 				for (int i = 0; i < dayscount; i ++){
-					if(ProgramNumber == _CH_Date[i]) {
+					if(GoToDate == _CH_Date[i]) {
 						SelectionIndex = i;
 						break;
 					}
@@ -48,9 +48,9 @@ namespace TVControl
 				
 				byte[] bbt = _CH_Program [SelectionIndex] [i];
 				int dtt = ParseTimeToMinutes (bbt);
-				if(ChannelNumber == dtt) {
-					ChannelNumber = 0;
-					NewsOffset = i;
+				if(GoToTime == dtt) {
+					GoToTime = 0;
+					SavedFocus = i;
 				}
 				int nexttimeData = dtt + 15;
 				byte[] bbk;
@@ -92,7 +92,7 @@ namespace TVControl
 			
 			CurrentScreen = PendingScreen;
 			
-			if (IsMenuVisible) {
+			if (IsRestoringFocus) {
 				PendingScreen = null;
 			}
 
@@ -101,7 +101,7 @@ namespace TVControl
 		/// <summary>
 		/// Метод строит экран информационных сообщений о передачах
 		/// </summary>
-		private void BuildInfoScreen()
+		private void BuildProgramListScreen()
 		{
 			ActiveCanvas = CanvasScreen;
 			string s_status = "";
@@ -110,7 +110,7 @@ namespace TVControl
 			if(CurrentState == StateSearchResults)
 			{
 				s_status = ResourceLoader.LoadEmbeddedString(7624) + timestr;
-				s_description = PendingChannelName;
+				s_description = SearchText;
 			}
 			else
 			{
@@ -271,7 +271,7 @@ namespace TVControl
 		/// </summary>
 		private string[] GetTrafficStats()
 		{
-			string[] trafficLabels = MenuLabels;
+			string[] trafficLabels = TrafficLabels;
 			int i = 1;
 			
 			string traffText;
@@ -286,7 +286,7 @@ namespace TVControl
 			}
 			trafficLabels[i] = traffText;
 			
-			string[] totalLabels = MenuLabels;
+			string[] totalLabels = TrafficLabels;
 			int j = 3;
 			
 			string totaltraffText;
@@ -304,7 +304,7 @@ namespace TVControl
 			
 			
 			
-			string[] cacheLabels = MenuLabels;
+			string[] cacheLabels = TrafficLabels;
 			int k = 5;
 			int allfilescnt = FileStore.getInstance().GetNumAllFiles();
 			string allfiles = allfilescnt.ToString();
@@ -322,10 +322,10 @@ namespace TVControl
 		/// <summary>
 		/// Метод возвращает набор элементов для выведения в меню справки
 		/// </summary>
-		private string[] GetMenuItems ()
+		private string[] GetProgramMenuItems ()
 		{
 			ChannelEntry focused = (ChannelEntry)CurrentScreen.getFocusedComponents();
-			bool hasIcon = focused.HasIcon();
+			bool hasIcon = focused.HasDescription();
 			bool optionEnabled = int.Parse (option [12]) > 0;
 			string menuText = ResourceLoader.LoadEmbeddedString(8224);
 			if (!hasIcon && !optionEnabled) {
@@ -347,7 +347,7 @@ namespace TVControl
 		{
 			switch (new_state) {
 				case StateChannelLoad:
-					buildChannelScreen();
+					BuildLoadScreen();
 					break;
 				case StateChannelDay:
 					ResetScreen();
@@ -359,16 +359,16 @@ namespace TVControl
 					BuildHelpScreen ();
 					break;
 				case StateSearchResults:
-					BuildInfoScreen ();
+					BuildProgramListScreen ();
 					break;
 				case StateNowOnAir:
-					BuildInfoScreen ();
+					BuildProgramListScreen ();
 					break;
 				case StateAbout:
 					BuildLabelScreen (ResourceLoader.LoadEmbeddedString(8536), GetSystemInfo ());
 					break;
 				case StateChannelList:
-					BuildChannelScreen ();
+					BuildChannelListScreen ();
 					break;
 				case StateFavorites:
 					ShowFavorites ();
@@ -401,10 +401,10 @@ namespace TVControl
 		/// </summary>
 		private void RestoreFocus()
 		{
-			if (IsMenuVisible) {
-				IsMenuVisible = false;
-				PendingScreen.changeFocus (NewsOffset);
-				PendingScreen.bodyOffset = BodyOffset;
+			if (IsRestoringFocus) {
+				IsRestoringFocus = false;
+				PendingScreen.changeFocus (SavedFocus);
+				PendingScreen.bodyOffset = SavedBodyOffset;
 			}
 		}
 		
@@ -413,9 +413,9 @@ namespace TVControl
 		/// </summary>
 		private void RestoreOffset ()
 		{
-			if (IsMenuVisible) {
-				IsMenuVisible = false;
-				PendingScreen.bodyOffset = BodyOffset;
+			if (IsRestoringFocus) {
+				IsRestoringFocus = false;
+				PendingScreen.bodyOffset = SavedBodyOffset;
 			}
 		}
 		
@@ -505,40 +505,40 @@ namespace TVControl
 		/// </summary>
 		protected override void OnMouseMove (MouseEventArgs e) {
 			
-			if (IsMuted == false && e.Button != MouseButtons.None) {
+			if (IsSpinning == false && e.Button != MouseButtons.None) {
 				int x = e.X;
 				int y = e.Y;
 				
 				
 				if (ActiveCanvas == CanvasMenu) {
-					MaxRows = 5;
-					DefaultRows = 0;
+					DragThreshold = 5;
+					DragStep = 0;
 				} else if (ActiveCanvas == CanvasAlert) {
-					MaxRows = 2;
-					DefaultRows = 0;
+					DragThreshold = 2;
+					DragStep = 0;
 				} else {
-					MaxRows = 10;
-					DefaultRows = 0;
+					DragThreshold = 10;
+					DragStep = 0;
 				}
 				
-				if (IsAutoSave == true) {
-					IsAutoSave = false;
-					DragStartY = y;
-					DragOffsetX = x;
+				if (IsFirstMove == true) {
+					IsFirstMove = false;
+					MoveStartY = y;
+					MoveStartX = x;
 				}
-				if (DragOffsetY < 1) {
-					if (Absolute(DragStartY - PointerIndex) > MaxRows && Absolute(DragOffsetX - DragStartX) < MaxRows) {
-						DragOffsetY = 1;
-					} else if (Absolute(DragOffsetX - DragStartX) > MaxRows && Absolute(DragStartY - PointerIndex) < MaxRows) {
-						DragOffsetY = 2;
+				if (DragDirection < 1) {
+					if (Absolute(MoveStartY - PointerY) > DragThreshold && Absolute(MoveStartX - PointerX) < DragThreshold) {
+						DragDirection = 1;
+					} else if (Absolute(MoveStartX - PointerX) > DragThreshold && Absolute(MoveStartY - PointerY) < DragThreshold) {
+						DragDirection = 2;
 					}
 				}
 				
-				switch (DragOffsetY) {
+				switch (DragDirection) {
 					case 1:
-						if ((DragDistance >= DefaultRows && (y > PointerIndex)) || (DragDistance >= DefaultRows && (y < PointerIndex))) {
+						if ((MoveCount >= DragStep && (y > PointerY)) || (MoveCount >= DragStep && (y < PointerY))) {
 							BeginDrag ();
-							DragDistance = 0;
+							MoveCount = 0;
 							if (ActiveCanvas == CanvasAlert) {
 								AlertView.StartPointer (x, y);
 							} else if (ActiveCanvas == CanvasScreen) {
@@ -549,26 +549,26 @@ namespace TVControl
 						}
 						break;
 					case 2:
-						if (DragDistance > DefaultColumns && x > DragStartX && !IsTextEditing) {
+						if (MoveCount > SwipeMoves && x > PointerX && !IsWorking) {
 							BeginDrag ();
-							DragDistance = 0;
+							MoveCount = 0;
 							if (CurrentState == StateNowOnAir || CurrentState == StateSearchResults) {
-								IsDragging = true;
+								IsSwipeHandled = true;
 								Key (RIGHT_KEY);
-							} else if (IsDragging == false) {
+							} else if (IsSwipeHandled == false) {
 								Key (LEFT_KEY);
 							}
-						} else if (DragDistance > DefaultColumns && x < DragStartX && !IsTextEditing) {
-							DragDistance = 0;
+						} else if (MoveCount > SwipeMoves && x < PointerX && !IsWorking) {
+							MoveCount = 0;
 							Key (RIGHT_KEY);
 						}
 						break;
 						
 				}
 				
-				PointerIndex = y;
-				DragStartX = x;
-				DragDistance++;
+				PointerY = y;
+				PointerX = x;
+				MoveCount++;
 			}
 			
 		}
@@ -578,8 +578,8 @@ namespace TVControl
 		/// </summary>
 		private void BeginDrag () {
 			dragged = true;
-			IsColorDirty = false;
-			IsPaused = true;
+			IsSpinPending = false;
+			IsJoyReleased = true;
 			
 			if (ActiveCanvas == CanvasScreen) {
 				CurrentScreen.PaintFocus = false;
@@ -595,7 +595,7 @@ namespace TVControl
 		protected override void OnMouseUp (MouseEventArgs e) {
 			int x = e.X;
 			int y = e.Y;
-			IsMuted = false;
+			IsSpinning = false;
 			int selected = -1;
 			
 			if(dragged && ActiveCanvas == CanvasScreen) {
@@ -607,12 +607,12 @@ namespace TVControl
 			}
 			
 			if(CurrentState == StateChannelDay || CurrentState == StateFavorites || CurrentState == StateNowOnAir || CurrentState == StateSearchResults) {
-				IsPaused = true;
+				IsJoyReleased = true;
 				Repaint();
 			}
 			
-			IsDragging = false;
-			Column = 0;
+			IsSwipeHandled = false;
+			PressedSoftKey = 0;
 			
 			if(ActiveCanvas == CanvasScreen &&
 			   CurrentState != StateDownload &&
@@ -631,13 +631,13 @@ namespace TVControl
 				}
 			}
 			
-			if (x < TitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+			if (x < LeftKeyWidth && (y > ScreenHeight - GetStatusBarHeight())) {
 				Key (LEFT_SOFT_KEY);
-			} else if (x > ScreenWidth - SubtitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+			} else if (x > ScreenWidth - RightKeyWidth && (y > ScreenHeight - GetStatusBarHeight())) {
 				Key (RIGHT_SOFT_KEY);
-			} else if (x > ScreenWidth / 2 - HintWidth / 2 && x < ScreenWidth / 2 + HintWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
+			} else if (x > ScreenWidth / 2 - MiddleKeyWidth / 2 && x < ScreenWidth / 2 + MiddleKeyWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
 				SelectedMenuLine = menu_line = -1;
-				StartLoadList();
+				StartLoadNowOnAir();
 			} else if (!dragged && ActiveCanvas == CanvasMenu && (selected = CurrentMenu.pointerReleased(x, y)) > -1) {
 				HandleMenuSelection (selected);
 			} else if (ActiveCanvas == CanvasAlert && y > AlertView.posY && y < AlertView.posY + AlertView.titleHeight && x > AlertView.posX + AlertView.ScreenWidth - AlertView.titleHeight && x < AlertView.posX + AlertView.ScreenWidth) {
@@ -657,10 +657,10 @@ namespace TVControl
 				}
 				
 			}
-			DragOffsetY = 0;
-			PointerIndex = 0;
-			DragStartX = 0;
-			IsAutoSave = true;
+			DragDirection = 0;
+			PointerY = 0;
+			PointerX = 0;
+			IsFirstMove = true;
 		}
 
 		/// <summary>
@@ -672,8 +672,8 @@ namespace TVControl
 			
 			LastUpdateTicks = Environment.TickCount;
 			
-			PointerIndex = y;
-			DragStartX = x;
+			PointerY = y;
+			PointerX = x;
 			dragged = false;
 			
 			if(ActiveCanvas == CanvasAlert) {
@@ -701,19 +701,19 @@ namespace TVControl
 					}
 				}
 			}
-			if(IsTextEditing == false) {
+			if(IsWorking == false) {
 				
-				if(x < TitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
-					Column = 1;
+				if(x < LeftKeyWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+					PressedSoftKey = 1;
 					Repaint();
 					return;
-				} else if(x > ScreenWidth - SubtitleWidth && (y > ScreenHeight - GetStatusBarHeight())) {
-					Column = 2;
+				} else if(x > ScreenWidth - RightKeyWidth && (y > ScreenHeight - GetStatusBarHeight())) {
+					PressedSoftKey = 2;
 					Repaint();
 					
 					return;
-				} else if(x > ScreenWidth / 2 - HintWidth / 2 && x < ScreenWidth / 2 + HintWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
-					Column = 3;
+				} else if(x > ScreenWidth / 2 - MiddleKeyWidth / 2 && x < ScreenWidth / 2 + MiddleKeyWidth / 2 && (y > ScreenHeight - GetStatusBarHeight())) {
+					PressedSoftKey = 3;
 					Repaint();
 					return;
 				} else if (ActiveCanvas == CanvasMenu && CurrentMenu.pointerPressed(x, y) > -1) {
@@ -734,17 +734,17 @@ namespace TVControl
 					Repaint ();
 					return;
 				} else if (ActiveCanvas == CanvasAlert && (y < AlertView.posY || y > AlertView.posY + AlertView.ScreenHeight || x < AlertView.posX || x > AlertView.posX + AlertView.ScreenWidth)) {
-					new_news = IsDirty = IsFiltered = IsSorted = allert_no_prog = IsSearching = false;
+					new_news = IsFavoritesMissing = IsErrorShown = IsDownloadInterrupted = allert_no_prog = IsNothingFound = false;
 					if (ReturnState != StateNone) {
 						ChangeState (ReturnState);
 					} else {
-						buildChannelScreen ();
+						BuildLoadScreen ();
 						CurrentState = StateChannelLoad;
 					}
 					Repaint ();
 					return;
-				} else if (ActiveCanvas == CanvasScreen && (Row = CurrentScreen.pointerPressed(x, y)) > -1) {
-					switch (Row) {
+				} else if (ActiveCanvas == CanvasScreen && (PointerHit = CurrentScreen.pointerPressed(x, y)) > -1) {
+					switch (PointerHit) {
 						case 2 :
 						startSpin (450);
 						key_Pressed (JOY_KEY);
@@ -754,8 +754,8 @@ namespace TVControl
 						break;
 					}
 					
-					if (((CurrentState == StateNowOnAir) || (CurrentState == StateSearchResults)) && Row > 2) {
-						SelectChannelIndex (Row - 3);
+					if (((CurrentState == StateNowOnAir) || (CurrentState == StateSearchResults)) && PointerHit > 2) {
+						SelectChannelIndex (PointerHit - 3);
 						return;
 					}
 				} else if (CurrentState == StateFavorites || CurrentState == StateChannelDay) {
@@ -775,9 +775,9 @@ namespace TVControl
 		/// Метод обработки событий  нажатия клавиши клавиатуры(кнопки).
 		/// </summary>
 		protected override void OnKeyDown (System.Windows.Forms.KeyEventArgs e) {
-			IsFullscreen = false;
-			if (!IsCaptured) {
-				IsCaptured = true;
+			IsKeyReleased = false;
+			if (!IsKeyDown) {
+				IsKeyDown = true;
 				key_Pressed (keyAction (e));
 			}
 		}
@@ -787,7 +787,7 @@ namespace TVControl
 		/// </summary>
 		public void key_Pressed (int key) {
 			LastUpdateTicks = Environment.TickCount;
-			IsShowingAlert = false;
+			IsFontChanged = false;
 			if (ActiveCanvas == CanvasScreen && CurrentState != StateDownload && !CurrentScreen.PaintFocus && key != LEFT_KEY && key != RIGHT_KEY) {
 				CurrentScreen.PaintFocus = true;
 				Repaint();
@@ -795,7 +795,7 @@ namespace TVControl
 				CurrentMenu.PaintFocus = true;
 				Repaint();
 			} else {
-				if(IsTextEditing == false) {
+				if(IsWorking == false) {
 					if ((key == UP_KEY) || (key == LEFT_KEY) || (key == RIGHT_KEY) || (key == DOWN_KEY)) {
 						QueueKeyRepeat (key);
 						
@@ -805,10 +805,10 @@ namespace TVControl
 							
 							SaveNavigationState ();
 							
-							IsPaused = false;
+							IsJoyReleased = false;
 							
-							if (!IsOverlayShown) {
-								StartTimeProcess (1350);
+							if (!IsDescriptionClosed) {
+								StartHoldTimer (1350);
 							}
 							
 						} else {
@@ -826,9 +826,9 @@ namespace TVControl
 		/// Метод обработки событий отпускания клавиши клавиатуры(кнопки).
 		/// </summary>
 		protected override void OnKeyUp (System.Windows.Forms.KeyEventArgs e) {
-			IsCaptured = false;
-			if (!IsFullscreen) {
-				IsFullscreen = true;
+			IsKeyDown = false;
+			if (!IsKeyReleased) {
+				IsKeyReleased = true;
 				key_Released (keyAction (e));
 			}
 		}
@@ -837,20 +837,20 @@ namespace TVControl
 		/// Метод обработки событий отпускания клавиши(кнопки). Обобщает события от разных источников.
 		/// </summary>
 		public void key_Released (int key) {
-			IsRefreshDone = false;
+			IsKeyRepeating = false;
 			if (CurrentState == StateChannelDay || CurrentState == StateFavorites || CurrentState == StateNowOnAir || CurrentState == StateSearchResults) {
-				if ((IsVisibleMenu == true) && (key == JOY_KEY) && (Environment.TickCount - LastUpdateTicks < 350) && IsTextEditing == false) {
+				if ((IsOutsideMenu == true) && (key == JOY_KEY) && (Environment.TickCount - LastUpdateTicks < 350) && IsWorking == false) {
 					stopSpin ();
-					IsPaused = true;
+					IsJoyReleased = true;
 					Key (key);
 					return;
 				}
 			}
 			if ((CurrentState & MenuMask) > 0) {
-				IsVisibleMenu = false;
+				IsOutsideMenu = false;
 				return;
 			} else {
-				IsVisibleMenu = true;
+				IsOutsideMenu = true;
 				return;
 			}
 		}
@@ -871,7 +871,7 @@ namespace TVControl
 				PreviousReturnState = CurrentState;
 			}
 			
-			if(PreviousMenuIndex == 0 && IsRefreshing == false && CurrentState == StateHotKeys)
+			if(HotKeyMode == 0 && IsFavoritesEmpty == false && CurrentState == StateHotKeys)
 			{
 				ChangeState(PreviousReturnState);
 				Repaint();
@@ -882,11 +882,11 @@ namespace TVControl
 			    || (CurrentState == StateNowOnAir) || (CurrentState == StateSearchResults) || (CurrentState == StateNews)
 			    || (CurrentState == StateHelp) || (CurrentState == StateAbout)) {
 				ReturnState = CurrentState;
-				LastKey = CurrentPage;
+				SavedMainMenuIndex = MainMenuIndex;
 				
 				if (CurrentState != StateChannelLoad) {
 					if (CurrentScreen != null) {
-						BodyOffset = CurrentScreen.bodyOffset;
+						SavedBodyOffset = CurrentScreen.bodyOffset;
 					}
 				}
 			}
@@ -895,8 +895,8 @@ namespace TVControl
 			    || (CurrentState == StateSearchEntry) || (CurrentState == StateSearchResults) || (CurrentState == StateChannelList)
 			    || (CurrentState == StateSelectedChannels) || (CurrentState == StateSettings) || (CurrentState == StateTraffic)) {
 				if (CurrentScreen != null) {
-					NewsOffset = CurrentScreen.focusedIndex;
-					BodyOffset = CurrentScreen.bodyOffset;
+					SavedFocus = CurrentScreen.focusedIndex;
+					SavedBodyOffset = CurrentScreen.bodyOffset;
 				}
 			}
 

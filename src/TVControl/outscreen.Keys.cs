@@ -11,86 +11,86 @@ namespace TVControl
 
         public void Key(int keyCode) {
             SaveNavigationState();
-            if (keyCode == KEY_POUND && PreviousMenuIndex == 0 && CurrentScreen != null
+            if (keyCode == KEY_POUND && HotKeyMode == 0 && CurrentScreen != null
                     && (CurrentState & MenuMask) == 0 && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
-                PreviousMenuIndex = 1;
-                IsLogAppend = true;
-                IsShowingAlert = false;
-                IsMenuVisible = true;
-                StartTimeProcess(3000L);
+                HotKeyMode = 1;
+                IsHotKeysPending = true;
+                IsFontChanged = false;
+                IsRestoringFocus = true;
+                StartHoldTimer(3000L);
                 Repaint();
                 return;
             }
-            if (keyCode == KEY_STAR && PreviousMenuIndex == 0 && CurrentScreen != null
+            if (keyCode == KEY_STAR && HotKeyMode == 0 && CurrentScreen != null
                     && (CurrentState & MenuMask) == 0
                     && CurrentScreen.getTypeComponent() != Djaz.Components.Component.TEXT_FIELD) {
-                PreviousMenuIndex = 2;
-                IsLogAppend = true;
-                IsShowingAlert = false;
-                IsMenuVisible = true;
-                StartTimeProcess(3000L);
+                HotKeyMode = 2;
+                IsHotKeysPending = true;
+                IsFontChanged = false;
+                IsRestoringFocus = true;
+                StartHoldTimer(3000L);
                 Repaint();
                 return;
             }
 
-            if (PreviousMenuIndex > 0 && keyCode == RIGHT_SOFT_KEY) {
-                PreviousMenuIndex = 0;
-                IsLogging = IsLogAppend = false;
-                IsPaused = true;
+            if (HotKeyMode > 0 && keyCode == RIGHT_SOFT_KEY) {
+                HotKeyMode = 0;
+                IsHotKeysShown = IsHotKeysPending = false;
+                IsJoyReleased = true;
                 CurrentState = PreviousReturnState;
-                IsMenuVisible = true;
+                IsRestoringFocus = true;
                 Repaint();
                 return;
             }
 
-            if (PreviousMenuIndex == 1
+            if (HotKeyMode == 1
                     && (keyCode == KEY_POUND
                     || keyCode == KEY_STAR || (keyCode >= KEY_NUM0 && keyCode <= KEY_NUM9))) {
-                IsLogging = IsLogAppend = false;
-                IsPaused = true;
+                IsHotKeysShown = IsHotKeysPending = false;
+                IsJoyReleased = true;
                 if (keyCode == KEY_POUND) {
-                    ScratchText = ResourceLoader.LoadEmbeddedString(8646);
+                    HotKeyText = ResourceLoader.LoadEmbeddedString(8646);
                 } else if (keyCode == KEY_STAR) {
-                    ScratchText = ResourceLoader.LoadEmbeddedString(8652);
+                    HotKeyText = ResourceLoader.LoadEmbeddedString(8652);
                 } else {
-                    ScratchText = DigitKeyText(keyCode);
+                    HotKeyText = DigitKeyText(keyCode);
                 }
                 ChangeState(PreviousReturnState);
                 Repaint(true);
-                PreviousMenuIndex = 0;
-                ScratchText = "";
-                DispatchDirectKey(keyCode);
+                HotKeyMode = 0;
+                HotKeyText = "";
+                RunPoundHotKey(keyCode);
                 return;
             }
 
-            if (PreviousMenuIndex == 2
+            if (HotKeyMode == 2
                     && (keyCode == KEY_POUND
                     || keyCode == KEY_STAR || (keyCode >= KEY_NUM0 && keyCode <= KEY_NUM9))) {
-                IsLogging = IsLogAppend = false;
-                IsPaused = true;
+                IsHotKeysShown = IsHotKeysPending = false;
+                IsJoyReleased = true;
                 if (keyCode == KEY_POUND) {
-                    ScratchText = ResourceLoader.LoadEmbeddedString(8658);
+                    HotKeyText = ResourceLoader.LoadEmbeddedString(8658);
                 } else if (keyCode == KEY_STAR) {
-                    ScratchText = ResourceLoader.LoadEmbeddedString(8664);
+                    HotKeyText = ResourceLoader.LoadEmbeddedString(8664);
                 } else {
-                    ScratchText = DigitKeyText(keyCode);
+                    HotKeyText = DigitKeyText(keyCode);
                 }
                 ChangeState(PreviousReturnState);
                 Repaint(true);
-                PreviousMenuIndex = 0;
-                ScratchText = DigitKeyText(keyCode);
-                DispatchAlternateKey(keyCode);
+                HotKeyMode = 0;
+                HotKeyText = DigitKeyText(keyCode);
+                RunStarHotKey(keyCode);
                 return;
             }
 
-            if (IsLogging) {
+            if (IsHotKeysShown) {
                 if (AlertView.Key(keyCode)) {
                     Repaint();
                 }
                 return;
             }
 
-            if (PreviousMenuIndex != 0) {
+            if (HotKeyMode != 0) {
                 return;
             }
 
@@ -112,12 +112,12 @@ namespace TVControl
                         }
                         if (int.Parse(option[22]) != 0
                                 && (keyCode == LEFT_SOFT_KEY || keyCode == LEFT_KEY)) {
-                            IsMenuVisible = true;
+                            IsRestoringFocus = true;
                             GoBack();
                             return;
                         }
                         if (int.Parse(option[22]) == 0 && keyCode == LEFT_SOFT_KEY) {
-                            IsMenuVisible = true;
+                            IsRestoringFocus = true;
                             GoBack();
                         } else if (CurrentMenu.Key(keyCode)) {
                             Repaint();
@@ -156,14 +156,14 @@ namespace TVControl
                             && CurrentState != MenuService
                             && CurrentState != MenuSettingsSave
                             && CurrentState != MenuSearch) {
-                        IsMenuVisible = true;
+                        IsRestoringFocus = true;
                         GoBack();
                         return;
                     }
                     if (IsLeftKey(keyCode)) {
                         switch (CurrentState) {
                             case MenuChannelList:
-                                BuildChannelScreen();
+                                BuildChannelListScreen();
                                 CurrentState = StateChannelList;
                                 break;
                             case MenuService:
@@ -180,7 +180,7 @@ namespace TVControl
                                 CurrentState = StateSearchEntry;
                                 break;
                         }
-                        IsMenuVisible = true;
+                        IsRestoringFocus = true;
                         Repaint();
                         return;
                     }
@@ -197,7 +197,7 @@ namespace TVControl
                         return;
                     }
                     if (keyCode == RIGHT_SOFT_KEY) {
-                        ConfirmDeleteSelection();
+                        OpenChannelMenu();
                         return;
                     }
                     if ((keyCode == JOY_KEY || keyCode == KEY_NUM5)
@@ -228,7 +228,7 @@ namespace TVControl
                     }
                     if ((keyCode == LEFT_KEY || keyCode == KEY_NUM4) && SelectionIndex > 0) {
                         if (int.Parse(option[7]) == 1) {
-                            AlarmMinutes = MaskOne;
+                            SlideDirection = SlideLeft;
                             scrooling();
                             return;
                         }
@@ -239,7 +239,7 @@ namespace TVControl
                     }
                     if ((keyCode == RIGHT_KEY || keyCode == KEY_NUM6) && SelectionIndex < PageIndex) {
                         if (int.Parse(option[7]) == 1) {
-                            AlarmMinutes = MaskTwo;
+                            SlideDirection = SlideRight;
                             scrooling();
                             return;
                         }
@@ -248,12 +248,12 @@ namespace TVControl
                         Repaint();
                         return;
                     }
-                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && !IsOverlayShown) {
-                        bool hasIcon = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasIcon();
-                        IsOverlayShown = false;
-                        if (IsPaused && hasIcon) {
-                            AlertText = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).IconData;
-                            IsMenuVisible = true;
+                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && !IsDescriptionClosed) {
+                        bool hasIcon = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasDescription();
+                        IsDescriptionClosed = false;
+                        if (IsJoyReleased && hasIcon) {
+                            DescriptionBytes = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Description;
+                            IsRestoringFocus = true;
                             GoBack();
                             ShowAlertText();
                             CurrentState = StateDescription;
@@ -263,9 +263,9 @@ namespace TVControl
                         OpenContextMenu();
                         return;
                     }
-                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && IsOverlayShown) {
-                        IsPaused = true;
-                        IsOverlayShown = false;
+                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && IsDescriptionClosed) {
+                        IsJoyReleased = true;
+                        IsDescriptionClosed = false;
                         return;
                     }
                     if (CurrentScreen.Key(keyCode)) {
@@ -273,13 +273,13 @@ namespace TVControl
                         return;
                     }
                     if (keyCode == RIGHT_SOFT_KEY) {
-                        ConfirmDeleteSelection();
+                        OpenChannelMenu();
                         return;
                     }
                     if (keyCode == KEY_NUM0) {
                         ChannelEntry currTemp = (ChannelEntry)CurrentScreen.getFocusedComponents();
                         currTemp.isFavorite = !currTemp.isFavorite;
-                        add2favorite(currTemp.Range, currTemp.isFavorite);
+                        add2favorite(currTemp.Code, currTemp.isFavorite);
                         Repaint();
                     }
                     break;
@@ -287,7 +287,7 @@ namespace TVControl
                 case StateSearchEntry:
                     if (keyCode == LEFT_SOFT_KEY) {
                         main_menu_opened = false;
-                        ActiveMenuTitle = TextField.getText();
+                        SearchFieldText = TextField.getText();
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8670), search_menuSTR);
                         CurrentState = MenuSearch;
                         Repaint();
@@ -300,7 +300,7 @@ namespace TVControl
                     if (CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD && search_memory != null
                             && search_memory.Length > 0 && (keyCode == JOY_KEY || keyCode == RIGHT_KEY)) {
                         main_menu_opened = false;
-                        ActiveMenuTitle = TextField.getText();
+                        SearchFieldText = TextField.getText();
                         ShowMenuItems(ResourceLoader.LoadEmbeddedString(8684),
                                 search_memory);
                         CurrentState = MenuSearchHistory;
@@ -315,13 +315,13 @@ namespace TVControl
                     }
                     if (keyCode == RIGHT_SOFT_KEY
                             || keyCode == JOY_KEY) {
-                        new_news = IsSearching = IsDirty = IsShowingAlert = IsFiltered = IsSorted = IsRefreshing
+                        new_news = IsNothingFound = IsFavoritesMissing = IsFontChanged = IsErrorShown = IsDownloadInterrupted = IsFavoritesEmpty
                                 = allert_no_prog = security_reminder = false;
                         if (ReturnState != StateNone) {
                             ChangeState(ReturnState);
                         } else {
                             SelectedMenuLine = menu_line = -1;
-                            StartLoadList();
+                            StartLoadNowOnAir();
                         }
                         Repaint();
                     }
@@ -330,13 +330,13 @@ namespace TVControl
                 case StateDescription:
                     if (keyCode == RIGHT_SOFT_KEY
                             || keyCode == JOY_KEY) {
-                        IsMenuVisible = true;
+                        IsRestoringFocus = true;
                         ChangeState(ReturnState);
                         if (CurrentState == StateChannelDay
                                 || CurrentState == StateNowOnAir
                                 || CurrentState == StateSearchResults) {
                             if (keyCode != RIGHT_SOFT_KEY) {
-                                IsOverlayShown = true;
+                                IsDescriptionClosed = true;
                             }
                         }
                         Repaint();
@@ -355,15 +355,15 @@ namespace TVControl
                         return;
                     }
                     if (keyCode == RIGHT_SOFT_KEY) {
-                        ConfirmDeleteSelection();
+                        OpenChannelMenu();
                         return;
                     }
                     if (keyCode == RIGHT_KEY) {
-                        IsMenuVisible = true;
-                        IsLocked = true;
-                        int tmp_n = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Range[1];
-                        ChannelNumber = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Range[2];
-                        ProgramNumber = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Range[0];
+                        IsRestoringFocus = true;
+                        IsGoToDate = true;
+                        int tmp_n = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Code[1];
+                        GoToTime = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Code[2];
+                        GoToDate = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Code[0];
                         SelectChannelIndex(tmp_n);
                         return;
                     }
@@ -371,12 +371,12 @@ namespace TVControl
                         Repaint();
                         return;
                     }
-                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && !IsOverlayShown) {
-                        bool tempBool = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasIcon();
-                        IsOverlayShown = false;
-                        if (IsPaused && tempBool) {
-                            AlertText = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).IconData;
-                            IsMenuVisible = true;
+                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && !IsDescriptionClosed) {
+                        bool tempBool = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasDescription();
+                        IsDescriptionClosed = false;
+                        if (IsJoyReleased && tempBool) {
+                            DescriptionBytes = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Description;
+                            IsRestoringFocus = true;
                             GoBack();
                             ShowAlertText();
                             CurrentState = StateDescription;
@@ -386,9 +386,9 @@ namespace TVControl
                         OpenContextMenu();
                         return;
                     }
-                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && IsOverlayShown) {
-                        IsPaused = true;
-                        IsOverlayShown = false;
+                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && IsDescriptionClosed) {
+                        IsJoyReleased = true;
+                        IsDescriptionClosed = false;
                     }
                     break;
 
@@ -400,13 +400,13 @@ namespace TVControl
                         return;
                     }
                     if (keyCode == RIGHT_SOFT_KEY) {
-                        ConfirmDeleteSelection();
+                        OpenChannelMenu();
                         return;
                     }
                     if (keyCode == RIGHT_KEY) {
-                        IsMenuVisible = true;
-                        int tmp_n = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Range[1];
-                        ChannelNumber = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Range[2];
+                        IsRestoringFocus = true;
+                        int tmp_n = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Code[1];
+                        GoToTime = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Code[2];
                         SelectChannelIndex(tmp_n);
                         return;
                     }
@@ -414,12 +414,12 @@ namespace TVControl
                         Repaint();
                         return;
                     }
-                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && !IsOverlayShown) {
-                        bool tempBool = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasIcon();
-                        IsOverlayShown = false;
-                        if (IsPaused && tempBool) {
-                            AlertText = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).IconData;
-                            IsMenuVisible = true;
+                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && !IsDescriptionClosed) {
+                        bool tempBool = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasDescription();
+                        IsDescriptionClosed = false;
+                        if (IsJoyReleased && tempBool) {
+                            DescriptionBytes = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Description;
+                            IsRestoringFocus = true;
                             GoBack();
                             ShowAlertText();
                             CurrentState = StateDescription;
@@ -429,18 +429,18 @@ namespace TVControl
                         OpenContextMenu();
                         return;
                     }
-                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && IsOverlayShown) {
-                        IsPaused = true;
-                        IsOverlayShown = false;
+                    if ((keyCode == JOY_KEY || keyCode == KEY_NUM5) && IsDescriptionClosed) {
+                        IsJoyReleased = true;
+                        IsDescriptionClosed = false;
                     }
                     break;
 
                 case StateChannelList:
-                    if (IsKeyHandled) {
+                    if (IsReordered) {
                         return;
                     }
                     if (keyCode == LEFT_SOFT_KEY) {
-                        ButtonStates = GetCheckboxStates();
+                        ChannelChecks = GetCheckboxStates();
                         main_menu_opened = false;
                         ShowMenu(ResourceLoader.LoadEmbeddedString(8702), chanelsmenuSTR);
                         CurrentState = MenuChannelList;
@@ -454,19 +454,19 @@ namespace TVControl
 
                 case StateSelectedChannels:
                     if (keyCode == LEFT_SOFT_KEY) {
-                        HandleLeftSoftKeyAction();
+                        ReturnFromSettings();
                         return;
                     }
                     if (keyCode == RIGHT_SOFT_KEY || keyCode == JOY_KEY
                             || keyCode == KEY_NUM5) {
-                        IsMenuVisible = true;
+                        IsRestoringFocus = true;
                         BuildChannelEditScreen();
                         CurrentState = StateChannelEdit;
                         Repaint();
                         return;
                     }
                     if (keyCode == LEFT_KEY || keyCode == KEY_NUM4) {
-                        if (NewsOffset - 1 > 0) {
+                        if (SavedFocus - 1 > 0) {
                             int size = _Selected.Length;
 
                             Djaz.Components.Vector temp = new Djaz.Components.Vector(size);
@@ -475,16 +475,16 @@ namespace TVControl
                                 temp.addElement(_Selected[i].ToString());
                             }
 
-                            String temp_s = (String)temp.elementAt(NewsOffset - 1);
-                            temp.removeElementAt(NewsOffset - 1);
-                            temp.insertElementAt(temp_s, NewsOffset - 2);
+                            String temp_s = (String)temp.elementAt(SavedFocus - 1);
+                            temp.removeElementAt(SavedFocus - 1);
+                            temp.insertElementAt(temp_s, SavedFocus - 2);
                             for (int k = 0; k < size; ++k) {
                                 _Selected[k] = int.Parse((String)temp.elementAt(k));
                                 _Selected_ID[k] = ChannelId[_Selected[k]];
                             }
 
-                            IsKeyHandled = true;
-                            SavedFocusIndex = NewsOffset - 1;
+                            IsReordered = true;
+                            SavedFocusIndex = SavedFocus - 1;
 
                             BuildSelectedScreen();
                             CurrentState = StateSelectedChannels;
@@ -499,17 +499,17 @@ namespace TVControl
                         for (int i = 0; i < size; ++i) {
                             temp.addElement(_Selected[i].ToString());
                         }
-                        if (NewsOffset < size) {
-                            String temp_s = (String)temp.elementAt(NewsOffset - 1);
-                            temp.removeElementAt(NewsOffset - 1);
-                            temp.insertElementAt(temp_s, NewsOffset);
+                        if (SavedFocus < size) {
+                            String temp_s = (String)temp.elementAt(SavedFocus - 1);
+                            temp.removeElementAt(SavedFocus - 1);
+                            temp.insertElementAt(temp_s, SavedFocus);
                             for (int k = 0; k < size; ++k) {
                                 _Selected[k] = int.Parse((String)temp.elementAt(k));
                                 _Selected_ID[k] = ChannelId[_Selected[k]];
                             }
 
-                            IsKeyHandled = true;
-                            SavedFocusIndex = NewsOffset + 1;
+                            IsReordered = true;
+                            SavedFocusIndex = SavedFocus + 1;
                             BuildSelectedScreen();
                             CurrentState = StateSelectedChannels;
                             Repaint();
@@ -523,8 +523,8 @@ namespace TVControl
 
                 case StateChannelEdit:
                     if (keyCode == LEFT_SOFT_KEY) {
-                        _Name[_Selected[NewsOffset - 1]] = TextField.getText();
-                        _TimeShift[_Selected[NewsOffset - 1]] = dateFormat.ToTimeShift(BuildLeftSelectionKey());
+                        _Name[_Selected[SavedFocus - 1]] = TextField.getText();
+                        _TimeShift[_Selected[SavedFocus - 1]] = dateFormat.ToTimeShift(BuildChannelShiftText());
                         BuildSelectedScreen();
                         CurrentState = StateSelectedChannels;
                         Repaint();
@@ -557,7 +557,7 @@ namespace TVControl
                     }
                     if ((keyCode == LEFT_KEY || keyCode == KEY_NUM4) && SelectionIndex > 0) {
                         if (int.Parse(option[7]) == 1) {
-                            AlarmMinutes = MaskOne;
+                            SlideDirection = SlideLeft;
                             scrooling();
                             return;
                         }
@@ -568,7 +568,7 @@ namespace TVControl
                     }
                     if ((keyCode == RIGHT_KEY || keyCode == KEY_NUM6) && SelectionIndex < PageIndex) {
                         if (int.Parse(option[7]) == 1) {
-                            AlarmMinutes = MaskTwo;
+                            SlideDirection = SlideRight;
                             scrooling();
                             return;
                         }
@@ -578,7 +578,7 @@ namespace TVControl
                         return;
                     }
                     if (keyCode == RIGHT_SOFT_KEY) {
-                        ConfirmDeleteSelection();
+                        OpenChannelMenu();
                         return;
                     }
                     if (CurrentScreen.Key(keyCode)) {
@@ -586,11 +586,11 @@ namespace TVControl
                         return;
                     }
                     if (keyCode == JOY_KEY || keyCode == KEY_NUM5) {
-                        bool tempBool = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasIcon();
-                        IsOverlayShown = false;
-                        if (IsPaused && tempBool) {
-                            AlertText = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).IconData;
-                            IsMenuVisible = true;
+                        bool tempBool = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).HasDescription();
+                        IsDescriptionClosed = false;
+                        if (IsJoyReleased && tempBool) {
+                            DescriptionBytes = ((ChannelEntry)(CurrentScreen.getFocusedComponents())).Description;
+                            IsRestoringFocus = true;
                             GoBack();
                             ShowAlertText();
                             CurrentState = StateDescription;
@@ -603,7 +603,7 @@ namespace TVControl
                     if (keyCode == KEY_NUM0) {
                         ChannelEntry currTemp = (ChannelEntry)CurrentScreen.getFocusedComponents();
                         currTemp.isFavorite = !currTemp.isFavorite;
-                        add2favorite(currTemp.Range, currTemp.isFavorite);
+                        add2favorite(currTemp.Code, currTemp.isFavorite);
                         Repaint();
                     }
                     break;
@@ -636,7 +636,7 @@ namespace TVControl
                     }
                     if (keyCode == RIGHT_SOFT_KEY || keyCode == JOY_KEY
                             || keyCode == KEY_NUM5) {
-                        ConfirmDeleteSelection();
+                        OpenChannelMenu();
                         return;
                     }
                     if (CurrentScreen.Key(keyCode)) {
@@ -646,7 +646,7 @@ namespace TVControl
 
                 case StateDownload:
                     if (keyCode == RIGHT_SOFT_KEY) {
-                        IsTimerPaused = true;
+                        IsDownloadCancelled = true;
                     }
                     break;
             }
@@ -659,7 +659,7 @@ namespace TVControl
             return false;
         }
 
-        private void ConfirmDeleteSelection() {
+        private void OpenChannelMenu() {
             if (_Selected != null && _Selected.Length > 0) {
                 ShowChannelMenu(ResourceLoader.LoadEmbeddedString(8788));
                 CurrentState = MenuChannels;
@@ -670,15 +670,15 @@ namespace TVControl
         private void OpenContextMenu() {
 
             context_menu_flag = true;
-            IsMuted = IsRefreshPending = false;
+            IsSpinning = IsSpinFrameDue = false;
             main_menu_opened = false;
 
-            ShowMenuItems(ResourceLoader.LoadEmbeddedString(8804), GetMenuItems());
+            ShowMenuItems(ResourceLoader.LoadEmbeddedString(8804), GetProgramMenuItems());
             CurrentState = MenuProgram;
             Repaint(true);
         }
 
-        private void DispatchDirectKey(int keyCode) {
+        private void RunPoundHotKey(int keyCode) {
 
             switch (keyCode) {
                 case 100:
@@ -736,22 +736,22 @@ namespace TVControl
             }
         }
 
-        private void DispatchAlternateKey(int keyCode) {
+        private void RunStarHotKey(int keyCode) {
             switch (keyCode) {
                 case 100:
                     Repaint();
                     break;
                 case 110:
-                    RunSearch();
+                    OpenFavorites();
                     break;
                 case 120:
-                    NewsOffset = 0;
+                    SavedFocus = 0;
                     BuildTextEntryScreen();
                     CurrentState = StateSearchEntry;
                     Repaint();
                     break;
                 case 130:
-                    BuildChannelScreen();
+                    BuildChannelListScreen();
                     CurrentState = StateChannelList;
                     Repaint();
                     break;
@@ -777,60 +777,60 @@ namespace TVControl
                     Repaint();
                     break;
                 case 210:
-                    ReturnToListPage();
+                    OpenNowOnAir();
                     break;
             }
         }
 
-        private void HandleLeftSoftKeyAction() {
-            CurrentPage = LastKey;
+        private void ReturnFromSettings() {
+            MainMenuIndex = SavedMainMenuIndex;
             if (ReturnState == StateChannelDay) {
                 CurrentState = StateNone;
                 if (ProgressView == null) {
                     ProgressView = ProgressBar.getInstance(this);
                 }
                 ProgressView.initialize(ScreenHeight, ScreenWidth);
-                PlayChannel(_Selected[menu_line]);
+                OpenChannel(_Selected[menu_line]);
                 return;
             }
             SelectedMenuLine = menu_line = -1;
             _Current_Channel = 100000;
-            StartLoadList();
+            StartLoadNowOnAir();
         }
 
         private void SelectChannelIndex(int index) {
             IsBuilding = false;
-            NewsOffset = 0;
-            PlayChannel(index);
+            SavedFocus = 0;
+            OpenChannel(index);
         }
 
-        private void RunSearch() {
+        private void OpenFavorites() {
             IsBuilding = false;
-            FavoriteIds = GetDistinctFavoriteColumn(DefaultTimeout);
-            if (!IsProgramRequested && FavoriteIds != null && FavoriteIds.Length > 0) {
-                NewsOffset = 0;
+            FavoriteChannels = GetDistinctFavoriteColumn(FavoriteChannelColumn);
+            if (!IsProgramRequested && FavoriteChannels != null && FavoriteChannels.Length > 0) {
+                SavedFocus = 0;
                 SelectedMenuLine = 100;
-                ReminderIndex = PageIndex;
+                SavedPageIndex = PageIndex;
                 StartLoadFavorites();
                 return;
             }
-            IsRefreshing = true;
+            IsFavoritesEmpty = true;
             if (ReturnState != StateNone) {
                 ChangeState(ReturnState);
             } else {
-                buildChannelScreen();
+                BuildLoadScreen();
                 CurrentState = StateChannelLoad;
                 buildMenuBuffer();
             }
             Repaint(true);
         }
 
-        private void ReturnToListPage() {
+        private void OpenNowOnAir() {
             IsBuilding = false;
-            NewsOffset = 0;
+            SavedFocus = 0;
             SelectedMenuLine = 100;
-            ReminderIndex = PageIndex;
-            StartLoadList();
+            SavedPageIndex = PageIndex;
+            StartLoadNowOnAir();
         }
 
         private void SaveAndExit() {
@@ -839,20 +839,20 @@ namespace TVControl
                 TrayIcon.Remove();
             }
             IsLoadingPrograms = true;
-            IsMenuVisible = true;
+            IsRestoringFocus = true;
             GoBack();
             System.Windows.Forms.Application.DoEvents();
             Delay(100);
             SetProgress(7);
-            UpdateProgress(ReminderText, 2);
+            UpdateProgress(SavingText, 2);
             SaveRecord(1);
-            UpdateProgress(ReminderText, 3);
+            UpdateProgress(SavingText, 3);
             SaveRecord(4);
-            UpdateProgress(ReminderText, 4);
+            UpdateProgress(SavingText, 4);
             SaveRecord(2);
-            UpdateProgress(ReminderText, 5);
+            UpdateProgress(SavingText, 5);
             SaveRecord(6);
-            UpdateProgress(ReminderText, 6);
+            UpdateProgress(SavingText, 6);
             SaveRecord(3);
             UpdateProgress(ResourceLoader.LoadEmbeddedString(8818), 7);
             Delay(400);
@@ -863,21 +863,21 @@ namespace TVControl
         private void GoBack() {
             if (IsProgramRequested || IsLoadingChannel) {
                 if (ReturnState == StateChannelDay) {
-                    buildChannelScreen();
+                    BuildLoadScreen();
                     CurrentState = StateChannelLoad;
                     Repaint(true);
                     return;
                 }
             }
             if (CurrentState == StateChannelList) {
-                ButtonStates = null;
+                ChannelChecks = null;
             }
 
-            CurrentPage = LastKey;
+            MainMenuIndex = SavedMainMenuIndex;
             if (ReturnState != StateNone) {
                 ChangeState(ReturnState);
             } else {
-                buildChannelScreen();
+                BuildLoadScreen();
                 CurrentState = StateChannelLoad;
             }
             Repaint(true);

@@ -37,17 +37,17 @@ namespace TVControl
         //all user interface functions
         private void HandleMenuSelection(int p)
         {
-            IsContextOpen = true;
-            IsRefreshDone = false;
+            IsMenuBackdropDue = true;
+            IsKeyRepeating = false;
             int ma; int cha; int cha2;
             string stext;
             Vector vector; int s; ChannelEntry m_list; bool gobackstate;
             int cha3; int num;
             if (CurrentState == MenuMain)
             {
-                CurrentPage = CurrentMenu.focusedIndex;
+                MainMenuIndex = CurrentMenu.focusedIndex;
                 saveShadow();
-                switch (CurrentPage)
+                switch (MainMenuIndex)
                 {
 
                     case 0:
@@ -104,13 +104,13 @@ namespace TVControl
                 switch (mid)
                 {
                     case 0:
-                        RunSearch();
+                        OpenFavorites();
                         break;
                     case 1:
-                        ReturnToListPage();
+                        OpenNowOnAir();
                         break;
                     case 2:
-                        NewsOffset = 0;
+                        SavedFocus = 0;
                         BuildTextEntryScreen();
                         CurrentState = StateSearchEntry;
                         Repaint();
@@ -174,7 +174,7 @@ namespace TVControl
                         Repaint();
                         break;
                     case 1:
-                        BuildChannelScreen();
+                        BuildChannelListScreen();
                         CurrentState = StateChannelList;
                         Repaint();
                         break;
@@ -194,7 +194,7 @@ namespace TVControl
                 {
                     case 0:
                         SelectedMenuLine = 100;
-                        ReminderIndex = PageIndex;
+                        SavedPageIndex = PageIndex;
                         BuildHelpScreen();
                         CurrentState = StateHelp;
                         Repaint();
@@ -207,7 +207,7 @@ namespace TVControl
                         break;
                     case 2:
                         SelectedMenuLine = 100;
-                        ReminderIndex = PageIndex;
+                        SavedPageIndex = PageIndex;
                         BuildLabelScreen(ResourceLoader.LoadEmbeddedString(8970), GetSystemInfo());
                         CurrentState = StateAbout;
                         Repaint();
@@ -218,7 +218,7 @@ namespace TVControl
             }
             else if (CurrentState == MenuChannelList)
             {
-                IsMenuVisible = false;
+                IsRestoringFocus = false;
                 int eid = CurrentMenu.focusedIndex;
                 switch (eid)
                 {
@@ -227,18 +227,18 @@ namespace TVControl
                         GoBack();
                         break;
                     case 1:
-                        IsBusy = true;
-                        ButtonStates = null;
-                        BuildChannelScreen();
+                        IsSelectingAll = true;
+                        ChannelChecks = null;
+                        BuildChannelListScreen();
                         CurrentState = StateChannelList;
                         Repaint();
                         break;
                     case 2:
-                        ButtonStates = null;
+                        ChannelChecks = null;
                         StartLoading(4);
                         break;
                     case 3:
-                        ButtonStates = null;
+                        ChannelChecks = null;
                         StartLoading(5);
                         break;
                     case 4:
@@ -284,15 +284,15 @@ namespace TVControl
                 switch (ireciver)
                 {
                     case 0:
-                        NewsOffset = 0;
-                        BodyOffset = 0;
+                        SavedFocus = 0;
+                        SavedBodyOffset = 0;
                         date_type = DateTypeSwitcher.getSelect() - 1;
                         option[1] = (FavoriteCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9094) : ResourceLoader.LoadEmbeddedString(9088);
-                        option[6] = (ModeSwitcher.getSelect() - 1) + "";
-                        option[7] = (AutoSaveCheckbox.state == true) ? ResourceLoader.LoadEmbeddedString(9106) : ResourceLoader.LoadEmbeddedString(9100);
-                        option[10] = (AspectSwitcher.getSelect() - 1) + "";
-                        option[13] = (ReminderCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9118) : ResourceLoader.LoadEmbeddedString(9112);
-                        option[21] = (HideCheckbox.state == true) ? ResourceLoader.LoadEmbeddedString(9130) : ResourceLoader.LoadEmbeddedString(9124);
+                        option[6] = (NextCountSwitch.getSelect() - 1) + "";
+                        option[7] = (SmoothScrollCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9106) : ResourceLoader.LoadEmbeddedString(9100);
+                        option[10] = (StartModeSwitch.getSelect() - 1) + "";
+                        option[13] = (DescriptionsCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9118) : ResourceLoader.LoadEmbeddedString(9112);
+                        option[21] = (TrayIconCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9130) : ResourceLoader.LoadEmbeddedString(9124);
                         if (int.Parse(option[21]) > 0)
                         {
                             CreateTrayIcon();
@@ -308,21 +308,21 @@ namespace TVControl
                                 TrayIcon.Remove();
                             }
                         }
-                        cha3 = ProgramSwitch.getSelect() - 1;
+                        cha3 = ReminderLeadSwitch.getSelect() - 1;
 
                         Djaz.Components.PimManadger.getInstance().pre_time = reminder_pre_timei[cha3];
                         option[20] = cha3 + "";
-                        option[22] = (ReminderTimeSwitch.getSelect() - 1) + "";
-                        if ((int.Parse(option[14]) + 1) != FontSwitcher.getSelect() || (int.Parse(option[15]) + 1) != LanguageSwitch.getSelect() || int.Parse(option[16]) != ((AllDayCheck.state == true) ? 1 : 0))
+                        option[22] = (ChannelMenuSwitch.getSelect() - 1) + "";
+                        if ((int.Parse(option[14]) + 1) != FontSwitcher.getSelect() || (int.Parse(option[15]) + 1) != FontSizeSwitch.getSelect() || int.Parse(option[16]) != ((BoldCheck.state == true) ? 1 : 0))
                         {
                             option[14] = (FontSwitcher.getSelect() - 1) + "";
-                            option[15] = (LanguageSwitch.getSelect() - 1) + "";
-                            option[16] = (AllDayCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9158) : ResourceLoader.LoadEmbeddedString(9152);
-                            IsShowingAlert = true;
+                            option[15] = (FontSizeSwitch.getSelect() - 1) + "";
+                            option[16] = (BoldCheck.state == true) ? ResourceLoader.LoadEmbeddedString(9158) : ResourceLoader.LoadEmbeddedString(9152);
+                            IsFontChanged = true;
                         }
-                        option[5] = dateFormat.ToTimeShift(BuildRightSelectionKey()) + "";
+                        option[5] = dateFormat.ToTimeShift(BuildTimeZoneText()) + "";
                         SaveRecord(1);
-                        HandleLeftSoftKeyAction();
+                        ReturnFromSettings();
                         break;
                     case 1:
                         GoBack();
@@ -340,11 +340,11 @@ namespace TVControl
                         stext = TextField.getText();
                         if (stext.Length > 0)
                         {
-                            ReminderIndex = PageIndex;
+                            SavedPageIndex = PageIndex;
                             SelectedMenuLine = -1;
-                            PendingChannelName = stext;
-                            WorkSource = (FavoriteCheck.state == true) ? 0 : 1;
-                            IsPlaying = ConfirmCheckbox.state;
+                            SearchText = stext;
+                            SearchScope = (FavoriteCheck.state == true) ? 0 : 1;
+                            IsTodayOnly = TodayOnlyCheck.state;
                             vector = new Vector();
                             if (search_memory != null)
                             {
@@ -370,11 +370,11 @@ namespace TVControl
                                 }
                             }
                             vector = null;
-                            StartLoadSource();
+                            StartSearch();
                         }
                         break;
                     case 1:
-                        ActiveMenuTitle = null;
+                        SearchFieldText = null;
                         GoBack();
                         break;
                     default:
@@ -383,7 +383,7 @@ namespace TVControl
             }
             else if (CurrentState == MenuSearchHistory)
             {
-                DetailText = search_memory[CurrentMenu.focusedIndex];
+                SearchHistoryText = search_memory[CurrentMenu.focusedIndex];
                 BuildTextEntryScreen();
                 CurrentState = StateSearchEntry;
                 Repaint();
@@ -399,10 +399,10 @@ namespace TVControl
                     }
                     s = fid;
                     m_list = (ChannelEntry)CurrentScreen.getFocusedComponents();
-                    if (m_list.HasIcon() && s == 0)
+                    if (m_list.HasDescription() && s == 0)
                     {
-                        AlertText = m_list.IconData;
-                        IsMenuVisible = true;
+                        DescriptionBytes = m_list.Description;
+                        IsRestoringFocus = true;
                         GoBack();
                         ShowAlertText();
                         CurrentState = StateDescription;
@@ -412,7 +412,7 @@ namespace TVControl
                     {
                         stext = option[12];
                         gobackstate = int.Parse(stext) > 0;
-                        if (!m_list.HasIcon() && !gobackstate)
+                        if (!m_list.HasDescription() && !gobackstate)
                         {
                             if (s == 0)
                             {
@@ -422,9 +422,9 @@ namespace TVControl
                             {
                                 m_list.isFavorite = false;
                             }
-                            add2favorite(m_list.Range, m_list.isFavorite);
+                            add2favorite(m_list.Code, m_list.isFavorite);
                         }
-                        else if (m_list.HasIcon() && !gobackstate)
+                        else if (m_list.HasDescription() && !gobackstate)
                         {
                             if (s == 1)
                             {
@@ -434,9 +434,9 @@ namespace TVControl
                             {
                                 m_list.isFavorite = false;
                             }
-                            add2favorite(m_list.Range, m_list.isFavorite);
+                            add2favorite(m_list.Code, m_list.isFavorite);
                         }
-                        else if (!m_list.HasIcon() && gobackstate)
+                        else if (!m_list.HasDescription() && gobackstate)
                         {
                             if (s == 0)
                             {
@@ -458,8 +458,8 @@ namespace TVControl
                                 m_list.isFavorite = false;
                                 m_list.hasReminder = false;
                             }
-                            add2favorite(m_list.Range, m_list.isFavorite);
-                            add2reming(m_list.Range, m_list.TextBytes, m_list.hasReminder);
+                            add2favorite(m_list.Code, m_list.isFavorite);
+                            add2reming(m_list.Code, m_list.TextBytes, m_list.hasReminder);
                         }
                         else
                         {
@@ -483,17 +483,17 @@ namespace TVControl
                                 m_list.isFavorite = false;
                                 m_list.hasReminder = false;
                             }
-                            add2favorite(m_list.Range, m_list.isFavorite);
-                            add2reming(m_list.Range, m_list.TextBytes, m_list.hasReminder);
+                            add2favorite(m_list.Code, m_list.isFavorite);
+                            add2reming(m_list.Code, m_list.TextBytes, m_list.hasReminder);
                         }
-                        IsMenuVisible = true;
+                        IsRestoringFocus = true;
                         GoBack();
                     }
                 }
                 else if (CurrentState == MenuChannels)
                 {
                     menu_line = Get_ID_Pos(p);
-                    if (ReturnState == StateSearchResults || ReturnState == StateNews || p != SelectedMenuLine || ColorIndex == StateChannelLoad)
+                    if (ReturnState == StateSearchResults || ReturnState == StateNews || p != SelectedMenuLine || MenuBufferState == StateChannelLoad)
                     {
                         SelectedMenuLine = p;
                         cha = -1;
@@ -507,7 +507,7 @@ namespace TVControl
                         }
                         ma = cha;
 
-                        if (_Current_Channel != ma || IsProgramRequested == true || ColorIndex == StateChannelLoad)
+                        if (_Current_Channel != ma || IsProgramRequested == true || MenuBufferState == StateChannelLoad)
                         {
                             SelectChannelIndex(ma);
                         }
@@ -515,17 +515,17 @@ namespace TVControl
                         {
                             if (_Status[ma] != 2)
                             {
-                                buildChannelScreen();
+                                BuildLoadScreen();
                                 CurrentState = StateChannelLoad;
                                 _Current_Channel = ma;
                                 Repaint();
                             }
                             else
                             {
-                                PageIndex = ReminderIndex;
+                                PageIndex = SavedPageIndex;
                                 if (ReturnState == StateChannelLoad)
                                 {
-                                    buildChannelScreen();
+                                    BuildLoadScreen();
                                     CurrentState = StateChannelLoad;
                                 }
                                 else
@@ -533,7 +533,7 @@ namespace TVControl
                                     ResetScreen();
                                     CurrentState = StateChannelDay;
                                 }
-                                NewsOffset = 0;
+                                SavedFocus = 0;
                                 _Current_Channel = ma;
                                 Repaint();
                             }
@@ -541,7 +541,7 @@ namespace TVControl
                     }
                     else
                     {
-                        IsMenuVisible = true;
+                        IsRestoringFocus = true;
                         GoBack();
                     }
                 }
@@ -549,7 +549,7 @@ namespace TVControl
         }
         private void StartLoading(int type)
         {
-            IsTimerPaused = false;
+            IsDownloadCancelled = false;
             current_request = type;
             CurrentScreen = null;
             CurrentState = StateDownload;

@@ -139,7 +139,7 @@ namespace TVControl
 		{
 			if (CurrentScreen != null)
 			{
-				ColorIndex = CurrentState;
+				MenuBufferState = CurrentState;
 				if (menu_buffer_screen == null)
 					menu_buffer_screen = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 				sg_menu_buffer_screen = Graphics.FromImage(menu_buffer_screen);
@@ -151,11 +151,11 @@ namespace TVControl
 		{
 			if (ActiveCanvas == CanvasMenu)
 			{
-				AlertBuffer = CurrentMenu.shadow;
-				ColorTable = new int[3];
-				ColorTable[0] = CurrentMenu.posX;
-				ColorTable[1] = CurrentMenu.posY;
-				ColorTable[2] = CurrentMenu.titleHeight - 1;
+				ShadowImage = CurrentMenu.shadow;
+				ShadowPosition = new int[3];
+				ShadowPosition[0] = CurrentMenu.posX;
+				ShadowPosition[1] = CurrentMenu.posY;
+				ShadowPosition[2] = CurrentMenu.titleHeight - 1;
 			}
 		}
 
@@ -167,48 +167,48 @@ namespace TVControl
 				return;
 
 			if ((CurrentState & MenuMask) == 0)
-				IsContextOpen = true;
+				IsMenuBackdropDue = true;
 
-			if (IsLogging)
+			if (IsHotKeysShown)
 			{
 				CurrentState = StateHotKeys;
-				if (PreviousMenuIndex > 0)
+				if (HotKeyMode > 0)
 				{
-					SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4496));
+					SetSoftKeyTexts("", ResourceLoader.LoadEmbeddedString(4496));
 				}
 			}
-			else if (new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
+			else if (new_news || IsNothingFound || IsFavoritesMissing || IsFontChanged || IsErrorShown || IsDownloadInterrupted || IsFavoritesEmpty || allert_no_prog || security_reminder)
 			{
 				CurrentState = StateAlert;
-				SetTitleTexts("", ResourceLoader.LoadEmbeddedString(4512));
+				SetSoftKeyTexts("", ResourceLoader.LoadEmbeddedString(4512));
 			}
 
 			if (ScreenBuffer == null)
 				ScreenBuffer = new Bitmap(realSH, realVS, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
 			using (Graphics g = Graphics.FromImage(ScreenBuffer))
 			{
-				if (IsTimerStopped)
+				if (IsSlideShown)
 				{
-					if (AlarmMinutes == MaskTwo)
+					if (SlideDirection == SlideRight)
 					{
-						FocusIndex = TimerCount;
-						ScrollStep = realSH + TimerCount;
+						SlideFromX = SlideOffset;
+						SlideToX = realSH + SlideOffset;
 					}
 					else
 					{
-						FocusIndex = TimerCount * (-1);
-						ScrollStep = -realSH - TimerCount;
+						SlideFromX = SlideOffset * (-1);
+						SlideToX = -realSH - SlideOffset;
 					}
-					g.DrawImage(ScreenImage, FocusIndex, 0);
-					g.DrawImage(MenuImage, ScrollStep, 0);
+					g.DrawImage(SlideFromImage, SlideFromX, 0);
+					g.DrawImage(SlideToImage, SlideToX, 0);
 				}
 				else
 				{
-					if ((CurrentState & MenuMask) > 0 || CurrentState == StateDescription || CurrentState == StateAlert || CurrentState == StateHotKeys || new_news || IsSearching || IsDirty || IsShowingAlert || IsFiltered || IsSorted || IsRefreshing || allert_no_prog || security_reminder)
+					if ((CurrentState & MenuMask) > 0 || CurrentState == StateDescription || CurrentState == StateAlert || CurrentState == StateHotKeys || new_news || IsNothingFound || IsFavoritesMissing || IsFontChanged || IsErrorShown || IsDownloadInterrupted || IsFavoritesEmpty || allert_no_prog || security_reminder)
 					{
-						if (IsContextOpen && menu_buffer_screen != null)
+						if (IsMenuBackdropDue && menu_buffer_screen != null)
 						{
-							IsContextOpen = false;
+							IsMenuBackdropDue = false;
 							g.DrawImage(menu_buffer_screen, 0, 0);
 						}
 
@@ -225,7 +225,7 @@ namespace TVControl
 
 						case StateHotKeys:
 							string[] __c__;
-							if (PreviousMenuIndex == 1)
+							if (HotKeyMode == 1)
 								__c__ = str2array(hot_pound_key);
 							else
 								__c__ = str2array(hot_star_key);
@@ -236,19 +236,19 @@ namespace TVControl
 						case StateAlert:
 							if (new_news)
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4538), ResourceLoader.LoadEmbeddedString(4558));
-							else if (IsSearching)
+							else if (IsNothingFound)
 								PaintAlertText(g, ResourceLoader.LoadEmbeddedString(4608));
-							else if (IsDirty)
+							else if (IsFavoritesMissing)
 								PaintAlertText(g, ResourceLoader.LoadEmbeddedString(4646));
-							else if (IsShowingAlert)
+							else if (IsFontChanged)
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4686), ResourceLoader.LoadEmbeddedString(4706));
-							else if (IsFiltered)
-								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4750), SearchQuery);
-							else if (IsSorted)
+							else if (IsErrorShown)
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4750), ErrorMessage);
+							else if (IsDownloadInterrupted)
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4766), ResourceLoader.LoadEmbeddedString(4786));
 							else if (allert_no_prog)
-								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4834), DisplayText.Substring(0, DisplayText.Length - 2) + ResourceLoader.LoadEmbeddedString(4854));
-							else if (IsRefreshing)
+								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4834), RejectedText.Substring(0, RejectedText.Length - 2) + ResourceLoader.LoadEmbeddedString(4854));
+							else if (IsFavoritesEmpty)
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(4860), ResourceLoader.LoadEmbeddedString(4890));
 							else if (security_reminder)
 								PaintAlertDialog(g, ResourceLoader.LoadEmbeddedString(5140), ResourceLoader.LoadEmbeddedString(5160));
@@ -256,11 +256,11 @@ namespace TVControl
 
 						case StateChannelDay:
 							CurrentScreen.paint(g);
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5346), ResourceLoader.LoadEmbeddedString(5358));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5346), ResourceLoader.LoadEmbeddedString(5358));
 							break;
 
 						case StateDescription:
-							SetTitleTexts("", ResourceLoader.LoadEmbeddedString(5374));
+							SetSoftKeyTexts("", ResourceLoader.LoadEmbeddedString(5374));
 							paintStatusBar(g);
 							AlertView.paint(g);
 							break;
@@ -273,58 +273,58 @@ namespace TVControl
 							if (CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD)
 							{
 								if (CurrentScreen.isPaintText())
-									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5388), ResourceLoader.LoadEmbeddedString(5400));
+									SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5388), ResourceLoader.LoadEmbeddedString(5400));
 								else
-									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5418), "");
+									SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5418), "");
 							}
 							else if (CurrentScreen.isState())
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5430), ResourceLoader.LoadEmbeddedString(5442));
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5430), ResourceLoader.LoadEmbeddedString(5442));
 							else
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5462), ResourceLoader.LoadEmbeddedString(5474));
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5462), ResourceLoader.LoadEmbeddedString(5474));
 							break;
 
 						case MenuChannels:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case StateSearchResults:
-							ActiveMenuTitle = null;
+							SearchFieldText = null;
 							CurrentScreen.paint(g);
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5494), ResourceLoader.LoadEmbeddedString(5506));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5494), ResourceLoader.LoadEmbeddedString(5506));
 							break;
 
 						case StateNowOnAir:
 							CurrentScreen.paint(g);
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5522), ResourceLoader.LoadEmbeddedString(5534));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5522), ResourceLoader.LoadEmbeddedString(5534));
 							break;
 
 						case MenuMain:
 							main_menu_opened = true;
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case StateAbout:
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5550), ResourceLoader.LoadEmbeddedString(5562));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5550), ResourceLoader.LoadEmbeddedString(5562));
 							CurrentScreen.paint(g);
 							break;
 
 						case StateChannelList:
 							CurrentScreen.paint(g);
-							if (IsKeyHandled)
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5578), ResourceLoader.LoadEmbeddedString(5594));
+							if (IsReordered)
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5578), ResourceLoader.LoadEmbeddedString(5594));
 							else if (CurrentScreen.isState())
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5610), ResourceLoader.LoadEmbeddedString(5622));
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5610), ResourceLoader.LoadEmbeddedString(5622));
 							else
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5642), ResourceLoader.LoadEmbeddedString(5654));
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5642), ResourceLoader.LoadEmbeddedString(5654));
 							break;
 
 						case StateSelectedChannels:
 							CurrentScreen.paint(g);
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5674), ResourceLoader.LoadEmbeddedString(5690));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5674), ResourceLoader.LoadEmbeddedString(5690));
 							break;
 
 						case StateChannelEdit:
@@ -335,106 +335,106 @@ namespace TVControl
 							if (CurrentScreen.getTypeComponent() == Djaz.Components.Component.TEXT_FIELD)
 							{
 								if (CurrentScreen.isPaintText())
-									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5706), ResourceLoader.LoadEmbeddedString(5722));
+									SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5706), ResourceLoader.LoadEmbeddedString(5722));
 								else
-									SetTitleTexts(ResourceLoader.LoadEmbeddedString(5740), "");
+									SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5740), "");
 							}
 							else
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5756), "");
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5756), "");
 							break;
 
 						case StateSettings:
 							CurrentScreen.paint(g);
 							if ((CurrentScreen.getTypeComponent() == Djaz.Components.Component.CHECKBOX))
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5772), ResourceLoader.LoadEmbeddedString(5784));
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5772), ResourceLoader.LoadEmbeddedString(5784));
 							else
-								SetTitleTexts(ResourceLoader.LoadEmbeddedString(5802), "");
+								SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5802), "");
 							break;
 
 						case StateChannelLoad:
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5814), ResourceLoader.LoadEmbeddedString(5826));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5814), ResourceLoader.LoadEmbeddedString(5826));
 							CurrentScreen.paint(g);
 							break;
 
 						case StateFavorites:
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5842), ResourceLoader.LoadEmbeddedString(5854));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5842), ResourceLoader.LoadEmbeddedString(5854));
 							CurrentScreen.paint(g);
 							break;
 
 						case StateTraffic:
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5870), ResourceLoader.LoadEmbeddedString(5882));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5870), ResourceLoader.LoadEmbeddedString(5882));
 							CurrentScreen.paint(g);
 							break;
 
 						case StateNews:
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5898), ResourceLoader.LoadEmbeddedString(5910));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5898), ResourceLoader.LoadEmbeddedString(5910));
 							CurrentScreen.paint(g);
 							break;
 
 						case StateHelp:
-							SetTitleTexts(ResourceLoader.LoadEmbeddedString(5926), ResourceLoader.LoadEmbeddedString(5938));
+							SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(5926), ResourceLoader.LoadEmbeddedString(5938));
 							CurrentScreen.paint(g);
 							break;
 
 						case StateDownload:
 							g.Clip = new Region(new Rectangle(0, 0, realSH, realVS - statusBarHeight));
-							ProgressView.DrProgressBar(g, 0, ErrorText, 0);
+							ProgressView.DrProgressBar(g, 0, ConnectingText, 0);
 							g.ResetClip();
-							SetTitleTexts("", ResourceLoader.LoadEmbeddedString(5954));
+							SetSoftKeyTexts("", ResourceLoader.LoadEmbeddedString(5954));
 							break;
 
 						case MenuView:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuLoad:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuSettings:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuHelp:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuChannelList:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuService:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuSettingsSave:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuSearch:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuSearchHistory:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
 
 						case MenuProgram:
-							SetDefaultTitles();
+							SetDefaultSoftKeys();
 							paintStatusBar(g);
 							CurrentMenu.paint(g);
 							break;
@@ -447,7 +447,7 @@ namespace TVControl
 					if ((CurrentState & MenuMask) == 0 && CurrentState != StateDownload)
 						paintStatusBar(g);
 
-					if (IsMuted)
+					if (IsSpinning)
 						drawSpinner(g);
 
 					if (IsLoadingPrograms)
@@ -478,14 +478,14 @@ namespace TVControl
 		{
 			double PI = Math.PI;
 			double z = font.getHeight() - 5;
-			ProgramColors = new int[8];
-			ChannelColors = new int[8];
+			SpinOffsetX = new int[8];
+			SpinOffsetY = new int[8];
 			int m = 0;
 			double i = 2 * PI;
 			while (i > 0)
 			{
-				ProgramColors[m] = (int)(z * Math.Sin(i));
-				ChannelColors[m] = (int)(z * Math.Cos(i));
+				SpinOffsetX[m] = (int)(z * Math.Sin(i));
+				SpinOffsetY[m] = (int)(z * Math.Cos(i));
 				m++;
 				i -= PI / 4;
 			}
@@ -493,84 +493,84 @@ namespace TVControl
 
 		private void startSpin(long _time)
 		{
-			if (DragStartY > 0)
+			if (MoveStartY > 0)
 			{
-				LastColorTicks = _time;
-				IsColorDirty = true;
+				SpinDelay = _time;
+				IsSpinPending = true;
 			}
 		}
 
 		private void stopSpin()
 		{
-			IsColorDirty = false;
-			IsRefreshPending = false;
-			IsMuted = false;
+			IsSpinPending = false;
+			IsSpinFrameDue = false;
+			IsSpinning = false;
 		}
 
 		private void drawSpinner(Graphics g)
 		{
-			for (int i = 0; IsRefreshPending && (i < ColorOffset && ColorOffset < 9); i++)
+			for (int i = 0; IsSpinFrameDue && (i < SpinFrame && SpinFrame < 9); i++)
 			{
-				if (DragStartY < 1)
+				if (MoveStartY < 1)
 					stopSpin();
 				else
-					GraphicsExtension.DrawImageTransparent(g, ball, DragStartX + ProgramColors[i], DragStartY + ChannelColors[i]);
+					GraphicsExtension.DrawImageTransparent(g, ball, PointerX + SpinOffsetX[i], MoveStartY + SpinOffsetY[i]);
 			}
-			IsRefreshPending = false;
+			IsSpinFrameDue = false;
 		}
 
 		protected void paintStatusBar(Graphics g)
 		{
 			g.DrawImage(BarRightImage, 0, realVS - statusBarHeight);
 			int y = realVS - statusBarHeight + (statusBarHeight / 2 - font.getHeight() / 2);
-			int left_width = getStringWidth(TitleText);
-			int right_width = getStringWidth(SubtitleText);
+			int left_width = getStringWidth(LeftKeyText);
+			int right_width = getStringWidth(RightKeyText);
 			int space_width = font.CharWidth(' ');
 
 			int selected_m_flag = 0;
 			int selected_s_flag = 0;
 
-			if (Column == 1)
+			if (PressedSoftKey == 1)
 			{
 				selected_m_flag = 1;
 				GraphicsExtension.DrawImageTransparent(g, menu_select, -ScreenWidth / 16, realVS - statusBarHeight);
 			}
-			else if (Column == 2)
+			else if (PressedSoftKey == 2)
 			{
 				selected_s_flag = 1;
 				GraphicsExtension.DrawImageTransparent(g, menu_select, ScreenWidth - (menu_select_width - ScreenWidth / 16), realVS - statusBarHeight);
 			}
-			else if (Column == 3)
+			else if (PressedSoftKey == 3)
 			{
 				GraphicsExtension.DrawImageTransparent(g, menu_select, ScreenWidth / 2 - menu_select_width / 2, realVS - statusBarHeight);
 			}
 			SolidBrush br = new SolidBrush(Color.FromArgb(Djaz.Components.Style.CLOCK_COLOR));
 			System.Drawing.Font ft = font.getFont();
-			g.DrawString(TitleText, ft, br, space_width + selected_m_flag, y + selected_m_flag);
-			g.DrawString(SubtitleText, ft, br, realSH - right_width - space_width - selected_s_flag, y + selected_s_flag);
+			g.DrawString(LeftKeyText, ft, br, space_width + selected_m_flag, y + selected_m_flag);
+			g.DrawString(RightKeyText, ft, br, realSH - right_width - space_width - selected_s_flag, y + selected_s_flag);
 			string __t = getTime();
 			int t_width = getStringWidth(__t);
-			if (PreviousMenuIndex == 0 && space_width + left_width < ScreenWidth / 2 - t_width / 2 && ScreenWidth / 2 + t_width / 2 < realSH - right_width - space_width)
+			if (HotKeyMode == 0 && space_width + left_width < ScreenWidth / 2 - t_width / 2 && ScreenWidth / 2 + t_width / 2 < realSH - right_width - space_width)
 			{
-				string t = IsRefreshNeeded ? ResourceLoader.LoadEmbeddedString(5972) : ResourceLoader.LoadEmbeddedString(5966);
+				string t = IsColonHidden ? ResourceLoader.LoadEmbeddedString(5972) : ResourceLoader.LoadEmbeddedString(5966);
 
 				g.DrawString(__t, ft, br, ScreenWidth / 2 - t_width / 2, y);
 				g.DrawString(t, ft, br, ScreenWidth / 2 - getStringWidth(t) / 2, y);
 			}
-			else if (PreviousMenuIndex > 0)
+			else if (HotKeyMode > 0)
 			{
-				string c = (PreviousMenuIndex == 1) ? ResourceLoader.LoadEmbeddedString(5984) : ResourceLoader.LoadEmbeddedString(5978);
+				string c = (HotKeyMode == 1) ? ResourceLoader.LoadEmbeddedString(5984) : ResourceLoader.LoadEmbeddedString(5978);
 				br = new SolidBrush(Color.White);
 
-				g.DrawString(c + ResourceLoader.LoadEmbeddedString(5990) + ScratchText, ft, br, ScreenWidth / 2 - getStringWidth(c + ResourceLoader.LoadEmbeddedString(5996)) / 2, y);
+				g.DrawString(c + ResourceLoader.LoadEmbeddedString(5990) + HotKeyText, ft, br, ScreenWidth / 2 - getStringWidth(c + ResourceLoader.LoadEmbeddedString(5996)) / 2, y);
 			}
 		}
 
-		private void buildChannelScreen()
+		private void BuildLoadScreen()
 		{
 			ActiveCanvas = CanvasScreen;
-			SelectImage = new Bitmap(ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-			Graphics g = Graphics.FromImage(SelectImage);
+			LoadScreenBack = new Bitmap(ScreenWidth, ScreenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+			Graphics g = Graphics.FromImage(LoadScreenBack);
 
 			// sets gradient colors;
 			int[] background1 = {0xb4b4b4 , 0xdddddd};
@@ -619,7 +619,7 @@ namespace TVControl
 				su = ResourceLoader.LoadEmbeddedString(6186);
 			}
 			PendingScreen = new ScreenCanvas(su, ti, false);
-			PendingScreen.back = SelectImage;
+			PendingScreen.back = LoadScreenBack;
 			PendingScreen.add(new Djaz.Components.Separator((realVS - PendingScreen.titleHeight - statusBarHeight) / 2 - Djaz.Components.Component.getLargeHeight()));
 
 			string[] __k = new string[2];

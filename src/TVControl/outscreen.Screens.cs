@@ -17,32 +17,32 @@ private void BuildSettingsScreen() {
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6312)));
     string offset = FormatUtcOffset(int.Parse(option[5]));
     int[] indexes = FindSwitcherIndexes(offset);
-    AutoStartSwitch = new Switcher(HourLabels, indexes[0] + 1, 0);
-    ScreenSaverSwitch = new Switcher(MinuteLabels, indexes[1] + 1, 2);
-    PendingScreen.add(AutoStartSwitch);
-    PendingScreen.add(ScreenSaverSwitch);
+    ZoneHourSwitch = new Switcher(HourLabels, indexes[0] + 1, 0);
+    ZoneMinuteSwitch = new Switcher(MinuteLabels, indexes[1] + 1, 2);
+    PendingScreen.add(ZoneHourSwitch);
+    PendingScreen.add(ZoneMinuteSwitch);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6358)));
-    DateTypeSwitcher = new Switcher(str2array(ClockText), date_type + 1);
+    DateTypeSwitcher = new Switcher(str2array(DateFormats), date_type + 1);
     PendingScreen.add(DateTypeSwitcher);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6384)));
     FontSwitcher = new Switcher(font.FontName, int.Parse(option[14]) + 1);
     PendingScreen.add(FontSwitcher);
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6398)));
-    LanguageSwitch = new Switcher(str2array(DateText), int.Parse(option[15]) + 1);
-    PendingScreen.add(LanguageSwitch);
-    AllDayCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6428), false, false);
-    AllDayCheck.state = int.Parse(option[16]) == 1;
-    PendingScreen.add(AllDayCheck);
+    FontSizeSwitch = new Switcher(str2array(FontSizes), int.Parse(option[15]) + 1);
+    PendingScreen.add(FontSizeSwitch);
+    BoldCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6428), false, false);
+    BoldCheck.state = int.Parse(option[16]) == 1;
+    PendingScreen.add(BoldCheck);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6456)));
     FavoriteCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6476), false, false);
     FavoriteCheck.state = int.Parse(option[1]) == 1;
     PendingScreen.add(FavoriteCheck);
-    ReminderCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6522), false, false);
-    ReminderCheck.state = int.Parse(option[13]) == 1;
-    PendingScreen.add(ReminderCheck);
+    DescriptionsCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6522), false, false);
+    DescriptionsCheck.state = int.Parse(option[13]) == 1;
+    PendingScreen.add(DescriptionsCheck);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6558)));
     string[] modes = new string[5];
@@ -51,28 +51,28 @@ private void BuildSettingsScreen() {
     modes[2] = ResourceLoader.LoadEmbeddedString(6646);
     modes[3] = ResourceLoader.LoadEmbeddedString(6676);
     modes[4] = ResourceLoader.LoadEmbeddedString(6706);
-    ModeSwitcher = new Switcher(modes, int.Parse(option[6]) + 1);
-    PendingScreen.add(ModeSwitcher);
+    NextCountSwitch = new Switcher(modes, int.Parse(option[6]) + 1);
+    PendingScreen.add(NextCountSwitch);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6736)));
-    AspectSwitcher = new Switcher(str2array(AspectOptions), int.Parse(option[10]) + 1);
-    PendingScreen.add(AspectSwitcher);
+    StartModeSwitch = new Switcher(str2array(StartModes), int.Parse(option[10]) + 1);
+    PendingScreen.add(StartModeSwitch);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6784)));
-    AutoSaveCheckbox = new Checkbox(ResourceLoader.LoadEmbeddedString(6802), false, false);
-    AutoSaveCheckbox.state = int.Parse(option[7]) == 1;
-    PendingScreen.add(AutoSaveCheckbox);
-    HideCheckbox = new Checkbox(ResourceLoader.LoadEmbeddedString(6828), false, false);
-    HideCheckbox.state = int.Parse(option[21]) == 1;
-    PendingScreen.add(HideCheckbox);
+    SmoothScrollCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6802), false, false);
+    SmoothScrollCheck.state = int.Parse(option[7]) == 1;
+    PendingScreen.add(SmoothScrollCheck);
+    TrayIconCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(6828), false, false);
+    TrayIconCheck.state = int.Parse(option[21]) == 1;
+    PendingScreen.add(TrayIconCheck);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6880)));
-    ProgramSwitch = new Switcher(str2array(ThemeOptions), int.Parse(option[20]) + 1);
-    PendingScreen.add(ProgramSwitch);
+    ReminderLeadSwitch = new Switcher(str2array(ReminderLeadTimes), int.Parse(option[20]) + 1);
+    PendingScreen.add(ReminderLeadSwitch);
     PendingScreen.add(new Separator(5));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(6934)));
-    ReminderTimeSwitch = new Switcher(str2array(OkText), int.Parse(option[22]) + 1);
-    PendingScreen.add(ReminderTimeSwitch);
+    ChannelMenuSwitch = new Switcher(str2array(ChannelMenuStyles), int.Parse(option[22]) + 1);
+    PendingScreen.add(ChannelMenuSwitch);
     PendingScreen.add(new Separator());
     PendingScreen.reconfigure();
     RestoreFocus();
@@ -146,7 +146,7 @@ private void BuildNewsScreen() {
     PendingScreen = null;
 }
 
-private void BuildChannelScreen() {
+private void BuildChannelListScreen() {
     Cursor.Current = Cursors.WaitCursor;
     ActiveCanvas = CanvasScreen;
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7158));
@@ -159,10 +159,10 @@ private void BuildChannelScreen() {
         }
         Checkbox channel = new Checkbox(_Name[i], _Status[i] > 0, icon, iconWidth, true);
         icon = null;
-        if (ButtonStates != null) {
-            channel.state = ButtonStates[i];
+        if (ChannelChecks != null) {
+            channel.state = ChannelChecks[i];
         }
-        if (IsBusy) {
+        if (IsSelectingAll) {
             channel.state = true;
         }
         PendingScreen.add(channel);
@@ -171,7 +171,7 @@ private void BuildChannelScreen() {
         PendingScreen.add(new Separator(8));
         PendingScreen.add(new Labels(ResourceLoader.LoadEmbeddedString(7200)));
     }
-    IsBusy = false;
+    IsSelectingAll = false;
     PendingScreen.add(new Separator());
     PendingScreen.reconfigure();
     RestoreFocus();
@@ -187,16 +187,16 @@ private void BuildSelectedScreen() {
         ChanelLine line = new ChanelLine(_Name[_Selected[i]] + ResourceLoader.LoadEmbeddedString(7372) + FormatUtcOffset(_TimeShift[_Selected[i]]) + ResourceLoader.LoadEmbeddedString(7380));
         PendingScreen.add(line);
     }
-    IsBusy = false;
+    IsSelectingAll = false;
     PendingScreen.add(new Separator());
     PendingScreen.reconfigure();
-    if (IsMenuVisible) {
+    if (IsRestoringFocus) {
         RestoreFocus();
-    } else if (IsKeyHandled) {
-        IsKeyHandled = false;
+    } else if (IsReordered) {
+        IsReordered = false;
         PendingScreen.changeFocus(SavedFocusIndex);
         if (SavedFocusIndex != 1) {
-            PendingScreen.bodyOffset = BodyOffset;
+            PendingScreen.bodyOffset = SavedBodyOffset;
         }
     }
     CurrentScreen = PendingScreen;
@@ -228,15 +228,15 @@ private void BuildChannelEditScreen() {
     PendingScreen.add(new Separator(12));
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(7426)));
     TextField = new TextField(20, 131);
-    TextField.setText(_Name[_Selected[NewsOffset - 1]]);
+    TextField.setText(_Name[_Selected[SavedFocus - 1]]);
     PendingScreen.add(TextField);
     PendingScreen.add(new staticLabel(ResourceLoader.LoadEmbeddedString(7460)));
-    string offset = FormatUtcOffset(_TimeShift[_Selected[NewsOffset - 1]]);
+    string offset = FormatUtcOffset(_TimeShift[_Selected[SavedFocus - 1]]);
     int[] indexes = FindSwitcherIndexes(offset);
-    FirstPrefixEditor = new Switcher(HourLabels, indexes[0] + 1, 0);
-    AlertSwitch = new Switcher(MinuteLabels, indexes[1] + 1, 2);
-    PendingScreen.add(FirstPrefixEditor);
-    PendingScreen.add(AlertSwitch);
+    ShiftHourSwitch = new Switcher(HourLabels, indexes[0] + 1, 0);
+    ShiftMinuteSwitch = new Switcher(MinuteLabels, indexes[1] + 1, 2);
+    PendingScreen.add(ShiftHourSwitch);
+    PendingScreen.add(ShiftMinuteSwitch);
     PendingScreen.add(new Separator());
     PendingScreen.reconfigure();
     PendingScreen.TouchKeyb = new TouchKeyboard((ScreenWidth - ScreenWidth / 11 * 11) / 2, ScreenHeight - statusBarHeight - 2 - ScreenWidth / 11 * 4);
@@ -249,14 +249,14 @@ private void BuildTextEntryScreen() {
     PendingScreen = new ScreenCanvas(ResourceLoader.LoadEmbeddedString(7490));
     PendingScreen.add(new Separator(12));
     TextField = new TextField(40, 131);
-    TextField.setText(DetailText != null ? DetailText : ActiveMenuTitle);
+    TextField.setText(SearchHistoryText != null ? SearchHistoryText : SearchFieldText);
     PendingScreen.add(TextField);
-    DetailText = null;
+    SearchHistoryText = null;
     PendingScreen.add(new Separator());
     FavoriteCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(7504), false, false);
     PendingScreen.add(FavoriteCheck);
-    ConfirmCheckbox = new Checkbox(ResourceLoader.LoadEmbeddedString(7540), false, false);
-    PendingScreen.add(ConfirmCheckbox);
+    TodayOnlyCheck = new Checkbox(ResourceLoader.LoadEmbeddedString(7540), false, false);
+    PendingScreen.add(TodayOnlyCheck);
     PendingScreen.reconfigure();
     RestoreFocus();
     PendingScreen.TouchKeyb = new TouchKeyboard((ScreenWidth - ScreenWidth / 11 * 11) / 2, ScreenHeight - statusBarHeight - 2 - ScreenWidth / 11 * 4);
@@ -268,7 +268,7 @@ public void charScreen(Graphics g) {
     int length = CharLines.Length;
     int lineWidth = MeasureTextWidth(CharLines, length);
     SolidBrush brush = new SolidBrush(Color.FromArgb(Style.COMON_BACKGROUND_COLOR));
-    g.FillRectangle(brush, 2, BlinkCount + 2, lineWidth + 2, font.getHeight() + 1);
+    g.FillRectangle(brush, 2, CharScreenY + 2, lineWidth + 2, font.getHeight() + 1);
     int cursorIndex = 0;
     for (int i = 0; i < length; i++) {
         if (CursorChar == CharLines[i]) {
@@ -277,8 +277,8 @@ public void charScreen(Graphics g) {
         }
     }
     int cursorX = MeasureTextWidth(CharLines, cursorIndex);
-    drawGradient(g, 2 + cursorX, BlinkCount + 2, 2 + cursorX + CursorWidth + 1, BlinkCount + 2 + font.getHeight() + 1, Style.TOPLINE_GR1_COLOR, Style.TOPLINE_GR2_COLOR, 2);
-    int textY = BlinkCount + 1 + (font.getHeight() + 2) / 2 - font.getHeight() / 2;
+    drawGradient(g, 2 + cursorX, CharScreenY + 2, 2 + cursorX + CursorWidth + 1, CharScreenY + 2 + font.getHeight() + 1, Style.TOPLINE_GR1_COLOR, Style.TOPLINE_GR2_COLOR, 2);
+    int textY = CharScreenY + 1 + (font.getHeight() + 2) / 2 - font.getHeight() / 2;
     brush = new SolidBrush(Color.FromArgb(Style.TEXT_COLOR));
     System.Drawing.Font textFont = font.getFont();
     g.DrawString(new string(CharLines), textFont, brush, 3f, textY);
@@ -294,14 +294,14 @@ public void setCharScreen(char ch, char[] lines, int cw, int screenY) {
     CursorChar = ch;
     CharLines = lines;
     CursorWidth = cw;
-    BlinkCount = screenY;
+    CharScreenY = screenY;
     CharScreenPending = true;
 }
 
 private void ShowAlertText() {
     ActiveCanvas = CanvasAlert;
     IsBuilding = false;
-    string[] lines = (string[])split(AlertText, realSH - 24, STRING);
+    string[] lines = (string[])split(DescriptionBytes, realSH - 24, STRING);
     int count = lines.Length;
     int height = count * LineHeight + AlertCanvas.MenuTopLineHeight;
     int width = getMaxWidth(lines) + 8;
@@ -367,7 +367,7 @@ private void ShowOptionMenu() {
     for (int i = 0; i < count; i++) {
         MenuBackView.add(new Menus(items[i], states[i]));
     }
-    MenuBackView.changeFocus(CurrentPage <= count ? CurrentPage : 0);
+    MenuBackView.changeFocus(MainMenuIndex <= count ? MainMenuIndex : 0);
     MenuBackView.reconfigure();
     CurrentMenu = MenuBackView;
     MenuBackView = null;

@@ -20,16 +20,16 @@ namespace TVControl{
 			return z;
 		}
 
-		public void StartTimeProcess(long time) {
-			FileOffset = time; IsFavoriteOnly = true;
+		public void StartHoldTimer(long time) {
+			HoldDelay = time; IsHoldPending = true;
 		}
 		public void PausedRepaint(long time) {
-			ReadPosition = time;
-			IsEndOfFile = true;
+			RepaintDelay = time;
+			IsRepaintPending = true;
 		}
 		public void PausedPaintFocus(long time) {
-			WritePosition = time;
-			IsWriting = true;
+			PaintFocusDelay = time;
+			IsPaintFocusPending = true;
 		}
 		public void Repaint() {
 			Refreshing(0);
@@ -76,8 +76,8 @@ namespace TVControl{
 		///</returns>
 
 		private void QueueKeyRepeat(int e) {
-			RefreshCount = e;
-			IsRefreshDone = true;
+			RepeatKey = e;
+			IsKeyRepeating = true;
 		}
 
 		public void Refreshing(int type) {
@@ -95,41 +95,41 @@ namespace TVControl{
 			if (dateFormat == null)
 				dateFormat = new DateFormat();
 			
-			if (IsAlarmSet) {
-				IsTextEditing = true;
-				TimerCount -= TimerInterval;
-				if (TimerCount < -realSH) {
-					TimerCount = -realSH;
-					IsAlarmSet = false;
-					IsAlarmRinging = true;
+			if (IsSliding) {
+				IsWorking = true;
+				SlideOffset -= SlideStep;
+				if (SlideOffset < -realSH) {
+					SlideOffset = -realSH;
+					IsSliding = false;
+					IsSlideDone = true;
 				}
 				if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 					RefrType = 0;
 				}
-			} else if (IsAlarmRinging) {
-				IsTimerStopped = false;
-				IsAlarmRinging = false;
-				IsAlarmEnabled = true;
+			} else if (IsSlideDone) {
+				IsSlideShown = false;
+				IsSlideDone = false;
+				IsSlideSettling = true;
 				if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 					RefrType = 0;
 				}
-			} else if (IsAlarmEnabled) {
-				IsAlarmEnabled = false;
-				IsTextEditing = false;
+			} else if (IsSlideSettling) {
+				IsSlideSettling = false;
+				IsWorking = false;
 			}
 			else if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
-				IsTextEditing = true;
+				IsWorking = true;
 				CurrentScreen.VerticalScrool();
-				IsTextEditing = false;
+				IsWorking = false;
 				CurrentScreen.ApplyScrollMomentum();
 			} else if (ActiveCanvas == CanvasAlert && AlertView != null) {
-				IsTextEditing = true;
+				IsWorking = true;
 				AlertView.VerticalScrool();
-				IsTextEditing = false;
+				IsWorking = false;
 			} else if (ActiveCanvas == CanvasMenu && CurrentMenu != null) {
-				IsTextEditing = true;
+				IsWorking = true;
 				CurrentMenu.VerticalScrool();
-				IsTextEditing = false;
+				IsWorking = false;
 				CurrentMenu.ApplyScrollMomentum();
 			}
 
@@ -140,52 +140,52 @@ namespace TVControl{
 			} else if (ActiveCanvas == CanvasScreen && CurrentScreen != null) {
 				CurrentScreen.StatusBarShadow();
 			}
-			if (!dragged && System.Environment.TickCount - LastRefreshTicks > 1200 && ActiveCanvas == CanvasScreen && CurrentScreen != null && !IsRefreshDone && !IsLoadingPrograms && PreviousMenuIndex == 0 && !IsAlarmSet && !CurrentScreen.runing_scrool && !IsRefreshing) {
-				IsRefreshNeeded = !IsRefreshNeeded;
-				LastRefreshTicks = System.Environment.TickCount;
+			if (!dragged && System.Environment.TickCount - ColonTicks > 1200 && ActiveCanvas == CanvasScreen && CurrentScreen != null && !IsKeyRepeating && !IsLoadingPrograms && HotKeyMode == 0 && !IsSliding && !CurrentScreen.runing_scrool && !IsFavoritesEmpty) {
+				IsColonHidden = !IsColonHidden;
+				ColonTicks = System.Environment.TickCount;
 				Repaint(0, realVS - GetStatusBarHeight(), realSH, realVS);
 			}
-			if (CurrentState == StateNowOnAir && !IsTimerEnabled) {
-			    TimerTicks = System.Environment.TickCount;
-			    IsTimerEnabled = true;
-			} else if (CurrentState == StateNowOnAir && IsTimerEnabled && System.Environment.TickCount - TimerTicks > 300000) {
-			    StartLoadList();
-			    TimerTicks = System.Environment.TickCount;
+			if (CurrentState == StateNowOnAir && !IsNowOnAirTimed) {
+			    NowOnAirTicks = System.Environment.TickCount;
+			    IsNowOnAirTimed = true;
+			} else if (CurrentState == StateNowOnAir && IsNowOnAirTimed && System.Environment.TickCount - NowOnAirTicks > 300000) {
+			    StartLoadNowOnAir();
+			    NowOnAirTicks = System.Environment.TickCount;
 			} else if (CurrentState != StateNowOnAir) {
-			    IsTimerEnabled = false;
+			    IsNowOnAirTimed = false;
 			}
-			if (IsMuted && System.Environment.TickCount - NextRefreshTicks > 80) {
-				ColorOffset++;
-				IsRefreshPending = true;
-				NextRefreshTicks = System.Environment.TickCount;
+			if (IsSpinning && System.Environment.TickCount - SpinFrameTicks > 80) {
+				SpinFrame++;
+				IsSpinFrameDue = true;
+				SpinFrameTicks = System.Environment.TickCount;
 				RefrType = 1;
 			}
 			
-			if (!IsTextEditing && IsRefreshDone && System.Environment.TickCount - LastUpdateTicks > 500) {
-				Key(RefreshCount);
+			if (!IsWorking && IsKeyRepeating && System.Environment.TickCount - LastUpdateTicks > 500) {
+				Key(RepeatKey);
 			}
 			
-			if (IsEndOfFile && System.Environment.TickCount - LastUpdateTicks > ReadPosition) {
-				IsEndOfFile = false;
+			if (IsRepaintPending && System.Environment.TickCount - LastUpdateTicks > RepaintDelay) {
+				IsRepaintPending = false;
 				RefrType = 1;
 			}
-			if (!dragged && IsWriting && System.Environment.TickCount - LastUpdateTicks > WritePosition) {
-				IsWriting = false;
+			if (!dragged && IsPaintFocusPending && System.Environment.TickCount - LastUpdateTicks > PaintFocusDelay) {
+				IsPaintFocusPending = false;
 				CurrentMenu.PaintFocus = true;
 				RefrType = 1;
 			}
-			if (IsColorDirty && System.Environment.TickCount - LastUpdateTicks > LastColorTicks) {
-				IsColorDirty = false;
-				ColorOffset = -2;
-				IsMuted = true;
+			if (IsSpinPending && System.Environment.TickCount - LastUpdateTicks > SpinDelay) {
+				IsSpinPending = false;
+				SpinFrame = -2;
+				IsSpinning = true;
 			}
-			if (IsFavoriteOnly && System.Environment.TickCount - LastUpdateTicks > FileOffset) {	
-				IsFavoriteOnly = false;
-				if (IsLogAppend) {
-					IsLogging = true;
+			if (IsHoldPending && System.Environment.TickCount - LastUpdateTicks > HoldDelay) {	
+				IsHoldPending = false;
+				if (IsHotKeysPending) {
+					IsHotKeysShown = true;
 					Repaint();
 				}
-				else if (!IsPaused) {
+				else if (!IsJoyReleased) {
 					OpenContextMenu();
 				}
 			}
@@ -197,29 +197,29 @@ namespace TVControl{
 		}
 		
 		public void scrooling() {
-			if (System.Environment.TickCount - BackTicks > 400) {
-				IsMenuVisible = true;
-				if (ScreenImage == null) {
-					ScreenImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-					MenuImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
-					TimerInterval = realSH * 2 / 10;
+			if (System.Environment.TickCount - SlideTicks > 400) {
+				IsRestoringFocus = true;
+				if (SlideFromImage == null) {
+					SlideFromImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+					SlideToImage = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+					SlideStep = realSH * 2 / 10;
 				}
-				BackGraphics = Graphics.FromImage(ScreenImage);
-				CurrentScreen.paint(BackGraphics);
-				BackGraphics = Graphics.FromImage(MenuImage);
-				if (AlarmMinutes == MaskTwo)
+				SlideGraphics = Graphics.FromImage(SlideFromImage);
+				CurrentScreen.paint(SlideGraphics);
+				SlideGraphics = Graphics.FromImage(SlideToImage);
+				if (SlideDirection == SlideRight)
 					SelectionIndex++;
 				else
 					SelectionIndex--;
 				if (CurrentState == StateChannelDay) {
-					BuildChannelScreen(BackGraphics);
+					BuildChannelScreen(SlideGraphics);
 				} else if (CurrentState == StateFavorites) {
-					BuildFavoritesScreen(BackGraphics);
+					BuildFavoritesScreen(SlideGraphics);
 				}
-				IsTimerStopped = true;
-				TimerCount = 0;
-				IsAlarmSet = true;
-				BackTicks = System.Environment.TickCount;
+				IsSlideShown = true;
+				SlideOffset = 0;
+				IsSliding = true;
+				SlideTicks = System.Environment.TickCount;
 			}
 		}
 
@@ -227,11 +227,11 @@ namespace TVControl{
 		private void LoadChannelProgram(int e, int z){
 			byte[] time = restoree(e.ToString());
 			if(time[8] == 124 && time[11] == 124){
-				NewsBuffer = time;
+				ProgramBuffer = time;
 				time = null;
 				return;
 			}
-			NewsBuffer = Inflate(time);
+			ProgramBuffer = Inflate(time);
 			time = null;
 		}
 		
@@ -269,16 +269,16 @@ namespace TVControl{
 			return dateFormat.GetSearchTime();
 		}
 		
-		private String BuildLeftSelectionKey(){
-			String q = HourLabels[FirstPrefixEditor.getSelect() - 1].Replace('Ч',' ').Trim() + MinuteLabels[AlertSwitch.getSelect() - 1].Replace('M',' ').Trim();
+		private String BuildChannelShiftText(){
+			String q = HourLabels[ShiftHourSwitch.getSelect() - 1].Replace('Ч',' ').Trim() + MinuteLabels[ShiftMinuteSwitch.getSelect() - 1].Replace('M',' ').Trim();
 			if(q.Length >= 5){
 				return q;
 			}
 			return "0"+q;
 		}
 		
-		private String BuildRightSelectionKey(){
-			String q = HourLabels[AutoStartSwitch.getSelect() - 1].Replace('Ч',' ').Trim() + MinuteLabels[ScreenSaverSwitch.getSelect() - 1].Replace('M',' ').Trim();
+		private String BuildTimeZoneText(){
+			String q = HourLabels[ZoneHourSwitch.getSelect() - 1].Replace('Ч',' ').Trim() + MinuteLabels[ZoneMinuteSwitch.getSelect() - 1].Replace('M',' ').Trim();
 			if(q.Length >= 5){
 				return q;
 			}
@@ -386,7 +386,7 @@ namespace TVControl{
 		                                    IsLoadingChannel = false;
 		                                    CurrentState = StateChannelDay;
 		                                    if (PageIndex == SelectionIndex || PageIndex == SelectionIndex + 1) {
-		                                        IsScrolling = true;
+		                                        IsDayReady = true;
 		                                    }
 		                                }
 		                                if (count_nt > 1)
@@ -420,7 +420,7 @@ namespace TVControl{
 		            if (WorkKind == 0 || WorkKind == 1) {
 		                _Status[_Current_Procces_Channel] = 4;
 		                IsProgramRequested = true;
-		                buildChannelScreen(); 
+		                BuildLoadScreen(); 
 		                CurrentState = ReturnState = StateChannelLoad; 
 						Repaint();
 
@@ -455,13 +455,13 @@ namespace TVControl{
 	}
 	public string getTime() {
 	    long ctime = System.Environment.TickCount;
-	    if (ElapsedTicks + 60000 <= ctime) {
-	        ElapsedTicks = ctime;
+	    if (TimeTicks + 60000 <= ctime) {
+	        TimeTicks = ctime;
 
 	        dateFormat.setRealDate();
-	        StatusText = dateFormat.GetTime();
+	        TimeText = dateFormat.GetTime();
 	    }
-	    return StatusText;
+	    return TimeText;
 	}
 	
 	public static void drawGradient(System.Drawing.Graphics g, int x, int y, int x1, int y1, int RGB, int RGB1, int horvert) {
@@ -895,11 +895,11 @@ namespace TVControl{
 	public byte[] restoree(String name) {
 		String buffer = FileStore.getInstance().GetHomePath() + "/Logo/"+ name;
 		if (File.Exists(buffer)) {
-			LogStream = File.OpenRead(buffer);
-			int length = (int) LogStream.Length;
+			DataStream = File.OpenRead(buffer);
+			int length = (int) DataStream.Length;
 			byte[] data = new byte[length];
-			LogStream.Read(data, 0, length);
-			LogStream.Close();
+			DataStream.Read(data, 0, length);
+			DataStream.Close();
 			return data;
 		}
 		return null;

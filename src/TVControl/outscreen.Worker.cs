@@ -27,7 +27,7 @@ namespace TVControl
 		{
 
 						
-			IsTextEditing = true;	
+			IsWorking = true;	
 			int selected = _Selected == null ? 0 : _Selected.Length;
 			int result_process = 0;
 			switch(WorkKind)
@@ -37,8 +37,8 @@ namespace TVControl
 				SelectionIndex = 0;
 				PageIndex = -1;
                 _Current_Procces_Channel = _Current_Channel;
-			    ParseProgramData(NewsBuffer,false);
-			    NewsBuffer=null;
+			    ParseProgramData(ProgramBuffer,false);
+			    ProgramBuffer=null;
 				break;
 				
 	///////////////////////////////////////////////
@@ -48,8 +48,8 @@ namespace TVControl
 				bool result = false;
 				int pr=int.Parse(option[6]);
 				SelectionIndex=0;
-				ProgramList = new Vector();
-                ReminderList = new Vector();
+				EntryTexts = new Vector();
+                EntryCodes = new Vector();
 				int current_number_days = GetCurrentSearchTime();
 				for(int jj=0; jj < selected && IsBuilding; jj++)
 				{
@@ -65,8 +65,8 @@ namespace TVControl
 					{
 					   LoadChannelProgram(ChannelId[cn],cn);
 					   SetStatusText(ResourceLoader.LoadEmbeddedString(9276));
-					   if(NewsBuffer == null) continue;
-					   ParseProgramData(NewsBuffer,true);
+					   if(ProgramBuffer == null) continue;
+					   ParseProgramData(ProgramBuffer,true);
 					   
 					   if (IsProgramRequested) 
 					   {
@@ -77,7 +77,7 @@ namespace TVControl
 					   {
 					      result_process = 1;
 					   }					   
-					   NewsBuffer=null;
+					   ProgramBuffer=null;
 					   channelLoaded = true;   					
 					}
 					
@@ -100,11 +100,11 @@ namespace TVControl
 				   if(result_process > 0)
 				   {
 		    	   		result = true;
-						ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9304)+_Name[cn]));
+						EntryTexts.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9304)+_Name[cn]));
 						
 						int nom = FindProgramIndexAt(current_number_days,result_process);
 						Byte[] byteProg = GetProgramData(result_process,nom);
-						ProgramList.addElement(byteProg);
+						EntryTexts.addElement(byteProg);
 
 						int ychn= ParseTimeToMinutes(byteProg);
 						int h_i = ychn+15;
@@ -115,17 +115,17 @@ namespace TVControl
 						}
 						int[] header = new int[5];
 						header[1]=_Current_Procces_Channel;
-						ReminderList.addElement(header);
+						EntryCodes.addElement(header);
 						int[] Arrrr = new int[5];
 						Arrrr[0]=_CH_Date_tmp[0];
 						Arrrr[1]=_Current_Procces_Channel;
 						Arrrr[2]=ychn;
 						Arrrr[4]=h_i;
-						ReminderList.addElement(Arrrr);
+						EntryCodes.addElement(Arrrr);
 						for(int i_i=1; pr > 0 &&(GetProgramCount(result_process)>nom+i_i && pr+1 !=i_i);i_i++)
 						{
 						   byteProg=GetProgramData(result_process,nom+i_i);
-						   ProgramList.addElement(byteProg);
+						   EntryTexts.addElement(byteProg);
 
 
 						   ychn= ParseTimeToMinutes(byteProg);
@@ -141,15 +141,15 @@ namespace TVControl
 						   Arrrr1[1]=_Current_Procces_Channel;
 						   Arrrr1[2]=ychn;
 						   Arrrr1[4]=h_i;
-						   ReminderList.addElement(Arrrr1);
+						   EntryCodes.addElement(Arrrr1);
 						}
 
-						ProgramTexts=new Byte[ProgramList.size()][];
-						ProgramList.copyInto(ProgramTexts);
-						ProgramCodes=new int[ReminderList.size()][];
-						ReminderList.copyInto(ProgramCodes);
+						ProgramTexts=new Byte[EntryTexts.size()][];
+						EntryTexts.copyInto(ProgramTexts);
+						ProgramCodes=new int[EntryCodes.size()][];
+						EntryCodes.copyInto(ProgramCodes);
 
-						BuildInfoScreen();
+						BuildProgramListScreen();
 					    CurrentState = StateNowOnAir;
 						Repaint();
 				   }
@@ -159,7 +159,7 @@ namespace TVControl
 				   {
 					    IsLoadingChannel=true;
 					    WorkerThread=null;
-						buildChannelScreen();
+						BuildLoadScreen();
 						this.ReturnState = this.CurrentState = StateChannelLoad;
 
 						Repaint(true);
@@ -174,19 +174,19 @@ namespace TVControl
 				SelectionIndex=0;
 
 				int max_p=0;
-				IsChannelLocked=false;
-				ProgramList = new Vector();
-				ReminderList = new Vector();
+				IsSearchFound=false;
+				EntryTexts = new Vector();
+				EntryCodes = new Vector();
 				
-				if(_Current_Channel == 100000 && WorkSource == 0) 
+				if(_Current_Channel == 100000 && SearchScope == 0) 
 				{
-                   WorkSource = 1;
-                   IsPlaying = true;
+                   SearchScope = 1;
+                   IsTodayOnly = true;
 				}
-				switch(WorkSource)
+				switch(SearchScope)
 				{
 				   case 0:		
-                        max_p = IsPlaying ? 1 : _CH_Date.Length;
+                        max_p = IsTodayOnly ? 1 : _CH_Date.Length;
 				        SetProgress(max_p);
 				        BuildChannelEntries(max_p,2,_Current_Channel);
 				   break;
@@ -201,10 +201,10 @@ namespace TVControl
 						{
 						  LoadChannelProgram(ChannelId[cn],cn);	
 						  SetStatusText(ResourceLoader.LoadEmbeddedString(9310));
-						  if(NewsBuffer == null) continue;
-						  ParseProgramData(NewsBuffer,IsPlaying);
-					   	  NewsBuffer=null;
-						  max_p = IsPlaying ? 1 : _CH_Date_tmp.Length;
+						  if(ProgramBuffer == null) continue;
+						  ParseProgramData(ProgramBuffer,IsTodayOnly);
+					   	  ProgramBuffer=null;
+						  max_p = IsTodayOnly ? 1 : _CH_Date_tmp.Length;
 						  result_process = 1;
 					   } 
 					   else if (_Current_Channel != cn && _Status[cn] != 2)
@@ -213,7 +213,7 @@ namespace TVControl
 					   if (_Current_Channel == cn)
 					   {
 					       result_process=2;
-					       max_p = IsPlaying ? 1 : _CH_Date.Length;
+					       max_p = IsTodayOnly ? 1 : _CH_Date.Length;
 					   }					   
 				   BuildChannelEntries(max_p,result_process,cn);
 
@@ -222,11 +222,11 @@ namespace TVControl
 			   break;
 			   }
 				
-				if(!IsChannelLocked)
+				if(!IsSearchFound)
 				{
 				   BuildTextEntryScreen();
 				   CurrentState = StateSearchEntry;
-				   IsSearching=true;
+				   IsNothingFound=true;
 				}
 				Repaint(true);
 			   break;
@@ -234,31 +234,31 @@ namespace TVControl
 	//         FAVORITE CHANNEL PROGRAM
 	/////////////////////////////////////////////			
 				case 3:		
-				ReminderList = new Vector();
+				EntryCodes = new Vector();
 				SelectionIndex=0;
 				int r=-1;
 				
-                ProgramList = new Vector();
+                EntryTexts = new Vector();
 				bool session = true;
                 PageIndex = -1;
 
                 _Favorite_CH_Program = null;
 	            _Favorite_CH_Date = null;
-                int[] fav_all_days = GetDistinctFavoriteColumn(ItemCount);
+                int[] fav_all_days = GetDistinctFavoriteColumn(FavoriteDayColumn);
 				
-				int fa_nnn = FavoriteIds.Length;
+				int fa_nnn = FavoriteChannels.Length;
 			
 				for(int j=0, jlen=fa_nnn; j < jlen && IsBuilding ; j++)
 				{
 				    result_process=0;
-					_Current_Procces_Channel = r = FavoriteIds[j];
+					_Current_Procces_Channel = r = FavoriteChannels[j];
 					if(_Current_Channel != r && _Status[r] == 2)
 					{
 					   LoadChannelProgram(ChannelId[r],r);	
 					   SetStatusText(ResourceLoader.LoadEmbeddedString(9330));
-					   if(NewsBuffer == null) continue;
-					   ParseProgramData(NewsBuffer,false);
-					   NewsBuffer=null;
+					   if(ProgramBuffer == null) continue;
+					   ParseProgramData(ProgramBuffer,false);
+					   ProgramBuffer=null;
 					   result_process = 1;
 					} 
 					else if (_Current_Channel != r && _Status[r] == 1)
@@ -289,8 +289,8 @@ namespace TVControl
 
 					  if(_Favorite_CH_Program != null && _Favorite_CH_Program[k] != null)
 					  {
-				       ProgramList = ToVector(_Favorite_CH_Program[k]);
-				       ReminderList = ToVector(_Favorite_CH_Code[k]);
+				       EntryTexts = ToVector(_Favorite_CH_Program[k]);
+				       EntryCodes = ToVector(_Favorite_CH_Code[k]);
 					  }
 					  
 					  _Favorite_CH_Date[k] = favDays[d];
@@ -312,13 +312,13 @@ namespace TVControl
 							if(session)
 							{
 							   session=false;
-						       ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9358)+_Name[r]));
+						       EntryTexts.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9358)+_Name[r]));
 							   int[] asss = new int[5];
 							   asss[1]=r;
-							   ReminderList.addElement(asss);
+							   EntryCodes.addElement(asss);
 							}
 						
-						    ProgramList.addElement(progg);
+						    EntryTexts.addElement(progg);
 						    int[] Arrrr1 = new int[5];
 					        Arrrr1[0]=favorite_code[0];
 					        Arrrr1[1]=favorite_code[1];
@@ -326,7 +326,7 @@ namespace TVControl
 						    Arrrr1[3]=favorite_code[3];
 						    Arrrr1[4]=favorite_code[4];
 							
-						    ReminderList.addElement(Arrrr1);
+						    EntryCodes.addElement(Arrrr1);
 
 						   }
 					   
@@ -334,13 +334,13 @@ namespace TVControl
 					  }
 					  
 					 
-					  int tttt=ProgramList.size();
+					  int tttt=EntryTexts.size();
 					  _Favorite_CH_Program[k] = new Byte[tttt][];
-					  ProgramList.copyInto(_Favorite_CH_Program[k]);
-					  ProgramList.removeAllElements();
+					  EntryTexts.copyInto(_Favorite_CH_Program[k]);
+					  EntryTexts.removeAllElements();
 					  _Favorite_CH_Code[k] = new int[tttt][];
-					  ReminderList.copyInto(_Favorite_CH_Code[k]);
-					  ReminderList.removeAllElements();
+					  EntryCodes.copyInto(_Favorite_CH_Code[k]);
+					  EntryCodes.removeAllElements();
 						
 				    }
 				   PageIndex = -1;
@@ -375,11 +375,11 @@ namespace TVControl
 				     ChangeState(ReturnState);
                   else
 				  {
-				     buildChannelScreen();
+				     BuildLoadScreen();
 				     this.ReturnState = this.CurrentState = StateChannelLoad;
 				  }
 
-					 IsDirty = true;
+					 IsFavoritesMissing = true;
 					 Repaint(true);
 				}
 				break;
@@ -388,7 +388,7 @@ namespace TVControl
 	//         NET DOWNLOAD
 	/////////////////////////////////////////////			
 				case 4:
-				IsTextEditing = false;
+				IsWorking = false;
 				List<string> list = new List<string>(_Selected == null ? 1 : _Selected.Length);
 				SetProgress(100);
 				Repaint(true);
@@ -403,7 +403,7 @@ namespace TVControl
 				{
 				 for(int fj=0; fj < req_len && IsBuilding ; fj++)
 				 {
-					if(IsTimerPaused) break;   
+					if(IsDownloadCancelled) break;   
 
 					string new_req="";
 					string fn_req;
@@ -413,19 +413,19 @@ namespace TVControl
 				       new_req = ChannelId[_Current_Channel].ToString();
 				       string _date = _Date[_Current_Channel];   
 
-				       fn_req = WarningText + 
+				       fn_req = ProgramUrl + 
 				       AppVersion+ "&r=" + _date + "&c=" + new_req + (Int32.Parse(option[13]) == 1 ? "&tv" : "") 
 					   + "&o=p" ;
 					   
 				    }
 				    else if(current_request==1)
-					   fn_req = NoticeText;
+					   fn_req = NewsUrl;
 					else if(current_request==4)
-					   fn_req = FooterText;
+					   fn_req = ListUrl;
 					else
-					   fn_req = ScreenMode;
+					   fn_req = IconsUrl;
 
-					if(IsTimerPaused) break;
+					if(IsDownloadCancelled) break;
 
 					net = (HttpWebRequest)WebRequest.Create(fn_req);
 					net.Method = "GET";
@@ -446,16 +446,16 @@ namespace TVControl
 					}
 
 					MemoryStream ms = new MemoryStream();
-					if(IsTimerPaused) break;
+					if(IsDownloadCancelled) break;
 
-					UpdateProgress(fj != 0 ? HintText+fj+"/"+req_len : "Получение ответа "
+					UpdateProgress(fj != 0 ? LoadingText+fj+"/"+req_len : "Получение ответа "
 					, 3);
-					if(IsTimerPaused) break;
+					if(IsDownloadCancelled) break;
 
 					System.IO.Stream rs = respon.GetResponseStream();
 					string content_lenn = respon.Headers.Get("Content-Length");
 					int cont_len = content_lenn == null ? 0 : Int32.Parse(content_lenn);
-					if(IsTimerPaused) break;
+					if(IsDownloadCancelled) break;
 					
 					if(cont_len > 0)
 					{
@@ -463,15 +463,15 @@ namespace TVControl
 					   if(current_request==0 || current_request==3)
 					      Comp1h=respon.Headers.Get("X-Compress");
 					   
-					   UpdateProgress(fj != 0 ? HintText+fj+"/"+req_len : "Загрузка "
+					   UpdateProgress(fj != 0 ? LoadingText+fj+"/"+req_len : "Загрузка "
 					   , 4);
 
 					    int len_for_100Parts = (cont_len>=130) ? 130 : cont_len;
 
 					    SetProgress(len_for_100Parts);
-					   if(IsTimerPaused) break;
+					   if(IsDownloadCancelled) break;
 
-					   UpdateProgress(HintText+fj+"/"+req_len
+					   UpdateProgress(LoadingText+fj+"/"+req_len
 					    , 5);
 
                         int update_part=5;
@@ -480,9 +480,9 @@ namespace TVControl
 
 						while(bbb2 > 0)
 						{
-							if(IsTimerPaused) break;
+							if(IsDownloadCancelled) break;
 						   update_part++;
-						   UpdateProgress(HintText+fj+"/"+req_len
+						   UpdateProgress(LoadingText+fj+"/"+req_len
 						    , update_part);
 						
 						   ms.Write(buffer,0,bbb2);
@@ -491,11 +491,11 @@ namespace TVControl
 						}
 
 					    buffer = ms.ToArray();
-					    if(IsTimerPaused) break;
+					    if(IsDownloadCancelled) break;
 
-                        SetStatusText(HintText+(fj+1)+"/"+req_len);
+                        SetStatusText(LoadingText+(fj+1)+"/"+req_len);
 
-							if(!IsTimerPaused && (current_request==0 || current_request==3))
+							if(!IsDownloadCancelled && (current_request==0 || current_request==3))
 							{	
                                    StoreDownloadedChannel(buffer,new_req,_Current_Channel,Comp1h);
 							   
@@ -548,13 +548,13 @@ namespace TVControl
 				catch(Exception er1)
 				{
 				  SetErrorMessage(er1);
-				  IsTimerPaused=true;
+				  IsDownloadCancelled=true;
 				}
 				finally
 				{
 				  if(respon != null) respon.Close();
 				  PlayCompletionSound();
-				  if(current_request==1 && !IsTimerPaused)
+				  if(current_request==1 && !IsDownloadCancelled)
 				  {
 		              ReturnState = StateChannelDay;
 		              BuildNewsScreen();
@@ -562,9 +562,9 @@ namespace TVControl
 		              WorkKind = 5;
 					  Repaint(true);
 				  }
-				  else if((current_request==4 || current_request==5) && !IsTimerPaused)
+				  else if((current_request==4 || current_request==5) && !IsDownloadCancelled)
 				  {
-				      BuildChannelScreen();
+				      BuildChannelListScreen();
 				      CurrentState = StateChannelList;
 				      WorkKind = 5;
 				      Repaint(true);
@@ -573,10 +573,10 @@ namespace TVControl
 				  {					  
 					 if(list != null && list.Count > 0)
 					 {
-						 DisplayText = "Не принят:\n";
+						 RejectedText = "Не принят:\n";
 						 for(int ls=0; ls < list.Count; ls++)
 						 {
-						    DisplayText +=list[ls];
+						    RejectedText +=list[ls];
 						 }
 						 allert_no_prog_buff = true;
 					 }
@@ -586,25 +586,25 @@ namespace TVControl
 				if(ReturnState == StateChannelDay)
 				{
 				   CurrentState = StateNone;
-   				   PlayChannel(_Selected[menu_line]);
+   				   OpenChannel(_Selected[menu_line]);
 			    }
 			    else
 			    {
 				   menu_line = -1;
 				   SelectedMenuLine = -1;
 				   _Current_Channel = 100000;
-				   this.StartLoadList();
+				   this.StartLoadNowOnAir();
 		        }
 			    }
 				}		
 			   break;
 		 }
-		 IsTextEditing = false;
+		 IsWorking = false;
          this.IsLoadingPrograms = false;
-		 if(IsTimerPaused)
+		 if(IsDownloadCancelled)
 		 {
-		  IsTimerPaused = false;
-		 IsSorted=true;
+		  IsDownloadCancelled = false;
+		 IsDownloadInterrupted=true;
 		 }
 		 else if(this.new_news)
 		 {
@@ -618,8 +618,8 @@ namespace TVControl
 		
 		private void StoreDownloadedChannel(byte[] buffff, string numm, int chnn, string idx_dt) 
 		{
-		  ProgramName = numm;
-          ChannelBuffer = Inflate(buffff);
+		  SaveFileName = numm;
+          SaveBuffer = Inflate(buffff);
 		
 		  _Status[chnn]= 2;
 		  _Date[chnn] = idx_dt;
@@ -632,22 +632,22 @@ namespace TVControl
 
 		public void SaveProcess()
 		{
-		     string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+ProgramName;
+		     string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+SaveFileName;
 			 if (System.IO.File.Exists(fileName)) 
              System.IO.File.Delete(fileName);
 		  
-             LogStream = System.IO.File.OpenWrite(fileName);
-             LogStream.Write(ChannelBuffer, 0, ChannelBuffer.Length);
-             LogStream.Close();
-             ChannelBuffer = null;
-             ProgramName = null;
+             DataStream = System.IO.File.OpenWrite(fileName);
+             DataStream.Write(SaveBuffer, 0, SaveBuffer.Length);
+             DataStream.Close();
+             SaveBuffer = null;
+             SaveFileName = null;
 		
 		}
 		private void SaveZipPackage(byte[] byteArr)
 		{
 		    Cursor.Current = Cursors.WaitCursor;
    	
-			ChannelBuffer = Inflate(byteArr);
+			SaveBuffer = Inflate(byteArr);
 			
 			string fn = "img.zip";
 			string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+ fn;
@@ -655,11 +655,11 @@ namespace TVControl
             if (System.IO.File.Exists(fileName)) 
                 System.IO.File.Delete(fileName);
 
-            LogStream = System.IO.File.OpenWrite(fileName);
-            LogStream.Write(ChannelBuffer, 0, ChannelBuffer.Length);
-            LogStream.Close();
+            DataStream = System.IO.File.OpenWrite(fileName);
+            DataStream.Write(SaveBuffer, 0, SaveBuffer.Length);
+            DataStream.Close();
             
-			ChannelBuffer = null;
+			SaveBuffer = null;
 						
 			ExtractZipEntries(fileName);
 
@@ -797,17 +797,17 @@ namespace TVControl
 			string Message = exception.Message;
 			if(Message.IndexOf("SA_SocketException") > 0)
 			{
-			    SearchQuery = "Потеря связи "+Message+"\n\nСоедие и попробуйте вновь...";
+			    ErrorMessage = "Потеря связи "+Message+"\n\nСоедие и попробуйте вновь...";
             }
 			else if(Message.IndexOf("WebException") > -1)
 			{
-			    SearchQuery = "WEB ошибка "+Message+"\n\nНе удалось подключиться к интернет...";
+			    ErrorMessage = "WEB ошибка "+Message+"\n\nНе удалось подключиться к интернет...";
              }
 			else	
 			{
-			    SearchQuery = exception.Message;
+			    ErrorMessage = exception.Message;
 			}
-			IsFiltered=true;
+			IsErrorShown=true;
 		}
 		
 		private int GetProgramCount(int result_process)
@@ -970,18 +970,18 @@ namespace TVControl
 				
 				for(int ii=0; IsBuilding && ii < pr_lenn; ii++)
 				{
-				   if(ContainsText(pr[ii],PendingChannelName))
+				   if(ContainsText(pr[ii],SearchText))
 				   {
 				    if(change)
 					{
                         dateFormat.setDateToFormated((((rsp==1?_CH_Date_tmp[i]:_CH_Date[i])+13560)*86400000L));
-						ProgramList.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(10290)+_Name[co]+" за "+dateFormat.GetFormatedDate(12)));
-						ReminderList.addElement(ggg);
+						EntryTexts.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(10290)+_Name[co]+" за "+dateFormat.GetFormatedDate(12)));
+						EntryCodes.addElement(ggg);
 						change = false;
 					}
 					
 					Byte[] byteProg=pr[ii];
-					ProgramList.addElement(byteProg);
+					EntryTexts.addElement(byteProg);
 
 					int ychn= ParseTimeToMinutes(byteProg);
 					int h_i = ychn+15;
@@ -996,23 +996,23 @@ namespace TVControl
 					Arrrr[2]=ychn;
 					Arrrr[3]=rsp==1?_CH_Date_tmp[0]:_CH_Date[0];
 					Arrrr[4]=h_i;
-					ReminderList.addElement(Arrrr);
+					EntryCodes.addElement(Arrrr);
 				   }
 				}
 
-				int pr_len_new = ProgramList.size();
+				int pr_len_new = EntryTexts.size();
 				if(pr_len_new > 0)
 				{
-				    IsChannelLocked = true;
+				    IsSearchFound = true;
 					ProgramTexts=new Byte[pr_len_new][];
-					ProgramList.copyInto(ProgramTexts);
-					ProgramCodes=new int[ReminderList.size()][];
-					ReminderList.copyInto(ProgramCodes);
+					EntryTexts.copyInto(ProgramTexts);
+					ProgramCodes=new int[EntryCodes.size()][];
+					EntryCodes.copyInto(ProgramCodes);
 
-					BuildInfoScreen();
+					BuildProgramListScreen();
 					CurrentState = StateSearchResults;
 					
-					if(WorkSource==0)
+					if(SearchScope==0)
 					   SetStatusText(ResourceLoader.LoadEmbeddedString(10302));
 					else
 					  Repaint();

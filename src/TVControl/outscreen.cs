@@ -96,8 +96,8 @@ namespace TVControl
         public string[] option;
 
         private bool HasPendingUpdate;
-        private bool IsTimerPaused;
-        private bool IsKeyHandled;
+        private bool IsDownloadCancelled;
+        private bool IsReordered;
 
         // menu's line number
         public int menu_line;
@@ -109,9 +109,9 @@ namespace TVControl
         public int newsID;
 
 
-        private int PreviousMenuIndex;
+        private int HotKeyMode;
 
-        private string ActiveMenuTitle;
+        private string SearchFieldText;
 
 
         public static int LineHeight;
@@ -126,10 +126,10 @@ namespace TVControl
         public int Alert_screenVS;
 
         public int AllTimeShift;
-        private long ElapsedTicks;
+        private long TimeTicks;
 
-        private String StatusText;
-        private String DetailText;
+        private String TimeText;
+        private String SearchHistoryText;
 
         // main font
         public static NativeFont font;
@@ -140,55 +140,55 @@ namespace TVControl
         private int WorkKind;
 
         // REQUEST VARIABLES
-        private int ItemCount;
+        private int FavoriteDayColumn;
 
         private int SelectionIndex;
         private int PageIndex;
         private long LastUpdateTicks;
         private byte[][] ProgramTexts;
         private int[][] ProgramCodes;
-        private byte[] AlertText;
-        private int[] FavoriteIds;
+        private byte[] DescriptionBytes;
+        private int[] FavoriteChannels;
 
-        private Djaz.Components.Vector ProgramList;
+        private Djaz.Components.Vector EntryTexts;
 
-        private Djaz.Components.Vector ReminderList;
-        private byte[] NewsBuffer;
+        private Djaz.Components.Vector EntryCodes;
+        private byte[] ProgramBuffer;
         public byte[][] news_text;
         private bool IsMainMenu;
-        private bool IsSearching;
-        private bool IsDirty;
+        private bool IsNothingFound;
+        private bool IsFavoritesMissing;
 
         public bool new_news;
 
-        private bool IsRefreshing;
+        private bool IsFavoritesEmpty;
         public bool allert_no_prog;
         public bool allert_no_prog_buff;
         public bool security_reminder;
-        private int WorkSource;
-        private bool IsPlaying;
-        private bool IsChannelLocked;
-        private String PendingChannelName;
-        private int CurrentPage;
+        private int SearchScope;
+        private bool IsTodayOnly;
+        private bool IsSearchFound;
+        private String SearchText;
+        private int MainMenuIndex;
         private int SelectedMenuLine;
-        private int LastKey;
+        private int SavedMainMenuIndex;
 
         public bool main_menu_opened;
 
-        private int BodyOffset;
-        private int NewsOffset;
+        private int SavedBodyOffset;
+        private int SavedFocus;
         private int SavedFocusIndex;
         private int ReturnState;
         private int PreviousReturnState;
 
-        private int ReminderIndex;
-        private bool IsMenuVisible;
+        private int SavedPageIndex;
+        private bool IsRestoringFocus;
         private bool IsProgramRequested;
 
         private bool IsLoadingChannel;
 
-        private bool IsShowingAlert;
-        private bool IsBusy;
+        private bool IsFontChanged;
+        private bool IsSelectingAll;
 
         public static int statusBarHeight;
 
@@ -201,22 +201,22 @@ namespace TVControl
         // Allerst screen
         private AlertCanvas AlertView;
 
-        private bool[] ButtonStates;
+        private bool[] ChannelChecks;
 
         private bool IsInitialized;
 
         // switchers
         private Switcher DateTypeSwitcher;
-        private Switcher ModeSwitcher;
-        private Switcher FirstPrefixEditor;
-        private Switcher AlertSwitch;
-        private Switcher AutoStartSwitch;
-        private Switcher ScreenSaverSwitch;
+        private Switcher NextCountSwitch;
+        private Switcher ShiftHourSwitch;
+        private Switcher ShiftMinuteSwitch;
+        private Switcher ZoneHourSwitch;
+        private Switcher ZoneMinuteSwitch;
         private Switcher FontSwitcher;
-        private Switcher LanguageSwitch;
-        private Switcher AspectSwitcher;
-        private Switcher ProgramSwitch;
-        private Switcher ReminderTimeSwitch;
+        private Switcher FontSizeSwitch;
+        private Switcher StartModeSwitch;
+        private Switcher ReminderLeadSwitch;
+        private Switcher ChannelMenuSwitch;
 
         private String[] HourLabels;
         private String[] MinuteLabels;
@@ -226,11 +226,11 @@ namespace TVControl
 
         // checkboxes
         private Checkbox FavoriteCheck;
-        private Checkbox ConfirmCheckbox;
-        private Checkbox ReminderCheck;
-        private Checkbox AllDayCheck;
-        private Checkbox AutoSaveCheckbox;
-        private Checkbox HideCheckbox;
+        private Checkbox TodayOnlyCheck;
+        private Checkbox DescriptionsCheck;
+        private Checkbox BoldCheck;
+        private Checkbox SmoothScrollCheck;
+        private Checkbox TrayIconCheck;
 
         // butons
         private Buttons OkButton;
@@ -239,7 +239,7 @@ namespace TVControl
         // text fields
         public TextField TextField;
 
-        private bool IsTextEditing;
+        private bool IsWorking;
 
         // tray icon
         private NotifyIcon TrayIcon;
@@ -253,19 +253,19 @@ namespace TVControl
 
         private bool IsDeactivated;
         private System.Threading.Thread WorkerThread;
-        private int TitleWidth;
-        private int SubtitleWidth;
-        private int HintWidth;
+        private int LeftKeyWidth;
+        private int RightKeyWidth;
+        private int MiddleKeyWidth;
         private System.Drawing.Bitmap ScreenBuffer;
         public static System.Drawing.Bitmap menu_buffer_screen;
-        private System.Drawing.Bitmap AlertBuffer;
-        private System.Drawing.Image ScreenImage;
-        private System.Drawing.Image MenuImage;
-        private int FocusIndex;
-        private int ScrollStep;
+        private System.Drawing.Bitmap ShadowImage;
+        private System.Drawing.Image SlideFromImage;
+        private System.Drawing.Image SlideToImage;
+        private int SlideFromX;
+        private int SlideToX;
 
-        private int[] ColorTable;
-        private int ColorIndex;
+        private int[] ShadowPosition;
+        private int MenuBufferState;
 
         public static System.Drawing.Graphics sg_menu_buffer_screen;
         public static System.Drawing.Graphics CopyGraphics;
@@ -273,13 +273,13 @@ namespace TVControl
         public static bool context_menu_flag;
 
 
-        private bool IsContextOpen;
-        private int[] ProgramColors;
-        private int[] ChannelColors;
-        private int ColorOffset;
+        private bool IsMenuBackdropDue;
+        private int[] SpinOffsetX;
+        private int[] SpinOffsetY;
+        private int SpinFrame;
 
-        private bool IsColorDirty;
-        private long LastColorTicks;
+        private bool IsSpinPending;
+        private long SpinDelay;
 
         // торчащие шарики
         public static System.Drawing.Image ball;
@@ -290,87 +290,87 @@ namespace TVControl
         // длина курсора в меню
         public int menu_select_width;
 
-        private System.Drawing.Image SelectImage;
+        private System.Drawing.Image LoadScreenBack;
         private char CursorChar;
         private char[] CharLines;
         private int CursorWidth;
-        private int BlinkCount;
+        private int CharScreenY;
         private bool CharScreenPending;
         private AlertCanvas AlertBackView;
         private MenuCanvas MenuBackView;
         private ScreenCanvas PendingScreen;
-        private bool IsLocked;
-        private int PointerIndex;
-        private int DragStartX;
-        private int DragStartY;
-        private int DragOffsetX;
-        private int DragOffsetY;
-        private int DragDistance;
-        private bool IsDragging;
+        private bool IsGoToDate;
+        private int PointerY;
+        private int PointerX;
+        private int MoveStartY;
+        private int MoveStartX;
+        private int DragDirection;
+        private int MoveCount;
+        private bool IsSwipeHandled;
 
         // pointer for realise way to select item in the list by move mouse
         public bool dragged;
 
-        private int Column;
-        private int Row;
-        private bool IsCaptured;
-        private bool IsFullscreen;
-        private bool IsMuted;
-        private bool IsPaused;
-        private bool IsOverlayShown;
-        private int ChannelNumber;
-        private int ProgramNumber;
-        private String SearchQuery;
-        private String DisplayText;
-        private bool IsFiltered;
+        private int PressedSoftKey;
+        private int PointerHit;
+        private bool IsKeyDown;
+        private bool IsKeyReleased;
+        private bool IsSpinning;
+        private bool IsJoyReleased;
+        private bool IsDescriptionClosed;
+        private int GoToTime;
+        private int GoToDate;
+        private String ErrorMessage;
+        private String RejectedText;
+        private bool IsErrorShown;
 
-        private bool IsSorted;
+        private bool IsDownloadInterrupted;
 
-        private String ScreenMode;
-        private byte[] ChannelBuffer;
-        private String ProgramName;
+        private String IconsUrl;
+        private byte[] SaveBuffer;
+        private String SaveFileName;
         private ProgressBar ProgressView;
-        private System.IO.FileStream LogStream;
-        private bool IsLogging;
-        private bool IsLogAppend;
-        private bool IsFavoriteOnly;
-        private long FileOffset;
+        private System.IO.FileStream DataStream;
+        private bool IsHotKeysShown;
+        private bool IsHotKeysPending;
+        private bool IsHoldPending;
+        private long HoldDelay;
 
-        private bool IsEndOfFile;
+        private bool IsRepaintPending;
 
-        private long ReadPosition;
+        private long RepaintDelay;
 
 
-        private bool IsWriting;
+        private bool IsPaintFocusPending;
 
-        private long WritePosition;
+        private long PaintFocusDelay;
         public int RefrX;
         public int RefrX1;
         public int RefrY;
         public int RefrY1;
         private System.Drawing.Rectangle RefreshRect;
-        private bool IsRefreshNeeded;
-        private long LastRefreshTicks;
-        private long NextRefreshTicks;
+        private bool IsColonHidden;
+        private long ColonTicks;
+        private long SpinFrameTicks;
 
-        private int RefreshCount;
+        private int RepeatKey;
 
-        private bool IsRefreshDone;
+        private bool IsKeyRepeating;
 
-        private bool IsRefreshPending;
+        private bool IsSpinFrameDue;
         public static System.Windows.Forms.Timer aTimer;
-        private bool IsTimerEnabled;
-        private long TimerTicks;
-        private int TimerInterval;
-        private int TimerCount;
-        private bool IsTimerStopped;
-        private int AlarmMinutes;
-        private bool IsAlarmSet;
+        private bool IsNowOnAirTimed;
+        private long NowOnAirTicks;
+        private int SlideStep;
+        private int SlideOffset;
+        private bool IsSlideShown;
+        private int SlideDirection;
+        private bool IsSliding;
 
-        private bool IsAlarmRinging;
-        private bool IsAlarmEnabled;
-        private System.Drawing.Graphics BackGraphics;
-        private long BackTicks;
+        private bool IsSlideDone;
+        private bool IsSlideSettling;
+        private System.Drawing.Graphics SlideGraphics;
+        private long SlideTicks;
 
         // сообщение с alert
         public static String alert_text;
@@ -431,10 +431,10 @@ namespace TVControl
         public int[] _CH_Date_tmp;
         public byte[][][] _CH_Program_tmp;
 
-        private int LoadIndex;
+        private int StoredBlockType;
 
-        private int SaveIndex;
-        private int FrameIndex;
+        private int InflatePos;
+        private int BitBuffer;
 
         private const int WorkKindNone = 0;
         private const int WorkKindList = 1;
@@ -442,7 +442,7 @@ namespace TVControl
         private const int WorkKindTable = 3;
         private const int WorkKindPriority = 4;
         private const int WorkKindIcon = 0x5;
-        private int FrameCount;
+        private int BitCount;
 
         [DllImport("coredll.dll", EntryPoint = "ShowWindow", CharSet = CharSet.Auto)]
         private static extern Boolean ShowWindow(IntPtr p0, Int32 p1);
@@ -459,12 +459,12 @@ namespace TVControl
         [DllImport("coredll.dll", EntryPoint = "GetModuleHandle")]
         internal static extern IntPtr GetModuleHandle(String p0);
 
-        private int ProgramCount;
+        private int ProgressValue;
 
         private bool IsLoadingPrograms;
-        private int ScrollRow;
+        private int ProgressMax;
 
-        private bool IsScrolling;
+        private bool IsDayReady;
 
 
 
@@ -488,7 +488,7 @@ namespace TVControl
 
         private String[] MenuTitles = { ResourceLoader.LoadEmbeddedString(1520), ResourceLoader.LoadEmbeddedString(1552) };
         public String AppVersion = ResourceLoader.LoadEmbeddedString(1572);
-        private String ScratchText = "";
+        private String HotKeyText = "";
 
         public String menuSeSTR = ResourceLoader.LoadEmbeddedString(1582);
         public bool[] menuSe_STR = { true, true, true, true, true, false, false };
@@ -506,52 +506,52 @@ namespace TVControl
         public String hot_star_key = ResourceLoader.LoadEmbeddedString(2664);
 
         private bool IsBuilding = true;
-        private int DefaultTimeout = 1;
-        private String ClockText = ResourceLoader.LoadEmbeddedString(2778);
-        private String DateText = ResourceLoader.LoadEmbeddedString(2984);
-        private String ThemeOptions = ResourceLoader.LoadEmbeddedString(3198);
+        private int FavoriteChannelColumn = 1;
+        private String DateFormats = ResourceLoader.LoadEmbeddedString(2778);
+        private String FontSizes = ResourceLoader.LoadEmbeddedString(2984);
+        private String ReminderLeadTimes = ResourceLoader.LoadEmbeddedString(3198);
 
         public int[] reminder_pre_timei = { 0, 1, 2, 3, 4, 5, 10, 15, 30, 60, 120 };
 
-        private String AspectOptions = ResourceLoader.LoadEmbeddedString(3456);
-        private String OkText = ResourceLoader.LoadEmbeddedString(3554);
+        private String StartModes = ResourceLoader.LoadEmbeddedString(3456);
+        private String ChannelMenuStyles = ResourceLoader.LoadEmbeddedString(3554);
         private String EmptyLabel = "";
-        private String[] MenuLabels = { ResourceLoader.LoadEmbeddedString(3594), "", ResourceLoader.LoadEmbeddedString(3632), "", ResourceLoader.LoadEmbeddedString(3662), "" };
-        private String TitleText = ResourceLoader.LoadEmbeddedString(3696);
-        private String SubtitleText = ResourceLoader.LoadEmbeddedString(3710);
-        private int MaxRows = 20;
-        private int DefaultRows = 7;
-        private int DefaultColumns = 8;
-        private bool IsAutoSave = true;
-        private bool IsVisibleMenu = true;
-        private String ReminderText = ResourceLoader.LoadEmbeddedString(3726);
-        private String HintText = ResourceLoader.LoadEmbeddedString(3762);
-        private String ErrorText = ResourceLoader.LoadEmbeddedString(3784);
-        private String WarningText = ResourceLoader.LoadEmbeddedString(3808);
-        private String NoticeText = ResourceLoader.LoadEmbeddedString(3866);
-        private String FooterText = ResourceLoader.LoadEmbeddedString(3938);
+        private String[] TrafficLabels = { ResourceLoader.LoadEmbeddedString(3594), "", ResourceLoader.LoadEmbeddedString(3632), "", ResourceLoader.LoadEmbeddedString(3662), "" };
+        private String LeftKeyText = ResourceLoader.LoadEmbeddedString(3696);
+        private String RightKeyText = ResourceLoader.LoadEmbeddedString(3710);
+        private int DragThreshold = 20;
+        private int DragStep = 7;
+        private int SwipeMoves = 8;
+        private bool IsFirstMove = true;
+        private bool IsOutsideMenu = true;
+        private String SavingText = ResourceLoader.LoadEmbeddedString(3726);
+        private String LoadingText = ResourceLoader.LoadEmbeddedString(3762);
+        private String ConnectingText = ResourceLoader.LoadEmbeddedString(3784);
+        private String ProgramUrl = ResourceLoader.LoadEmbeddedString(3808);
+        private String NewsUrl = ResourceLoader.LoadEmbeddedString(3866);
+        private String ListUrl = ResourceLoader.LoadEmbeddedString(3938);
         public int RefrType = -1;
-        private int MaskOne = 1;
-        private int MaskTwo = 2;
-        private int MaskFour = 2;
-        private int MaskEight = 4;
-        private int MaskSixteen = 8;
-        private int MaskThirtyTwo = 16;
-        private int ShiftTwo = 2;
-        private int ShiftSixteen = 16;
-        private int VisibleMask = 287;
-        private int InfoMask = 31;
-        private int ButtonMask = 18;
-        private int ModeMask = 256;
-        private int[] ChannelTypes = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0, 99, 99 };
+        private int SlideLeft = 1;
+        private int SlideRight = 2;
+        private int FlagHeaderCrc = 2;
+        private int FlagExtra = 4;
+        private int FlagName = 8;
+        private int FlagComment = 16;
+        private int DynamicBlockType = 2;
+        private int MaxCodeBits = 16;
+        private int MaxLiteralCode = 287;
+        private int MaxDistanceCode = 31;
+        private int MaxCodeLengthCode = 18;
+        private int EndOfBlock = 256;
+        private int[] LengthExtraBits = { 0, 0, 0, 0, 0, 0, 0, 0, 1, 1, 1, 1, 2, 2, 2, 2, 3, 3, 3, 3, 4, 4, 4, 4, 5, 5, 5, 5, 0, 99, 99 };
         private int[] LengthBase = { 3, 4, 5, 6, 7, 8, 9, 10, 11, 13, 15, 17, 19, 23, 27, 31, 35, 43, 51, 59, 67, 83, 99, 115, 131, 163, 195, 227, 258, 0, 0 };
-        private int[] DistanceCodes = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
+        private int[] DistanceExtraBits = { 0, 0, 0, 0, 1, 1, 2, 2, 3, 3, 4, 4, 5, 5, 6, 6, 7, 7, 8, 8, 9, 9, 10, 10, 11, 11, 12, 12, 13, 13 };
         private int[] DistanceBase = { 1, 2, 3, 4, 5, 7, 9, 13, 17, 25, 33, 49, 65, 97, 129, 193, 257, 385, 513, 769, 1025, 1537, 2049, 3073, 4097, 6145, 8193, 12289, 16385, 24577 };
 
         // rearrange code lengths
         private int[] CodeLengthOrder = { 16, 17, 18, 0, 8, 7, 9, 6, 10, 5, 11, 4, 12, 3, 13, 2, 14, 1, 15 };
-        private String ScratchBuffer = "";
-        private int DefaultHour = 13;
+        private String ProgressText = "";
+        private int DayProgressMax = 13;
 
         public outscreen()
         {
@@ -576,25 +576,25 @@ namespace TVControl
 
             if (ScreenHeight < 320 && ScreenWidth < 240)
             {
-                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4046);
+                this.IconsUrl = ResourceLoader.LoadEmbeddedString(4046);
                 icon_size = 24;
                 icon_p = 4;
             }
             else if (ScreenHeight < 400 && ScreenWidth < 240)
             {
-                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4124);
+                this.IconsUrl = ResourceLoader.LoadEmbeddedString(4124);
                 icon_size = 32;
                 icon_p = 6;
             }
             else if (ScreenHeight < 640 && ScreenWidth < 480)
             {
-                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4202);
+                this.IconsUrl = ResourceLoader.LoadEmbeddedString(4202);
                 icon_size = 48;
                 icon_p = 8;
             }
             else
             {
-                this.ScreenMode = ResourceLoader.LoadEmbeddedString(4280);
+                this.IconsUrl = ResourceLoader.LoadEmbeddedString(4280);
                 icon_size = 64;
                 icon_p = 10;
             }
@@ -723,14 +723,14 @@ namespace TVControl
                 computeSpinOffsets();
                
 
-                CurrentPage = 0;
+                MainMenuIndex = 0;
                 _Current_Channel = 0;
 
                 PrepareChannels();
 
                 Program.CloseLoadingForm();
 
-                SelectMenuChannel();
+                OpenStartScreen();
 
 
             }
@@ -743,7 +743,7 @@ namespace TVControl
             }
         }
 
-        private void SelectMenuChannel()
+        private void OpenStartScreen()
         {
             // первоначальный старт
             this._Current_Channel = 0x186a0;
@@ -755,7 +755,7 @@ namespace TVControl
                 this.IsProgramRequested = false;
                 this.IsLoadingChannel = true;
                 this.WorkerThread = null;
-                buildChannelScreen();
+                BuildLoadScreen();
                 this.CurrentState = this.ReturnState = StateChannelLoad;
                 Repaint(true);
                 return;
@@ -770,17 +770,17 @@ namespace TVControl
             if (int.Parse(this.option[10]) == 0)
             {
                 this.SelectedMenuLine = this.menu_line = -1;
-                StartLoadList();
+                StartLoadNowOnAir();
             }
             else
             {
                 if (int.Parse(this.option[10]) == 1)
                 {
-                    RunSearch();
+                    OpenFavorites();
                 }
                 else
                 {
-                    PlayChannel(this._Selected[this.menu_line]);
+                    OpenChannel(this._Selected[this.menu_line]);
                 }
             }
         }
@@ -793,7 +793,7 @@ namespace TVControl
                     _Status[i] = 1;
             }
         }
-        private void PlayChannel(int e)
+        private void OpenChannel(int e)
         {
             if (e > -1)
             {
@@ -802,21 +802,21 @@ namespace TVControl
 
                 if (this._Status[this._Current_Channel] == 2)
                 {
-                    PlayRecordedChannel(this._Current_Channel);
+                    OpenLoadedChannel(this._Current_Channel);
                 }
                 else
                 {
                     this.IsLoadingChannel = true;
-                    buildChannelScreen();
+                    BuildLoadScreen();
                     this.CurrentState = StateChannelLoad;
                     Repaint(true);
                 }
             }
         }
 
-        private void PlayRecordedChannel(int e)
+        private void OpenLoadedChannel(int e)
         {
-            BeginProgress(this.DefaultHour);
+            BeginProgress(this.DayProgressMax);
             this.IsLoadingPrograms = true;
             LoadChannelProgram(this.ChannelId[e], e);
             this.IsProgramRequested = false;
@@ -873,10 +873,10 @@ namespace TVControl
         }
         private void ReleaseImages()
         {
-            if (SelectImage != null)
+            if (LoadScreenBack != null)
             {
-                SelectImage.Dispose();
-                SelectImage = null;
+                LoadScreenBack.Dispose();
+                LoadScreenBack = null;
             }
 
             if (CurrentState != StateDownload && CurrentState != StateNone)
@@ -888,35 +888,35 @@ namespace TVControl
                     ProgressView = null;
                 }
             }
-            if (ScreenImage != null)
+            if (SlideFromImage != null)
             {
-                ScreenImage.Dispose();
-                ScreenImage = null;
+                SlideFromImage.Dispose();
+                SlideFromImage = null;
             }
 
-            if (MenuImage != null)
+            if (SlideToImage != null)
             {
-                MenuImage.Dispose();
-                MenuImage = null;
+                SlideToImage.Dispose();
+                SlideToImage = null;
             }
 
             GC.Collect();
         }
 
-        private void SetDefaultTitles()
+        private void SetDefaultSoftKeys()
         {
-            SetTitleTexts(ResourceLoader.LoadEmbeddedString(4444), ResourceLoader.LoadEmbeddedString(4464));
+            SetSoftKeyTexts(ResourceLoader.LoadEmbeddedString(4444), ResourceLoader.LoadEmbeddedString(4464));
         }
 
 
-        private void SetTitleTexts(String e, String g)
+        private void SetSoftKeyTexts(String e, String g)
         {
-            this.TitleText = e;
-            this.SubtitleText = g;
+            this.LeftKeyText = e;
+            this.RightKeyText = g;
 
-            this.TitleWidth = getStringWidth(this.TitleText) + getCharWidth('0');
-            this.SubtitleWidth = getStringWidth(this.SubtitleText) + getCharWidth('0');
-            this.HintWidth = getStringWidth(ResourceLoader.LoadEmbeddedString(4482));
+            this.LeftKeyWidth = getStringWidth(this.LeftKeyText) + getCharWidth('0');
+            this.RightKeyWidth = getStringWidth(this.RightKeyText) + getCharWidth('0');
+            this.MiddleKeyWidth = getStringWidth(ResourceLoader.LoadEmbeddedString(4482));
         }
         private void StartLoadProgram()
         {
@@ -924,7 +924,7 @@ namespace TVControl
 
             StartWorker();
         }
-        private void StartLoadList()
+        private void StartLoadNowOnAir()
         {
             BeginProgress(((_Selected == null) ? 1 : _Selected.Length));
             this.IsLoadingPrograms = true;
@@ -934,15 +934,15 @@ namespace TVControl
         }
         private void StartLoadFavorites()
         {
-            BeginProgress(this.FavoriteIds.Length);
+            BeginProgress(this.FavoriteChannels.Length);
             this.IsLoadingPrograms = true;
             this.WorkKind = 3;
 
             StartWorker();
         }
-        private void StartLoadSource()
+        private void StartSearch()
         {
-            switch (this.WorkSource)
+            switch (this.SearchScope)
             {
                 case 0:
                     BeginProgress(3);

@@ -141,12 +141,12 @@ namespace TVControl.Tests
         {
             if (c is Labels) return string.Join(" ", (string[])G(c, "lines"));
             if (c is SpecLabel) return G(c, "key") + (string)G(c, "text");
-            if (c.GetType().Name == "ChannelEntry") return Cp1251.GetString((byte[])G(c, "titleBytes")) + " " + Cp1251.GetString((byte[])G(c, "TextBytes"));
+            if (c.GetType().Name == "ChannelEntry") return Cp1251.GetString((byte[])G(c, "timeBytes")) + " " + Cp1251.GetString((byte[])G(c, "TextBytes"));
             return (string)G(c, "text");
         }
         public static List<object> Entries(ScreenCanvas c) { return Comps(c).Where(x => x.GetType().Name == "ChannelEntry").ToList(); }
-        public static string Desc(object entry) { byte[] d = (byte[])G(entry, "IconData"); return d == null ? null : Cp1251.GetString(d); }
-        public static int[] Range(object entry) { return (int[])G(entry, "Range"); }
+        public static string Desc(object entry) { byte[] d = (byte[])G(entry, "Description"); return d == null ? null : Cp1251.GetString(d); }
+        public static int[] Range(object entry) { return (int[])G(entry, "Code"); }
 
         // ---- timing
         public static bool Until(Func<bool> c, int ms = 20000)
@@ -167,7 +167,7 @@ namespace TVControl.Tests
             for (int calm = 0; calm < 4 && sw.ElapsedMilliseconds < ms; Thread.Sleep(80))
             {
                 Thread w = Get<Thread>("WorkerThread");
-                bool busy = w != null && w.IsAlive || State == 0x1000000 || Get<bool>("IsTextEditing");
+                bool busy = w != null && w.IsAlive || State == 0x1000000 || Get<bool>("IsWorking");
                 calm = busy ? 0 : calm + 1;
             }
         }

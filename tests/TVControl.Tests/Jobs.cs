@@ -156,7 +156,7 @@ namespace TVControl.Tests
                     Press(F2);
                 }
                 finally { A.PauseServer(false); }
-                Assert.True(Until(() => State == 0x10000 && Get<bool>("IsSorted")), "the download was cancelled");
+                Assert.True(Until(() => State == 0x10000 && Get<bool>("IsDownloadInterrupted")), "the download was cancelled");
                 Idle();
                 Press(F2);
             }
@@ -192,7 +192,7 @@ namespace TVControl.Tests
         }
         static string Date(int day, string format) { return new DateTime(1970, 1, 1).AddDays(day + 13560).ToString(format); }
         static string Shown(object entry) { string d = Desc(entry); return Txt(entry) + (d == null ? "" : "^" + d); }
-        bool Sliding { get { return Get<bool>("IsTimerStopped") || Get<bool>("IsAlarmSet") || Get<bool>("IsAlarmRinging") || Get<bool>("IsAlarmEnabled"); } }
+        bool Sliding { get { return Get<bool>("IsSlideShown") || Get<bool>("IsSliding") || Get<bool>("IsSlideDone") || Get<bool>("IsSlideSettling"); } }
         void Day(int key)
         {
             Ui(() => { F.key_Pressed(key); F.key_Released(key); });
@@ -260,9 +260,9 @@ namespace TVControl.Tests
                 Assert.True(Range(progs[0])[2] <= now || now < 380, "the first one is running");   // (the day's first starts a few minutes after 06:00)
                 if (progs.Count > 1) { Assert.True(Range(progs[1])[2] > now); Assert.Equal(Range(progs[0])[4], Range(progs[1])[2]); }
             }
-            Assert.True(Until(() => Get<bool>("IsTimerEnabled"), 3000));
+            Assert.True(Until(() => Get<bool>("IsNowOnAirTimed"), 3000));
             byte[][] texts = Get<byte[][]>("ProgramTexts");
-            Set("TimerTicks", (long)Environment.TickCount - 300001);   // five minutes later
+            Set("NowOnAirTicks", (long)Environment.TickCount - 300001);   // five minutes later
             Assert.True(Until(() => !ReferenceEquals(texts, Get<byte[][]>("ProgramTexts")), 10000), "refreshed");
             Idle();
             WaitState(0x200000);

@@ -266,9 +266,9 @@ namespace TVControl.Tests
                 {
                     string shown = (v < 0 ? "-" : "+") + (Math.Abs(v) / 60).ToString("00"), minutes = (Math.Abs(v) % 60).ToString("00");
                     Ui(() => { F.option[5] = v.ToString(); Invoke(F, "BuildSettingsScreen"); });
-                    Assert.StartsWith(shown, label("AutoStartSwitch"));
-                    Assert.StartsWith(minutes, label("ScreenSaverSwitch"));
-                    string key = (string)Call("BuildRightSelectionKey");
+                    Assert.StartsWith(shown, label("ZoneHourSwitch"));
+                    Assert.StartsWith(minutes, label("ZoneMinuteSwitch"));
+                    string key = (string)Call("BuildTimeZoneText");
                     Assert.Equal(shown + minutes, key);
                     Assert.Equal(v, outscreen.dateFormat.ToTimeShift(key));
                 }
