@@ -542,14 +542,14 @@ namespace TVControl
 			ProgressMax = maximum;
 			switch (WorkKind)
 			{
-				case 0:
+				case WorkChannelDay:
 					ProgressMax = maximum + 4;
 					DayProgressMax = ProgressMax;
 					break;
-				case 2:
-				case 4:
-				case 1:
-				case 3:
+				case WorkSearch:
+				case WorkDownload:
+				case WorkNowOnAir:
+				case WorkFavorites:
 					ProgressMax = maximum;
 					break;
 			}
@@ -558,7 +558,7 @@ namespace TVControl
 		private void PaintProgressBar(Graphics g)
 		{
 			int startW = ScreenWidth;
-			if (WorkKind == 4)
+			if (WorkKind == WorkDownload)
 				startW = (ScreenWidth - getStringWidth(RightKeyText)) - (font.CharWidth('I') * 3);
 			
 			if (ProgressMax == 0)
@@ -569,7 +569,7 @@ namespace TVControl
 				itemW = startW;
 			g.DrawImage(BarLeftImage, startW - ScreenWidth, ScreenHeight - statusBarHeight);
 
-			if (WorkKind == 4)
+			if (WorkKind == WorkDownload)
 			{
 				g.DrawImage(BarRightImage, startW, ScreenHeight - statusBarHeight);
 				g.DrawString(ResourceLoader.LoadEmbeddedString(10794), font.getFont(), new SolidBrush(Color.White), realSH - getStringWidth(ResourceLoader.LoadEmbeddedString(10806)), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));

@@ -553,7 +553,7 @@ namespace TVControl
             current_request = type;
             CurrentScreen = null;
             CurrentState = StateDownload;
-            WorkKind = 4;
+            WorkKind = WorkDownload;
             if (ProgressView == null)
             {
                 ProgressView = ProgressBar.getInstance(this);

@@ -335,7 +335,7 @@ namespace TVControl{
 		                            if (res) {
 		                                lares = 1;
 		                            };
-		                            if (WorkKind == 0) {
+		                            if (WorkKind == WorkChannelDay) {
 		                                _CH_Program = new byte[lares][][];
 		                                _CH_Date = new int[lares];
 		                            } else {
@@ -364,7 +364,7 @@ namespace TVControl{
 		                    if (prev > tl || i == t_count - 1) {
 		                        if (tData_Cnt < lares) {
 		                            if (dayCnt >= o) {
-		                                if (WorkKind == 0) {
+		                                if (WorkKind == WorkChannelDay) {
 		                                    _CH_Date[tData_Cnt] = (int)((timel + DateFormat.day * dayCnt) / 86400000L - 13560L);
 		                                    _CH_Program[tData_Cnt] = new byte[queries.size()][];
 		                                    queries.copyInto(_CH_Program[tData_Cnt]);
@@ -373,10 +373,10 @@ namespace TVControl{
 		                                    _CH_Program_tmp[tData_Cnt] = new byte[queries.size()][];
 		                                    queries.copyInto(_CH_Program_tmp[tData_Cnt]);
 		                                }
-		                                if (WorkKind == 0) {
+		                                if (WorkKind == WorkChannelDay) {
 		                                    PageIndex = tData_Cnt;
 		                                }
-		                                if (WorkKind == 0 && PageIndex >= SelectionIndex) {
+		                                if (WorkKind == WorkChannelDay && PageIndex >= SelectionIndex) {
 		                                    if (first) {
 		                                        ResetScreen();
 		                                    }
@@ -395,7 +395,7 @@ namespace TVControl{
 		                                    break;
 		                                }
 		                            }
-		                            if (WorkKind == 0) {
+		                            if (WorkKind == WorkChannelDay) {
 		                                SetStatusText(null);
 		                            }
 		                            if (count_nt > 1) {
@@ -417,7 +417,7 @@ namespace TVControl{
 		        }
 		
 		        if (lares <= 0) {
-		            if (WorkKind == 0 || WorkKind == 1) {
+		            if (WorkKind == WorkChannelDay || WorkKind == WorkNowOnAir) {
 		                _Status[_Current_Procces_Channel] = 4;
 		                IsProgramRequested = true;
 		                BuildLoadScreen(); 

@@ -32,7 +32,7 @@ namespace TVControl
 			int result_process = 0;
 			switch(WorkKind)
 			{
-				case 0:
+				case WorkChannelDay:
 				SetStatusText(ResourceLoader.LoadEmbeddedString(9248));
 				SelectionIndex = 0;
 				PageIndex = -1;
@@ -44,7 +44,7 @@ namespace TVControl
 	///////////////////////////////////////////////
 	//         EACH CHANNEL PROGRAM
 	/////////////////////////////////////////////			
-				case 1:
+				case WorkNowOnAir:
 				bool result = false;
 				int pr=int.Parse(option[6]);
 				SelectionIndex=0;
@@ -169,7 +169,7 @@ namespace TVControl
 	///////////////////////////////////////////////
 	//         DAY PROGRAM
 	/////////////////////////////////////////////			
-				case 2:
+				case WorkSearch:
 
 				SelectionIndex=0;
 
@@ -233,7 +233,7 @@ namespace TVControl
 	///////////////////////////////////////////////
 	//         FAVORITE CHANNEL PROGRAM
 	/////////////////////////////////////////////			
-				case 3:		
+				case WorkFavorites:		
 				EntryCodes = new Vector();
 				SelectionIndex=0;
 				int r=-1;
@@ -387,7 +387,7 @@ namespace TVControl
 	///////////////////////////////////////////////
 	//         NET DOWNLOAD
 	/////////////////////////////////////////////			
-				case 4:
+				case WorkDownload:
 				IsWorking = false;
 				List<string> list = new List<string>(_Selected == null ? 1 : _Selected.Length);
 				SetProgress(100);
@@ -559,14 +559,14 @@ namespace TVControl
 		              ReturnState = StateChannelDay;
 		              BuildNewsScreen();
 		              CurrentState = StateNews;
-		              WorkKind = 5;
+		              WorkKind = WorkDone;
 					  Repaint(true);
 				  }
 				  else if((current_request==4 || current_request==5) && !IsDownloadCancelled)
 				  {
 				      BuildChannelListScreen();
 				      CurrentState = StateChannelList;
-				      WorkKind = 5;
+				      WorkKind = WorkDone;
 				      Repaint(true);
 				  }
 				  else

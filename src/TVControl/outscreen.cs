@@ -436,12 +436,12 @@ namespace TVControl
         private int InflatePos;
         private int BitBuffer;
 
-        private const int WorkKindNone = 0;
-        private const int WorkKindList = 1;
-        private const int WorkKindProgram = 2;
-        private const int WorkKindTable = 3;
-        private const int WorkKindPriority = 4;
-        private const int WorkKindIcon = 0x5;
+        private const int WorkChannelDay = 0;
+        private const int WorkNowOnAir = 1;
+        private const int WorkSearch = 2;
+        private const int WorkFavorites = 3;
+        private const int WorkDownload = 4;
+        private const int WorkDone = 0x5;
         private int BitCount;
 
         [DllImport("coredll.dll", EntryPoint = "ShowWindow", CharSet = CharSet.Auto)]
@@ -920,7 +920,7 @@ namespace TVControl
         }
         private void StartLoadProgram()
         {
-            this.WorkKind = 0;
+            this.WorkKind = WorkChannelDay;
 
             StartWorker();
         }
@@ -928,7 +928,7 @@ namespace TVControl
         {
             BeginProgress(((_Selected == null) ? 1 : _Selected.Length));
             this.IsLoadingPrograms = true;
-            this.WorkKind = 1;
+            this.WorkKind = WorkNowOnAir;
 
             StartWorker();
         }
@@ -936,7 +936,7 @@ namespace TVControl
         {
             BeginProgress(this.FavoriteChannels.Length);
             this.IsLoadingPrograms = true;
-            this.WorkKind = 3;
+            this.WorkKind = WorkFavorites;
 
             StartWorker();
         }
@@ -952,7 +952,7 @@ namespace TVControl
                     break;
             }
             this.IsLoadingPrograms = true;
-            this.WorkKind = 2;
+            this.WorkKind = WorkSearch;
 
             StartWorker();
         }
@@ -962,7 +962,7 @@ namespace TVControl
 
             this.IsBuilding = true;
             this.WorkerThread = new Thread(new ThreadStart(All_Process));
-            if (WorkKind == 4)
+            if (WorkKind == WorkDownload)
             {
                 this.WorkerThread.Priority = System.Threading.ThreadPriority.Normal;
             }
