@@ -91,9 +91,9 @@ namespace TVControl
             init(title, title2, 0, 0, paintbackground);
         }
 
-        public ScreenCanvas(string title, string title2, int OO, int kolvo, bool paintbackground)
+        public ScreenCanvas(string title, string title2, int page, int count, bool paintbackground)
         {
-            init(title, title2, OO, kolvo, paintbackground);
+            init(title, title2, page, count, paintbackground);
         }
 
         void init(string title, string title2, int page, int count, bool paintbackground)
@@ -137,10 +137,10 @@ namespace TVControl
             }
         }
 
-        public void setNewSeting(int kolvo, int OO)
+        public void setNewSeting(int count, int page)
         {
-            pageCount = kolvo;
-            currentPage = OO;
+            pageCount = count;
+            currentPage = page;
         }
 
         public void setIcon(Image icon)

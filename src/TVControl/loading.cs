@@ -135,31 +135,31 @@ namespace TVControl
             int iconY;
             size = iconY = size % 2 == 0 ? size : size + 1;
             outscreen.iconH = iconY;
-            Djaz.Components.Checkbox.check = dm(ResourceLoader.LoadEmbeddedString(11078), iconY, size);
-            Djaz.Components.Switcher.l_arr_a = dm(ResourceLoader.LoadEmbeddedString(11100), iconY, size);
-            Djaz.Components.Switcher.l_arr_p = dm(ResourceLoader.LoadEmbeddedString(11136), iconY, size);
-            Djaz.Components.Switcher.r_arr_a = dm(ResourceLoader.LoadEmbeddedString(11174), iconY, size);
-            Djaz.Components.Switcher.r_arr_p = dm(ResourceLoader.LoadEmbeddedString(11210), iconY, size);
+            Djaz.Components.Checkbox.check = loadArt(ResourceLoader.LoadEmbeddedString(11078), iconY, size);
+            Djaz.Components.Switcher.l_arr_a = loadArt(ResourceLoader.LoadEmbeddedString(11100), iconY, size);
+            Djaz.Components.Switcher.l_arr_p = loadArt(ResourceLoader.LoadEmbeddedString(11136), iconY, size);
+            Djaz.Components.Switcher.r_arr_a = loadArt(ResourceLoader.LoadEmbeddedString(11174), iconY, size);
+            Djaz.Components.Switcher.r_arr_p = loadArt(ResourceLoader.LoadEmbeddedString(11210), iconY, size);
             Repaint();
-            ScreenCanvas.r_arr_blue = dm(ResourceLoader.LoadEmbeddedString(11248), iconY, size);
-            ScreenCanvas.l_arr_blue = dm(ResourceLoader.LoadEmbeddedString(11280), iconY, size);
-            ScreenCanvas.r_arr_oran = dm(ResourceLoader.LoadEmbeddedString(11312), iconY, size);
-            ScreenCanvas.l_arr_oran = dm(ResourceLoader.LoadEmbeddedString(11344), iconY, size);
+            ScreenCanvas.r_arr_blue = loadArt(ResourceLoader.LoadEmbeddedString(11248), iconY, size);
+            ScreenCanvas.l_arr_blue = loadArt(ResourceLoader.LoadEmbeddedString(11280), iconY, size);
+            ScreenCanvas.r_arr_oran = loadArt(ResourceLoader.LoadEmbeddedString(11312), iconY, size);
+            ScreenCanvas.l_arr_oran = loadArt(ResourceLoader.LoadEmbeddedString(11344), iconY, size);
             Repaint();
-            ScreenCanvas.close = dm(ResourceLoader.LoadEmbeddedString(11376), size - 4, size - 4);
-            Djaz.Components.Menus.arr_a = dm(ResourceLoader.LoadEmbeddedString(11398), size - 4, size - 4);
-            Djaz.Components.Menus.arr_p = dm(ResourceLoader.LoadEmbeddedString(11430), size - 4, size - 4);
-            Djaz.Components.ChanelLine.arr_down = dm(ResourceLoader.LoadEmbeddedString(11468), iconY, size);
-            Djaz.Components.ChanelLine.arr_up = dm(ResourceLoader.LoadEmbeddedString(11502), iconY, size);
+            ScreenCanvas.close = loadArt(ResourceLoader.LoadEmbeddedString(11376), size - 4, size - 4);
+            Djaz.Components.Menus.arr_a = loadArt(ResourceLoader.LoadEmbeddedString(11398), size - 4, size - 4);
+            Djaz.Components.Menus.arr_p = loadArt(ResourceLoader.LoadEmbeddedString(11430), size - 4, size - 4);
+            Djaz.Components.ChanelLine.arr_down = loadArt(ResourceLoader.LoadEmbeddedString(11468), iconY, size);
+            Djaz.Components.ChanelLine.arr_up = loadArt(ResourceLoader.LoadEmbeddedString(11502), iconY, size);
             size = outscreen.font.getHeight() - 4;
             iconY = size % 2 == 0 ? size : size + 1;
             Repaint();
-            outscreen.anons_icon = dm(ResourceLoader.LoadEmbeddedString(11532), iconY, iconY);
-            outscreen.favorite_icon = dm(ResourceLoader.LoadEmbeddedString(11554), iconY, iconY);
-            outscreen.reminder_icon = dm(ResourceLoader.LoadEmbeddedString(11582), iconY, iconY);
+            outscreen.anons_icon = loadArt(ResourceLoader.LoadEmbeddedString(11532), iconY, iconY);
+            outscreen.favorite_icon = loadArt(ResourceLoader.LoadEmbeddedString(11554), iconY, iconY);
+            outscreen.reminder_icon = loadArt(ResourceLoader.LoadEmbeddedString(11582), iconY, iconY);
             size = outscreen.font.getHeight() - 11;
             iconY = size % 2 == 0 ? size : size + 1;
-            outscreen.ball = dm(ResourceLoader.LoadEmbeddedString(11610), iconY, iconY);
+            outscreen.ball = loadArt(ResourceLoader.LoadEmbeddedString(11610), iconY, iconY);
             Djaz.Components.PMenus.Ch_Icon_Select = FileStore.getInstance().ReadImg(screen.icon_size == 48 ? ResourceLoader.LoadEmbeddedString(11674) : ResourceLoader.LoadEmbeddedString(11630));
             Repaint();
             string channelData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(11718), 0);
@@ -177,26 +177,26 @@ namespace TVControl
             }
             this.channelList = outscreen.str2array(channelData);
             Repaint();
-            string titleData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(11884), 0);
-            string[] chTitle;
-            if (titleData == null)
+            string recordData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(11884), 0);
+            string[] channelStates;
+            if (recordData == null)
             {
-                chTitle = createDefaultTitles();
+                channelStates = createDefaultStates();
             }
             else
             {
-                chTitle = outscreen.str2array(titleData);
+                channelStates = outscreen.str2array(recordData);
             }
             Repaint();
-            titleData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(11920), 0);
-            if (titleData == null)
+            recordData = FileStore.getInstance().read_File(ResourceLoader.LoadEmbeddedString(11920), 0);
+            if (recordData == null)
             {
                 screen._Selected = null;
                 screen._Selected_ID = null;
             }
             else
             {
-                int[] _selected = screen.strArray2IntArray(outscreen.str2array(titleData));
+                int[] _selected = screen.strArray2IntArray(outscreen.str2array(recordData));
                 int jj = _selected.Length;
                 screen._Selected = new int[jj / 2];
                 screen._Selected_ID = new int[jj / 2];
@@ -245,12 +245,12 @@ namespace TVControl
             screen._Index = new int[ll];
             while (i1 < len)
             {
-                screen._Index[j1] = int.Parse(chTitle[ifav + 3]);
+                screen._Index[j1] = int.Parse(channelStates[ifav + 3]);
                 outscreen._Name[j1] = channelList[i1];
                 screen.ChannelId[j1] = int.Parse(channelList[i1 + 1]);
-                screen._Date[j1] = chTitle[ifav];
-                screen._Status[j1] = int.Parse(chTitle[ifav + 1]);
-                screen._TimeShift[j1] = int.Parse(chTitle[ifav + 2]);
+                screen._Date[j1] = channelStates[ifav];
+                screen._Status[j1] = int.Parse(channelStates[ifav + 1]);
+                screen._TimeShift[j1] = int.Parse(channelStates[ifav + 2]);
                 i1 += 2; ifav += 4; j1++;
             }
             Repaint();
@@ -299,30 +299,29 @@ namespace TVControl
 			base.Dispose();
 		}
 
-        private System.Drawing.Image dm(string encSrc, int sizeX, int sizeY)
+        private System.Drawing.Image loadArt(string name, int sizeX, int sizeY)
         {
-            return FileStore.getInstance().loadingScaledImage_(encSrc, sizeX, sizeY);
+            return FileStore.getInstance().loadingScaledImage_(name, sizeX, sizeY);
         }
-        private string[] createDefaultTitles()
+        private string[] createDefaultStates()
         {
             int size = channelList.Length * 2;
-            string[] chTitle = new string[size];
+            string[] channelStates = new string[size];
             int i1 = 0; int index = 0;
             while (i1 < size)
             {
-                chTitle[i1] = ResourceLoader.LoadEmbeddedString(12572);
-                chTitle[i1 + 1] = i1 > 9 ? ResourceLoader.LoadEmbeddedString(12602) : ResourceLoader.LoadEmbeddedString(12596);
-                chTitle[i1 + 2] = ResourceLoader.LoadEmbeddedString(12608);
-                chTitle[i1 + 3] = index.ToString();
+                channelStates[i1] = ResourceLoader.LoadEmbeddedString(12572);
+                channelStates[i1 + 1] = i1 > 9 ? ResourceLoader.LoadEmbeddedString(12602) : ResourceLoader.LoadEmbeddedString(12596);
+                channelStates[i1 + 2] = ResourceLoader.LoadEmbeddedString(12608);
+                channelStates[i1 + 3] = index.ToString();
                 i1 += 4;
                 index++;
             }
-            return chTitle;
+            return channelStates;
         }
 
         public char[][] generateKeyMap(int ikbd_type, string[] arr_option)
         {
-            char[][] result;
             char[][] keyMap = new char[][] {
                 arr_option[0].ToCharArray(),
                 ikbd_type == 2 ? arr_option[1].ToCharArray() : arr_option[2].ToCharArray(),
@@ -336,9 +335,7 @@ namespace TVControl
                 ikbd_type == 2 ? arr_option[14].ToCharArray() : arr_option[15].ToCharArray(),
                 arr_option[16].ToCharArray()
             };
-            result = keyMap;
-            arr_option = null;
-            return result;
+            return keyMap;
         }
 	}
 }
