@@ -304,13 +304,13 @@ namespace TVControl{
 		        int timeshift = _TimeShift[_Current_Procces_Channel] + int.Parse(option[5]);
 		
 		        int shift = dateFormat.getDayPos();
-		        int o = 0;
+		        int skippedDays = 0;
 		        long md = dateFormat.getRealMils(shift);
 		        Djaz.Components.Vector queries = new Djaz.Components.Vector();
 		
 		        long timel = 0;
 		        int count_nt = 1;
-		        int pos = 0, lenn = 0, aa1 = 0, aa2 = 0, tData_Cnt = 0, dayCnt = 0, prev = 0, i = 0, lares = 0;
+		        int pos = 0, lenn = 0, fieldIndex = 0, minutes = 0, tData_Cnt = 0, dayCnt = 0, prev = 0, i = 0, dayCount = 0;
 		        int t_count = time.Length;
 		        for (; i < t_count; i++) {
 		            if (time[i] == 124) {// |'
@@ -318,8 +318,8 @@ namespace TVControl{
 		                byte[] buffer = new byte[lenn];
 		                Array.Copy(time, pos, buffer, 0, lenn);
 
-		                if (aa1 < 3) { //три первых позиции не относятся к телепрограмме
-		                    switch (aa1) {
+		                if (fieldIndex < 3) { //три первых позиции не относятся к телепрограмме
+		                    switch (fieldIndex) {
 		                        case 2:
 		                            break;
 		                        case 0: {
@@ -327,43 +327,43 @@ namespace TVControl{
 		                            break;
 		                        }
 		                        case 1: {
-		                            o = (int)((md - timel) / DateFormat.day);//количество дней между датами
-		                            lares = (buffer[0] - 48) * 10 + (buffer[1] - 48) - o;
-		                            if (lares <= 0) {
+		                            skippedDays = (int)((md - timel) / DateFormat.day);//количество дней между датами
+		                            dayCount = (buffer[0] - 48) * 10 + (buffer[1] - 48) - skippedDays;
+		                            if (dayCount <= 0) {
 		                                break;
 		                            }
 		                            if (res) {
-		                                lares = 1;
+		                                dayCount = 1;
 		                            };
 		                            if (WorkKind == WorkChannelDay) {
-		                                _CH_Program = new byte[lares][][];
-		                                _CH_Date = new int[lares];
+		                                _CH_Program = new byte[dayCount][][];
+		                                _CH_Date = new int[dayCount];
 		                            } else {
-		                                _CH_Program_tmp = new byte[lares][][];
-		                                _CH_Date_tmp = new int[lares];
+		                                _CH_Program_tmp = new byte[dayCount][][];
+		                                _CH_Date_tmp = new int[dayCount];
 		                            }
 		                            break;
 		                        }
 		                    }
 		                } else {
-		                    aa2 = (buffer[0] - 48) * 1000 + (buffer[1] - 48) * 100 + (buffer[2] - 48) * 10 + buffer[3] - 48 + timeshift;
-		                        if (aa2 < 0)
-		                            aa2 += 1440;
-		                        else if (aa2 > 1439)
-		                            aa2 -= 1440;
-		                    byte[] tbuf = FormatProgramTime(aa2, lenn + 1, buffer);
-		                    if (count_nt == 1 && aa2 < 360 && aa1 < 5 && timeshift < 0) {
+		                    minutes = (buffer[0] - 48) * 1000 + (buffer[1] - 48) * 100 + (buffer[2] - 48) * 10 + buffer[3] - 48 + timeshift;
+		                        if (minutes < 0)
+		                            minutes += 1440;
+		                        else if (minutes > 1439)
+		                            minutes -= 1440;
+		                    byte[] tbuf = FormatProgramTime(minutes, lenn + 1, buffer);
+		                    if (count_nt == 1 && minutes < 360 && fieldIndex < 5 && timeshift < 0) {
 		                        count_nt = 0;
 		                    } else if (count_nt == 1 && timeshift >= 0) {
 		                        count_nt = 2;
-		                    } else if (count_nt == 1 && aa1 < 5) {
+		                    } else if (count_nt == 1 && fieldIndex < 5) {
 		                        count_nt = 2;
 		                    }
-		                    int tl = aa2 < 360 ? 1080 + aa2 : aa2 - 360;
+		                    int tl = minutes < 360 ? 1080 + minutes : minutes - 360;
 		
 		                    if (prev > tl || i == t_count - 1) {
-		                        if (tData_Cnt < lares) {
-		                            if (dayCnt >= o) {
+		                        if (tData_Cnt < dayCount) {
+		                            if (dayCnt >= skippedDays) {
 		                                if (WorkKind == WorkChannelDay) {
 		                                    _CH_Date[tData_Cnt] = (int)((timel + DateFormat.day * dayCnt) / 86400000L - 13560L);
 		                                    _CH_Program[tData_Cnt] = new byte[queries.size()][];
@@ -391,7 +391,7 @@ namespace TVControl{
 		                                }
 		                                if (count_nt > 1)
 		                                    tData_Cnt++;
-		                                if (res && dayCnt == o) {
+		                                if (res && dayCnt == skippedDays) {
 		                                    break;
 		                                }
 		                            }
@@ -409,14 +409,14 @@ namespace TVControl{
 		                    prev = tl;
 		                    queries.addElement(tbuf);
 		                }
-		                aa1++;
+		                fieldIndex++;
 		                pos = i + 1;
 		                ;
 		            }
 		
 		        }
 		
-		        if (lares <= 0) {
+		        if (dayCount <= 0) {
 		            if (WorkKind == WorkChannelDay || WorkKind == WorkNowOnAir) {
 		                _Status[_Current_Procces_Channel] = 4;
 		                IsProgramRequested = true;

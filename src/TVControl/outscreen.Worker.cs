@@ -106,42 +106,42 @@ namespace TVControl
 						Byte[] byteProg = GetProgramData(result_process,nom);
 						EntryTexts.addElement(byteProg);
 
-						int ychn= ParseTimeToMinutes(byteProg);
-						int h_i = ychn+15;
+						int startTime= ParseTimeToMinutes(byteProg);
+						int endTime = startTime+15;
 						if(GetProgramCount(result_process)>nom+1)
 						{
-							Byte[] proga = GetProgramData(result_process,nom+1);
-							h_i = ParseTimeToMinutes(proga);
+							Byte[] nextProgram = GetProgramData(result_process,nom+1);
+							endTime = ParseTimeToMinutes(nextProgram);
 						}
 						int[] header = new int[5];
 						header[1]=_Current_Procces_Channel;
 						EntryCodes.addElement(header);
-						int[] Arrrr = new int[5];
-						Arrrr[0]=_CH_Date_tmp[0];
-						Arrrr[1]=_Current_Procces_Channel;
-						Arrrr[2]=ychn;
-						Arrrr[4]=h_i;
-						EntryCodes.addElement(Arrrr);
+						int[] entryCode = new int[5];
+						entryCode[0]=_CH_Date_tmp[0];
+						entryCode[1]=_Current_Procces_Channel;
+						entryCode[2]=startTime;
+						entryCode[4]=endTime;
+						EntryCodes.addElement(entryCode);
 						for(int i_i=1; pr > 0 &&(GetProgramCount(result_process)>nom+i_i && pr+1 !=i_i);i_i++)
 						{
 						   byteProg=GetProgramData(result_process,nom+i_i);
 						   EntryTexts.addElement(byteProg);
 
 
-						   ychn= ParseTimeToMinutes(byteProg);
-						   h_i = ychn+15;
+						   startTime= ParseTimeToMinutes(byteProg);
+						   endTime = startTime+15;
 
 						   if(GetProgramCount(result_process)>nom+i_i+1)
 						   {
-							Byte[] proga1 = GetProgramData(result_process,nom+i_i+1);
-							h_i = ParseTimeToMinutes(proga1);
+							Byte[] nextProgram = GetProgramData(result_process,nom+i_i+1);
+							endTime = ParseTimeToMinutes(nextProgram);
 						   }
-						   int[] Arrrr1 = new int[5];
-						   Arrrr1[0]=_CH_Date_tmp[0];
-						   Arrrr1[1]=_Current_Procces_Channel;
-						   Arrrr1[2]=ychn;
-						   Arrrr1[4]=h_i;
-						   EntryCodes.addElement(Arrrr1);
+						   int[] programCode = new int[5];
+						   programCode[0]=_CH_Date_tmp[0];
+						   programCode[1]=_Current_Procces_Channel;
+						   programCode[2]=startTime;
+						   programCode[4]=endTime;
+						   EntryCodes.addElement(programCode);
 						}
 
 						ProgramTexts=new Byte[EntryTexts.size()][];
@@ -246,9 +246,9 @@ namespace TVControl
 	            _Favorite_CH_Date = null;
                 int[] fav_all_days = GetDistinctFavoriteColumn(FavoriteDayColumn);
 				
-				int fa_nnn = FavoriteChannels.Length;
+				int favoriteCount = FavoriteChannels.Length;
 			
-				for(int j=0, jlen=fa_nnn; j < jlen && IsBuilding ; j++)
+				for(int j=0, jlen=favoriteCount; j < jlen && IsBuilding ; j++)
 				{
 				    result_process=0;
 					_Current_Procces_Channel = r = FavoriteChannels[j];
@@ -313,20 +313,20 @@ namespace TVControl
 							{
 							   session=false;
 						       EntryTexts.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(9358)+_Name[r]));
-							   int[] asss = new int[5];
-							   asss[1]=r;
-							   EntryCodes.addElement(asss);
+							   int[] headerCode = new int[5];
+							   headerCode[1]=r;
+							   EntryCodes.addElement(headerCode);
 							}
 						
 						    EntryTexts.addElement(progg);
-						    int[] Arrrr1 = new int[5];
-					        Arrrr1[0]=favorite_code[0];
-					        Arrrr1[1]=favorite_code[1];
-							Arrrr1[2]=favorite_code[2];
-						    Arrrr1[3]=favorite_code[3];
-						    Arrrr1[4]=favorite_code[4];
+						    int[] programCode = new int[5];
+					        programCode[0]=favorite_code[0];
+					        programCode[1]=favorite_code[1];
+							programCode[2]=favorite_code[2];
+						    programCode[3]=favorite_code[3];
+						    programCode[4]=favorite_code[4];
 							
-						    EntryCodes.addElement(Arrrr1);
+						    EntryCodes.addElement(programCode);
 
 						   }
 					   
@@ -334,11 +334,11 @@ namespace TVControl
 					  }
 					  
 					 
-					  int tttt=EntryTexts.size();
-					  _Favorite_CH_Program[k] = new Byte[tttt][];
+					  int entryCount=EntryTexts.size();
+					  _Favorite_CH_Program[k] = new Byte[entryCount][];
 					  EntryTexts.copyInto(_Favorite_CH_Program[k]);
 					  EntryTexts.removeAllElements();
-					  _Favorite_CH_Code[k] = new int[tttt][];
+					  _Favorite_CH_Code[k] = new int[entryCount][];
 					  EntryCodes.copyInto(_Favorite_CH_Code[k]);
 					  EntryCodes.removeAllElements();
 						
@@ -459,9 +459,9 @@ namespace TVControl
 					
 					if(cont_len > 0)
 					{
-					   string Comp1h=ResourceLoader.LoadEmbeddedString(9614);
+					   string dataDate=ResourceLoader.LoadEmbeddedString(9614);
 					   if(current_request==0 || current_request==3)
-					      Comp1h=respon.Headers.Get("X-Compress");
+					      dataDate=respon.Headers.Get("X-Compress");
 					   
 					   UpdateProgress(fj != 0 ? LoadingText+fj+"/"+req_len : "Загрузка "
 					   , 4);
@@ -476,18 +476,18 @@ namespace TVControl
 
                         int update_part=5;
 					    Byte[] buffer = new Byte[cont_len/len_for_100Parts];
-						int bbb2 = rs.Read(buffer,0,buffer.Length);
+						int bytesRead = rs.Read(buffer,0,buffer.Length);
 
-						while(bbb2 > 0)
+						while(bytesRead > 0)
 						{
 							if(IsDownloadCancelled) break;
 						   update_part++;
 						   UpdateProgress(LoadingText+fj+"/"+req_len
 						    , update_part);
 						
-						   ms.Write(buffer,0,bbb2);
+						   ms.Write(buffer,0,bytesRead);
    
-						   bbb2 = rs.Read(buffer,0,buffer.Length);
+						   bytesRead = rs.Read(buffer,0,buffer.Length);
 						}
 
 					    buffer = ms.ToArray();
@@ -497,7 +497,7 @@ namespace TVControl
 
 							if(!IsDownloadCancelled && (current_request==0 || current_request==3))
 							{	
-                                   StoreDownloadedChannel(buffer,new_req,_Current_Channel,Comp1h);
+                                   StoreDownloadedChannel(buffer,new_req,_Current_Channel,dataDate);
 							   
 					               option[0]="1";
 					               SaveRecord(2);
@@ -616,14 +616,14 @@ namespace TVControl
 		
 		 }
 		
-		private void StoreDownloadedChannel(byte[] buffff, string numm, int chnn, string idx_dt) 
+		private void StoreDownloadedChannel(byte[] data, string fileName, int channel, string dataDate) 
 		{
-		  SaveFileName = numm;
-          SaveBuffer = Inflate(buffff);
+		  SaveFileName = fileName;
+          SaveBuffer = Inflate(data);
 		
-		  _Status[chnn]= 2;
-		  _Date[chnn] = idx_dt;
-		  ClearFavorite(chnn);
+		  _Status[channel]= 2;
+		  _Date[channel] = dataDate;
+		  ClearFavorite(channel);
 		  
 		  new System.Threading.Thread(SaveProcess).Start();
 
@@ -671,17 +671,17 @@ namespace TVControl
 		{
 				ZipStorer zip = ZipStorer.Open(fileName, FileAccess.Read);
 				List<ZipStorer.ZipFileEntry> dir = zip.ReadCentralDir();
-				ZipStorer.ZipFileEntry entrrry;
+				ZipStorer.ZipFileEntry entry;
 				
 				string fp = FileStore.getInstance().GetHomePath()+"/Logo/";
 				
 				for(int i=0; i < dir.Count; i++)
 				{
-				   entrrry = dir.ElementAt(i);
-				   string Filename = entrrry.FilenameInZip;
+				   entry = dir.ElementAt(i);
+				   string Filename = entry.FilenameInZip;
 				   if(!IsRelativeEntryName(Filename))
 				      continue;
-				   zip.ExtractFile(entrrry, fp+Filename);
+				   zip.ExtractFile(entry, fp+Filename);
 				}
 
 				zip.Close();
@@ -850,17 +850,17 @@ namespace TVControl
 		
 		private bool ArrayContainsValue(int k, int[] ff)
 		{
-		   bool yesFounded = false;
+		   bool found = false;
 		   int len = ff.Length;
 		   for(int i=0; i < len; i++)
 		   {
 		      if(ff[i]==k)
 			  {
-			     yesFounded = true;
+			     found = true;
 				 break;
 			  }
 		   }
-		   return yesFounded;
+		   return found;
 		}
 		
 		private int IndexOfValue(int k, int[] ff)
@@ -882,22 +882,22 @@ namespace TVControl
 		private int[] GetDistinctFavoriteColumn(int selected)
 		{
 		  int[] allDays = null;
-		  Vector fq6 = new Vector();
+		  Vector days = new Vector();
 		  if(_FavoriteCode != null)
 		  {
 		     int len1 = _FavoriteCode.Length;
 		     for(int i=0; i < len1; i++)
 		     {
 		       int pp = _FavoriteCode[i][selected];
-		       if(fq6.indexOf(pp) == -1)
-		          fq6.addElement(pp);
+		       if(days.indexOf(pp) == -1)
+		          days.addElement(pp);
 		     }
 		     
-		     len1 = fq6.size();
+		     len1 = days.size();
 		     allDays = new int[len1];
 		     for(int i=0; i < len1; i++)
 		     {
-		        allDays[i] = (int)fq6.elementAt(i);
+		        allDays[i] = (int)days.elementAt(i);
 		     }
 		  }
 		  
@@ -906,7 +906,7 @@ namespace TVControl
 
 		private bool IsFavorite(int[] v)
 		{
-		  bool yesFounded = false;
+		  bool found = false;
 		  if(_FavoriteCode != null)
 		  {
 		     int len=_FavoriteCode.Length;
@@ -919,7 +919,7 @@ namespace TVControl
 				  {
 				     if(v[2]==kk[2])
 		             {
-				       yesFounded=true;
+				       found=true;
 				       break;
 				     }
 				  }
@@ -927,12 +927,12 @@ namespace TVControl
 			 }
 		  }
 		  
-		  return yesFounded;
+		  return found;
 		 }
 		 
 		 private bool IsReminder(int[] v)
 		{
-		  bool yesFounded = false;
+		  bool found = false;
 		  if(_ReminderCode != null)
 		  {
 		     int len=_ReminderCode.Length;
@@ -945,7 +945,7 @@ namespace TVControl
 				  {
 				     if(v[2]==kk[2])
 		             {
-				       yesFounded=true;
+				       found=true;
 				       break;
 				     }
 				  }
@@ -953,14 +953,14 @@ namespace TVControl
 			 }
 		  }
 		  
-		  return yesFounded;
+		  return found;
 		 }
 
 
 		private void BuildChannelEntries(int pr_len, int rsp, int co)
 		{
-			int[] ggg=new int[5];
-			ggg[1]=co;
+			int[] headerCode=new int[5];
+			headerCode[1]=co;
 			
 			for(int i=0; IsBuilding && i < pr_len; i++)
 			{
@@ -976,27 +976,27 @@ namespace TVControl
 					{
                         dateFormat.setDateToFormated((((rsp==1?_CH_Date_tmp[i]:_CH_Date[i])+13560)*86400000L));
 						EntryTexts.addElement(FONTencode(ResourceLoader.LoadEmbeddedString(10290)+_Name[co]+" за "+dateFormat.GetFormatedDate(12)));
-						EntryCodes.addElement(ggg);
+						EntryCodes.addElement(headerCode);
 						change = false;
 					}
 					
 					Byte[] byteProg=pr[ii];
 					EntryTexts.addElement(byteProg);
 
-					int ychn= ParseTimeToMinutes(byteProg);
-					int h_i = ychn+15;
+					int startTime= ParseTimeToMinutes(byteProg);
+					int endTime = startTime+15;
 					if(pr_lenn > ii+1)
 					{
-						Byte[] proga = pr[ii+1];
-						h_i = ParseTimeToMinutes(proga);
+						Byte[] nextProgram = pr[ii+1];
+						endTime = ParseTimeToMinutes(nextProgram);
 					}
-					int[] Arrrr = new int[5];
-					Arrrr[0]=rsp==1?_CH_Date_tmp[i]:_CH_Date[i];
-					Arrrr[1]=co;
-					Arrrr[2]=ychn;
-					Arrrr[3]=rsp==1?_CH_Date_tmp[0]:_CH_Date[0];
-					Arrrr[4]=h_i;
-					EntryCodes.addElement(Arrrr);
+					int[] entryCode = new int[5];
+					entryCode[0]=rsp==1?_CH_Date_tmp[i]:_CH_Date[i];
+					entryCode[1]=co;
+					entryCode[2]=startTime;
+					entryCode[3]=rsp==1?_CH_Date_tmp[0]:_CH_Date[0];
+					entryCode[4]=endTime;
+					EntryCodes.addElement(entryCode);
 				   }
 				}
 
