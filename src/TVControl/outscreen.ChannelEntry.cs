@@ -34,12 +34,12 @@ namespace TVControl
 				Initialize(entryParts, backgroundColor, isFocusable, false, false, null);
 			}
 
-			public ChannelEntry(byte[][] entryParts, int backgroundColor, bool isFocusable, bool _favorite, bool _reminder, int[] _position)
+			public ChannelEntry(byte[][] entryParts, int backgroundColor, bool isFocusable, bool _favorite, bool _reminder, int[] _code)
 			{
-				Initialize(entryParts, backgroundColor, isFocusable, _favorite, _reminder, _position);
+				Initialize(entryParts, backgroundColor, isFocusable, _favorite, _reminder, _code);
 			}
 
-			private void Initialize(byte[][] entryParts, int backgroundColor, bool isFocusable, bool _favorite, bool _reminder, int[] _position)
+			private void Initialize(byte[][] entryParts, int backgroundColor, bool isFocusable, bool _favorite, bool _reminder, int[] _code)
 			{
 				type = LINE;
 				Description = entryParts[1];
@@ -47,7 +47,7 @@ namespace TVControl
 				focusable = isFocusable;
 				isFavorite = _favorite;
 				hasReminder = _reminder;
-				Code = _position;
+				Code = _code;
 
 				int length = entryParts[0].Length;
 
@@ -77,9 +77,9 @@ namespace TVControl
 				setLineHeight(lineCount);
 
 				int time = outscreen.GetCurrentSearchTime();
-				if (_position != null && (_position[3] == 0 || _position[0] == _position[3]))
+				if (_code != null && (_code[3] == 0 || _code[0] == _code[3]))
 				{
-					progressPercent = (time-_position[2])*100/(_position[4]-_position[2]);
+					progressPercent = (time-_code[2])*100/(_code[4]-_code[2]);
 					inRange = (progressPercent > -1 && progressPercent < 100);
 				}
 			}

@@ -146,7 +146,7 @@ namespace TVControl.Tests
         }
         public static List<object> Entries(ScreenCanvas c) { return Comps(c).Where(x => x.GetType().Name == "ChannelEntry").ToList(); }
         public static string Desc(object entry) { byte[] d = (byte[])G(entry, "Description"); return d == null ? null : Cp1251.GetString(d); }
-        public static int[] Range(object entry) { return (int[])G(entry, "Code"); }
+        public static int[] Code(object entry) { return (int[])G(entry, "Code"); }
 
         // ---- timing
         public static bool Until(Func<bool> c, int ms = 20000)

@@ -222,10 +222,10 @@ namespace TVControl.Tests
             Assert.Equal(Date(Today, "dd.MM.yyyy"), G(Screen, "Title"));
             Assert.Equal(outscreen._Name[ch], G(Screen, "Title2"));
             var running = Entries(Screen).Where(e => (bool)G(e, "inRange")).ToList();   // the running one's progress
-            if (NowMinutes < Range(Entries(Screen).Last())[2] + 15)   // (the day's last one is given 15 minutes)
+            if (NowMinutes < Code(Entries(Screen).Last())[2] + 15)   // (the day's last one is given 15 minutes)
             {
                 Assert.Single(running);
-                Assert.InRange(NowMinutes, Range(running[0])[2], Range(running[0])[4] - 1);
+                Assert.InRange(NowMinutes, Code(running[0])[2], Code(running[0])[4] - 1);
             }
             Day(RIGHT);                                  // tomorrow
             Assert.Equal(1, Get<int>("SelectionIndex"));
@@ -257,8 +257,8 @@ namespace TVControl.Tests
                 if (!(comps[h] is Headline)) continue;
                 List<object> progs = comps.Skip(h + 1).TakeWhile(c => !(c is Headline)).ToList();
                 Assert.InRange(progs.Count, 1, 1 + int.Parse(F.option[6]));
-                Assert.True(Range(progs[0])[2] <= now || now < 380, "the first one is running");   // (the day's first starts a few minutes after 06:00)
-                if (progs.Count > 1) { Assert.True(Range(progs[1])[2] > now); Assert.Equal(Range(progs[0])[4], Range(progs[1])[2]); }
+                Assert.True(Code(progs[0])[2] <= now || now < 380, "the first one is running");   // (the day's first starts a few minutes after 06:00)
+                if (progs.Count > 1) { Assert.True(Code(progs[1])[2] > now); Assert.Equal(Code(progs[0])[4], Code(progs[1])[2]); }
             }
             Assert.True(Until(() => Get<bool>("IsNowOnAirTimed"), 3000));
             byte[][] texts = Get<byte[][]>("ProgramTexts");
@@ -324,7 +324,7 @@ namespace TVControl.Tests
         public void J08_Favourites()
         {
             object e = ContextMenu(1);
-            int[] code = Range(e);
+            int[] code = Code(e);
             Pick(Desc(e) != null ? 1 : 0);               // "to favourites"
             WaitState(0x4000);
             Assert.Contains(code, F._FavoriteCode);
@@ -332,7 +332,7 @@ namespace TVControl.Tests
             Focus(2);                                    // key 0 marks the next one
             object e2 = Screen.getFocusedComponents();
             Press(Num(0));
-            Assert.Contains(Range(e2), F._FavoriteCode);
+            Assert.Contains(Code(e2), F._FavoriteCode);
             int day = code[0], ch = code[1];
             MainMenu(1, 0);                              // View > favourites
             Idle();
@@ -365,7 +365,7 @@ namespace TVControl.Tests
         {
             Escape();
             object e = ContextMenu(3);
-            int[] code = Range(e);
+            int[] code = Code(e);
             string title = T.Cp1251.GetString((byte[])G(e, "TextBytes"));
             Pick(Desc(e) != null ? 2 : 1);               // "remind"
             WaitState(0x4000);
