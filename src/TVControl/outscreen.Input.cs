@@ -46,37 +46,37 @@ namespace TVControl
 			
 			for (int i = 0; i < programscount; i ++) {
 				
-				byte[] bbt = _CH_Program [SelectionIndex] [i];
-				int dtt = ParseTimeToMinutes (bbt);
-				if(GoToTime == dtt) {
+				byte[] programBytes = _CH_Program [SelectionIndex] [i];
+				int startTime = ParseTimeToMinutes (programBytes);
+				if(GoToTime == startTime) {
 					GoToTime = 0;
 					SavedFocus = i;
 				}
-				int nexttimeData = dtt + 15;
-				byte[] bbk;
+				int nextStart = startTime + 15;
+				byte[] nextBytes;
 				if (i + 1 < programscount) {
-					bbk = _CH_Program [SelectionIndex] [i + 1];
-					nexttimeData = ParseTimeToMinutes (bbk);
+					nextBytes = _CH_Program [SelectionIndex] [i + 1];
+					nextStart = ParseTimeToMinutes (nextBytes);
 				}
 				
-				byte[][] mbt = new byte[2][];
-				if (CountByteChar (bbt, '^') > 0) {
-					mbt = SplitByCaret (bbt);
+				byte[][] entryParts = new byte[2][];
+				if (CountByteChar (programBytes, '^') > 0) {
+					entryParts = SplitByCaret (programBytes);
 				} else {
-					mbt [0] = bbt;
+					entryParts [0] = programBytes;
 				}
 				
-				int[] intt = new int[]{_CH_Date [SelectionIndex],
+				int[] entryCode = new int[]{_CH_Date [SelectionIndex],
 					_Current_Channel,
-					dtt,
+					startTime,
 					_CH_Date [0],
-					nexttimeData};
-				bool fr, ftl;
-				fr = IsFavorite (intt);
-				ftl = IsReminder (intt);
+					nextStart};
+				bool isFavorite, hasReminder;
+				isFavorite = IsFavorite (entryCode);
+				hasReminder = IsReminder (entryCode);
 				
-				PendingScreen.add (new ChannelEntry (mbt, i % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
-				                           true, fr, ftl, intt));
+				PendingScreen.add (new ChannelEntry (entryParts, i % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
+				                           true, isFavorite, hasReminder, entryCode));
 				
 				
 			}
@@ -121,21 +121,21 @@ namespace TVControl
 			
 			int needDataSize = (ProgramTexts == null) ? 0 : ProgramTexts.Length;
 			
-			int navigpos = 0;
+			int entryIndex = 0;
 			string headline = "";
-			byte[] bict;
-			for(;navigpos<needDataSize;navigpos++)
+			byte[] entryBytes;
+			for(;entryIndex<needDataSize;entryIndex++)
 			{
-				bict = ProgramTexts[navigpos];
-				if(null == bict)
+				entryBytes = ProgramTexts[entryIndex];
+				if(null == entryBytes)
 				{
 					break;
 				}
-				byte pointero = bict[0];
-				if (pointero == '|') {
-					headline = ByteArrayToString(bict).Substring(1);
+				byte firstByte = entryBytes[0];
+				if (firstByte == '|') {
+					headline = ByteArrayToString(entryBytes).Substring(1);
 					
-					int checkIndex = ProgramCodes[navigpos][1];
+					int checkIndex = ProgramCodes[entryIndex][1];
 					System.Drawing.Image img = FileStore.getInstance ().loadingScaledImage (ChannelId [checkIndex] + ResourceLoader.LoadEmbeddedString (7668), iconH + 2, iconH + 2);
 					PendingScreen.add( new Djaz.Components.Headline(headline,
 					                                         checkIndex,
@@ -144,23 +144,23 @@ namespace TVControl
 				}
 				else {
 					
-					byte[][] mbt = new byte[2][];
-					if (CountByteChar (bict, '^') > 0) {
-						mbt = SplitByCaret (bict);
+					byte[][] entryParts = new byte[2][];
+					if (CountByteChar (entryBytes, '^') > 0) {
+						entryParts = SplitByCaret (entryBytes);
 					} else {
-						mbt [0] = bict;
+						entryParts [0] = entryBytes;
 					}
 					
 					
-					int[] intt = ProgramCodes[navigpos];
+					int[] entryCode = ProgramCodes[entryIndex];
 					
-					bool fr, ftl;
-					fr = IsFavorite (intt);
-					ftl = IsReminder (intt);
+					bool isFavorite, hasReminder;
+					isFavorite = IsFavorite (entryCode);
+					hasReminder = IsReminder (entryCode);
 					
-					PendingScreen.add( new ChannelEntry (mbt, 
-					                               navigpos % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
-					                               true, fr, ftl, intt) );
+					PendingScreen.add( new ChannelEntry (entryParts, 
+					                               entryIndex % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
+					                               true, isFavorite, hasReminder, entryCode) );
 					
 				}
 			}
@@ -201,31 +201,31 @@ namespace TVControl
 			string s_status = ResourceLoader.LoadEmbeddedString(7680);
 			string s_description = dateFormat.GetFormatedDate(date_type);
 			PendingScreen = new ScreenCanvas (s_status, s_description, SelectionIndex, PageIndex, true);
-			int rasmer = _Favorite_CH_Program [SelectionIndex].Length;
+			int count = _Favorite_CH_Program [SelectionIndex].Length;
 			string headline = "";
-			for (int i = 0; i < rasmer; i++) {
+			for (int i = 0; i < count; i++) {
 				
-				byte[] bict = _Favorite_CH_Program[SelectionIndex][i];
+				byte[] entryBytes = _Favorite_CH_Program[SelectionIndex][i];
 				int[] ids = _Favorite_CH_Code[SelectionIndex][i];
 				
-				if (bict[0] == '|') {
-					headline = ByteArrayToString (bict).Substring (1);
+				if (entryBytes[0] == '|') {
+					headline = ByteArrayToString (entryBytes).Substring (1);
 					System.Drawing.Image img = FileStore.getInstance ().loadingScaledImage (ChannelId [ids[1]] + ResourceLoader.LoadEmbeddedString (7702), iconH + 2, iconH + 2);
 					PendingScreen.add (new Djaz.Components.Headline (headline, img));
 				} else {
-					byte[][] mbt = new byte[2][];
-					if (CountByteChar (bict, '^') > 0) {
-						mbt = SplitByCaret (bict);
+					byte[][] entryParts = new byte[2][];
+					if (CountByteChar (entryBytes, '^') > 0) {
+						entryParts = SplitByCaret (entryBytes);
 					} else {
-						mbt [0] = bict;
+						entryParts [0] = entryBytes;
 					}
 					
-					bool fr, ftl;
-					fr = IsFavorite (ids);
-					ftl = IsReminder (ids);
+					bool isFavorite, hasReminder;
+					isFavorite = IsFavorite (ids);
+					hasReminder = IsReminder (ids);
 					
-					PendingScreen.add( new ChannelEntry (mbt, i % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
-					                               true, fr, ftl, ids) );
+					PendingScreen.add( new ChannelEntry (entryParts, i % 2 == 0 ? Djaz.Components.Style.BACKGROUND_COLOR_0 : Djaz.Components.Style.BACKGROUND_COLOR_1,
+					                               true, isFavorite, hasReminder, ids) );
 				}
 				
 			}
@@ -244,7 +244,7 @@ namespace TVControl
 		/// </summary>
 		private string[] GetSystemInfo ()
 		{
-			string[] coe =  new string[
+			string[] lines =  new string[
 				]{/*0*/ResourceLoader.LoadEmbeddedString(7714) + Assembly.GetExecutingAssembly().GetName().Version.ToString(),
 				/*1*/null,
 				/*2*/ResourceLoader.LoadEmbeddedString(7734),
@@ -263,7 +263,7 @@ namespace TVControl
 				/*15*/null,
 				/*16*/ResourceLoader.LoadEmbeddedString(8118) + MenuTitles[current_platform],
 				};
-			return coe;
+			return lines;
 		}
 		
 		/// <summary>
@@ -311,13 +311,13 @@ namespace TVControl
 			cacheLabels[k] = allfiles;
 			
 			
-			string[] coe = new string[] { 
+			string[] lines = new string[] { 
 				/*0*/ trafficLabels[0] + ResourceLoader.LoadEmbeddedString(8200) + trafficLabels[1],
 				/*1*/ trafficLabels[2] + ResourceLoader.LoadEmbeddedString(8208) + trafficLabels[3],
 				/*2*/null,
 				/*3*/trafficLabels[4] + ResourceLoader.LoadEmbeddedString(8216) + trafficLabels[5]
 			};
-			return coe;
+			return lines;
 		}
 		/// <summary>
 		/// Метод возвращает набор элементов для выведения в меню справки
