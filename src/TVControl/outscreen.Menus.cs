@@ -41,8 +41,8 @@ namespace TVControl
             IsKeyRepeating = false;
             int ma; int cha; int cha2;
             string stext;
-            Vector vector; int s; ChannelEntry m_list; bool gobackstate;
-            int cha3; int num;
+            Vector vector; int s; ChannelEntry entry; bool remindersOn;
+            int leadIndex; int num;
             if (CurrentState == MenuMain)
             {
                 MainMenuIndex = CurrentMenu.focusedIndex;
@@ -280,8 +280,8 @@ namespace TVControl
             }
             else if (CurrentState == MenuSettingsSave)
             {
-                int ireciver = CurrentMenu.focusedIndex;
-                switch (ireciver)
+                int choice = CurrentMenu.focusedIndex;
+                switch (choice)
                 {
                     case 0:
                         SavedFocus = 0;
@@ -308,10 +308,10 @@ namespace TVControl
                                 TrayIcon.Remove();
                             }
                         }
-                        cha3 = ReminderLeadSwitch.getSelect() - 1;
+                        leadIndex = ReminderLeadSwitch.getSelect() - 1;
 
-                        Djaz.Components.PimManadger.getInstance().pre_time = reminder_pre_timei[cha3];
-                        option[20] = cha3 + "";
+                        Djaz.Components.PimManadger.getInstance().pre_time = reminder_pre_timei[leadIndex];
+                        option[20] = leadIndex + "";
                         option[22] = (ChannelMenuSwitch.getSelect() - 1) + "";
                         if ((int.Parse(option[14]) + 1) != FontSwitcher.getSelect() || (int.Parse(option[15]) + 1) != FontSizeSwitch.getSelect() || int.Parse(option[16]) != ((BoldCheck.state == true) ? 1 : 0))
                         {
@@ -398,10 +398,10 @@ namespace TVControl
                         return;
                     }
                     s = fid;
-                    m_list = (ChannelEntry)CurrentScreen.getFocusedComponents();
-                    if (m_list.HasDescription() && s == 0)
+                    entry = (ChannelEntry)CurrentScreen.getFocusedComponents();
+                    if (entry.HasDescription() && s == 0)
                     {
-                        DescriptionBytes = m_list.Description;
+                        DescriptionBytes = entry.Description;
                         IsRestoringFocus = true;
                         GoBack();
                         ShowAlertText();
@@ -411,80 +411,80 @@ namespace TVControl
                     else
                     {
                         stext = option[12];
-                        gobackstate = int.Parse(stext) > 0;
-                        if (!m_list.HasDescription() && !gobackstate)
+                        remindersOn = int.Parse(stext) > 0;
+                        if (!entry.HasDescription() && !remindersOn)
                         {
                             if (s == 0)
                             {
-                                m_list.isFavorite = true;
+                                entry.isFavorite = true;
                             }
                             else
                             {
-                                m_list.isFavorite = false;
+                                entry.isFavorite = false;
                             }
-                            add2favorite(m_list.Code, m_list.isFavorite);
+                            add2favorite(entry.Code, entry.isFavorite);
                         }
-                        else if (m_list.HasDescription() && !gobackstate)
+                        else if (entry.HasDescription() && !remindersOn)
                         {
                             if (s == 1)
                             {
-                                m_list.isFavorite = true;
+                                entry.isFavorite = true;
                             }
                             else if (s == 2)
                             {
-                                m_list.isFavorite = false;
+                                entry.isFavorite = false;
                             }
-                            add2favorite(m_list.Code, m_list.isFavorite);
+                            add2favorite(entry.Code, entry.isFavorite);
                         }
-                        else if (!m_list.HasDescription() && gobackstate)
+                        else if (!entry.HasDescription() && remindersOn)
                         {
                             if (s == 0)
                             {
-                                m_list.isFavorite = true;
-                                m_list.hasReminder = false;
+                                entry.isFavorite = true;
+                                entry.hasReminder = false;
                             }
                             else if (s == 1)
                             {
-                                m_list.isFavorite = false;
-                                m_list.hasReminder = true;
+                                entry.isFavorite = false;
+                                entry.hasReminder = true;
                             }
                             else if (s == 2)
                             {
-                                m_list.isFavorite = true;
-                                m_list.hasReminder = true;
+                                entry.isFavorite = true;
+                                entry.hasReminder = true;
                             }
                             else if (s == 3)
                             {
-                                m_list.isFavorite = false;
-                                m_list.hasReminder = false;
+                                entry.isFavorite = false;
+                                entry.hasReminder = false;
                             }
-                            add2favorite(m_list.Code, m_list.isFavorite);
-                            add2reming(m_list.Code, m_list.TextBytes, m_list.hasReminder);
+                            add2favorite(entry.Code, entry.isFavorite);
+                            add2reming(entry.Code, entry.TextBytes, entry.hasReminder);
                         }
                         else
                         {
                             if (s == 1)
                             {
-                                m_list.isFavorite = true;
-                                m_list.hasReminder = false;
+                                entry.isFavorite = true;
+                                entry.hasReminder = false;
                             }
                             else if (s == 2)
                             {
-                                m_list.isFavorite = false;
-                                m_list.hasReminder = true;
+                                entry.isFavorite = false;
+                                entry.hasReminder = true;
                             }
                             else if (s == 3)
                             {
-                                m_list.isFavorite = true;
-                                m_list.hasReminder = true;
+                                entry.isFavorite = true;
+                                entry.hasReminder = true;
                             }
                             else if (s == 4)
                             {
-                                m_list.isFavorite = false;
-                                m_list.hasReminder = false;
+                                entry.isFavorite = false;
+                                entry.hasReminder = false;
                             }
-                            add2favorite(m_list.Code, m_list.isFavorite);
-                            add2reming(m_list.Code, m_list.TextBytes, m_list.hasReminder);
+                            add2favorite(entry.Code, entry.isFavorite);
+                            add2reming(entry.Code, entry.TextBytes, entry.hasReminder);
                         }
                         IsRestoringFocus = true;
                         GoBack();

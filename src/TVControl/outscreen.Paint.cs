@@ -224,12 +224,12 @@ namespace TVControl
 							break;
 
 						case StateHotKeys:
-							string[] __c__;
+							string[] hotKeys;
 							if (HotKeyMode == 1)
-								__c__ = str2array(hot_pound_key);
+								hotKeys = str2array(hot_pound_key);
 							else
-								__c__ = str2array(hot_star_key);
-							ShowAlertMenu(ResourceLoader.LoadEmbeddedString(4520), __c__, Djaz.Components.Component.LLEFT, true);
+								hotKeys = str2array(hot_star_key);
+							ShowAlertMenu(ResourceLoader.LoadEmbeddedString(4520), hotKeys, Djaz.Components.Component.LLEFT, true);
 							AlertView.paint(g);
 							break;
 
@@ -548,13 +548,13 @@ namespace TVControl
 			System.Drawing.Font ft = font.getFont();
 			g.DrawString(LeftKeyText, ft, br, space_width + selected_m_flag, y + selected_m_flag);
 			g.DrawString(RightKeyText, ft, br, realSH - right_width - space_width - selected_s_flag, y + selected_s_flag);
-			string __t = getTime();
-			int t_width = getStringWidth(__t);
-			if (HotKeyMode == 0 && space_width + left_width < ScreenWidth / 2 - t_width / 2 && ScreenWidth / 2 + t_width / 2 < realSH - right_width - space_width)
+			string clock = getTime();
+			int clockWidth = getStringWidth(clock);
+			if (HotKeyMode == 0 && space_width + left_width < ScreenWidth / 2 - clockWidth / 2 && ScreenWidth / 2 + clockWidth / 2 < realSH - right_width - space_width)
 			{
 				string t = IsColonHidden ? ResourceLoader.LoadEmbeddedString(5972) : ResourceLoader.LoadEmbeddedString(5966);
 
-				g.DrawString(__t, ft, br, ScreenWidth / 2 - t_width / 2, y);
+				g.DrawString(clock, ft, br, ScreenWidth / 2 - clockWidth / 2, y);
 				g.DrawString(t, ft, br, ScreenWidth / 2 - getStringWidth(t) / 2, y);
 			}
 			else if (HotKeyMode > 0)
@@ -622,16 +622,15 @@ namespace TVControl
 			PendingScreen.back = LoadScreenBack;
 			PendingScreen.add(new Djaz.Components.Separator((realVS - PendingScreen.titleHeight - statusBarHeight) / 2 - Djaz.Components.Component.getLargeHeight()));
 
-			string[] __k = new string[2];
-			__k[0] = ResourceLoader.LoadEmbeddedString(6228);
-			__k[1] = ResourceLoader.LoadEmbeddedString(6262);
-			string[] keys = __k;
+			string[] keys = new string[2];
+			keys[0] = ResourceLoader.LoadEmbeddedString(6228);
+			keys[1] = ResourceLoader.LoadEmbeddedString(6262);
 
 			int bMax = getMaxWidth(keys) + 10;
-			OkButton = new Djaz.Components.Buttons(keys[0], Djaz.Components.Component.CENTER, bMax);
-			CancelButton = new Djaz.Components.Buttons(keys[1], Djaz.Components.Component.CENTER, bMax);
-			PendingScreen.add(OkButton);
-			PendingScreen.add(CancelButton);
+			LoadChannelButton = new Djaz.Components.Buttons(keys[0], Djaz.Components.Component.CENTER, bMax);
+			LoadAllButton = new Djaz.Components.Buttons(keys[1], Djaz.Components.Component.CENTER, bMax);
+			PendingScreen.add(LoadChannelButton);
+			PendingScreen.add(LoadAllButton);
 			PendingScreen.reconfigure();
 			CurrentScreen = PendingScreen;
 			PendingScreen = null;

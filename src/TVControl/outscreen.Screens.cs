@@ -361,7 +361,7 @@ private void ShowOptionMenu() {
     int menuHeight = (height > space ? screenVS : height) + 1;
     int top = ScreenCanvas.TopLine1Height + 7 + (space / 2 - (menuHeight - MenuCanvas.MenuTopLineHeight) / 2) - MenuCanvas.MenuTopLineHeight;
     int left = realSH / 2 - TransWidth / 2;
-    MenuBackView = new MenuCanvas((string)null, left, top);
+    MenuBackView = new MenuCanvas(null, left, top);
     MenuBackView.ScreenHeight = menuHeight;
     MenuBackView.ScreenWidth = TransWidth;
     for (int i = 0; i < count; i++) {
@@ -403,7 +403,7 @@ private void ShowChannelMenu(string title) {
         int top = ScreenCanvas.TopLine1Height + 8 + space / 2 - menuHeight / 2 - 1 - MenuCanvas.MenuTopLineHeight / 2;
         int menuWidth = perRow * (icon_size + icon_p) + icon_p - 1;
         int left = realSH / 2 - menuWidth / 2 - 1;
-        MenuBackView = new MenuCanvas((string)null, left, top);
+        MenuBackView = new MenuCanvas(null, left, top);
         MenuBackView.ScreenHeight = menuHeight;
         MenuBackView.ScreenWidth = menuWidth;
         MenuBackView.menuP_Offset = icon_p / 2;

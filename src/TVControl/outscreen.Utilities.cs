@@ -910,7 +910,7 @@ namespace TVControl{
 		if(_FavoriteCode != null){
 			size = _FavoriteCode.Length;	
 			for(int i=0; i<size; i++){
-				int[] buf = (int[])_FavoriteCode[i];
+				int[] buf = _FavoriteCode[i];
 				if(buf[1] != chanel){
 					_temp.addElement(buf);
 				}

@@ -233,8 +233,8 @@ namespace TVControl
         private Checkbox TrayIconCheck;
 
         // butons
-        private Buttons OkButton;
-        private Buttons CancelButton;
+        private Buttons LoadChannelButton;
+        private Buttons LoadAllButton;
 
         // text fields
         public TextField TextField;
