@@ -618,29 +618,26 @@ namespace TVControl
 		
 		private void StoreDownloadedChannel(byte[] data, string fileName, int channel, string dataDate) 
 		{
-		  SaveFileName = fileName;
-          SaveBuffer = Inflate(data);
+          byte[] buffer = Inflate(data);
 		
 		  _Status[channel]= 2;
 		  _Date[channel] = dataDate;
 		  ClearFavorite(channel);
 		  
-		  new System.Threading.Thread(SaveProcess).Start();
+		  new System.Threading.Thread(() => SaveProcess(fileName, buffer)).Start();
 
 
 		}
 
-		public void SaveProcess()
+		public void SaveProcess(string saveFileName, byte[] saveBuffer)
 		{
-		     string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+SaveFileName;
+		     string fileName = FileStore.getInstance().GetHomePath()+"/Logo/"+saveFileName;
 			 if (System.IO.File.Exists(fileName)) 
              System.IO.File.Delete(fileName);
 		  
-             DataStream = System.IO.File.OpenWrite(fileName);
-             DataStream.Write(SaveBuffer, 0, SaveBuffer.Length);
-             DataStream.Close();
-             SaveBuffer = null;
-             SaveFileName = null;
+             System.IO.FileStream stream = System.IO.File.OpenWrite(fileName);
+             stream.Write(saveBuffer, 0, saveBuffer.Length);
+             stream.Close();
 		
 		}
 		private void SaveZipPackage(byte[] byteArr)

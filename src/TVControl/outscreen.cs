@@ -328,7 +328,6 @@ namespace TVControl
 
         private String IconsUrl;
         private byte[] SaveBuffer;
-        private String SaveFileName;
         private ProgressBar ProgressView;
         private System.IO.FileStream DataStream;
         private bool IsHotKeysShown;

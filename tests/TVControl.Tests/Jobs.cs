@@ -173,6 +173,13 @@ namespace TVControl.Tests
             Idle();
             Assert.True(Selected.All(described), "downloaded again with the descriptions");
             WaitState(0x200000);
+            byte[][] saved = Selected.Select(ch => T.Cp1251.GetBytes("|07|" + ch + "|0360 A|")).ToArray();
+            byte[][] packed = saved.Select(Gzip).ToArray();
+            for (int i = 0; i < saved.Length; i++)                 // the channels of one run, saved back to back
+                Invoke(F, "StoreDownloadedChannel", packed[i], "t" + i, Selected[i], day);
+            Assert.True(Until(() => Enumerable.Range(0, saved.Length).All(i => File.Exists(Logo("t" + i))), 5000));
+            Thread.Sleep(300);
+            for (int i = 0; i < saved.Length; i++) { Assert.Equal(saved[i], File.ReadAllBytes(Logo("t" + i))); File.Delete(Logo("t" + i)); }
         }
 
         // the channel's days as the server sent them (no time shift): "HH:MM Title[^Description]" per programme, split at 06:00
