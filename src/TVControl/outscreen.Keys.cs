@@ -78,7 +78,7 @@ namespace TVControl
                 ChangeState(PreviousReturnState);
                 Repaint(true);
                 HotKeyMode = 0;
-                HotKeyText = DigitKeyText(keyCode);
+                HotKeyText = "";
                 RunStarHotKey(keyCode);
                 return;
             }

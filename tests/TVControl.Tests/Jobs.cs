@@ -573,6 +573,7 @@ namespace TVControl.Tests
             Assert.Equal(outscreen.str2array(F.hot_star_key), Comps(Get<AlertCanvas>("AlertView")).Select(Txt));
             Press(Num(3));                               // 3 - channels
             WaitState(0x800000);
+            Assert.Equal("", Get<string>("HotKeyText"));   // the next overlay's status bar starts without this digit
             Escape();
         }
 
