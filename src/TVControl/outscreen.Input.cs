@@ -92,9 +92,7 @@ namespace TVControl
 			
 			CurrentScreen = PendingScreen;
 			
-			if (IsRestoringFocus) {
-				PendingScreen = null;
-			}
+			PendingScreen = null;
 
 		}
 		

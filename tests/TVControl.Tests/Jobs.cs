@@ -220,6 +220,7 @@ namespace TVControl.Tests
             Press(JOY);
             Idle();
             WaitState(0x4000);
+            Assert.Null(Get<ScreenCanvas>("PendingScreen"));   // the built day is handed on, not kept a second time
             int ch = F._Current_Channel;
             Assert.Equal(id, F.ChannelId[ch]);
             List<List<string>> days = ServerDays(id);
