@@ -15,6 +15,7 @@ namespace TVControl
 		private const int NIF_MESSAGE = 1;
 		private const int NIF_ICON = 2;
 
+		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		internal struct NotifyIconData
 		{
 			internal int cbSize;
@@ -23,6 +24,8 @@ namespace TVControl
 			internal uint Flags;
 			internal uint CallbackMessage;
 			internal IntPtr IconHandle;
+			[MarshalAs(UnmanagedType.ByValTStr, SizeConst = 64)]
+			internal string Tip;
 		}
 
 		internal class IconMessageWindow : MessageWindow
@@ -105,7 +108,7 @@ namespace TVControl
 		private void UpdateIcon(IntPtr hWnd, int action, uint id, IntPtr hIcon)
 		{
 			NotifyIconData nid = default(NotifyIconData);
-			nid.cbSize = 152;
+			nid.cbSize = Marshal.SizeOf(nid);
 			nid.IconHandle = hIcon;
 			nid.hWnd = hWnd;
 			nid.CallbackMessage = 3025u;
