@@ -667,21 +667,26 @@ namespace TVControl
 		private void ExtractZipEntries(string fileName)
 		{
 				ZipStorer zip = ZipStorer.Open(fileName, FileAccess.Read);
-				List<ZipStorer.ZipFileEntry> dir = zip.ReadCentralDir();
-				ZipStorer.ZipFileEntry entry;
-				
-				string fp = FileStore.getInstance().GetHomePath()+"/Logo/";
-				
-				for(int i=0; i < dir.Count; i++)
+				try
 				{
-				   entry = dir.ElementAt(i);
-				   string Filename = entry.FilenameInZip;
-				   if(!IsRelativeEntryName(Filename))
-				      continue;
-				   zip.ExtractFile(entry, fp+Filename);
+					List<ZipStorer.ZipFileEntry> dir = zip.ReadCentralDir();
+					ZipStorer.ZipFileEntry entry;
+					
+					string fp = FileStore.getInstance().GetHomePath()+"/Logo/";
+					
+					for(int i=0; i < dir.Count; i++)
+					{
+					   entry = dir.ElementAt(i);
+					   string Filename = entry.FilenameInZip;
+					   if(!IsRelativeEntryName(Filename))
+					      continue;
+					   zip.ExtractFile(entry, fp+Filename);
+					}
 				}
-
-				zip.Close();
+				finally
+				{
+					zip.Close();
+				}
 		}
 		private static bool IsRelativeEntryName(string name)
 		{
