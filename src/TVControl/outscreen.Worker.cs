@@ -797,7 +797,7 @@ namespace TVControl
 		private void SetErrorMessage(Exception exception)
 		{
 			string Message = exception.Message;
-			if(Message.IndexOf("SA_SocketException") > 0)
+			if(Message.IndexOf("SA_SocketException") > -1)
 			{
 			    ErrorMessage = "Потеря связи "+Message+"\n\nСоедие и попробуйте вновь...";
             }
