@@ -703,7 +703,7 @@ namespace TVControl
                         return true;
                     }
                 }
-                int e = list ? paintAreaHeight + CANVAS_SCROLL_STEP : CANVAS_SCROLL_STEP;
+                int e = list ? paintAreaHeight - CANVAS_SCROLL_STEP : CANVAS_SCROLL_STEP;
                 bodyOffset -= (bodyOffset > e ? e : bodyOffset);
                 return true;
             }
