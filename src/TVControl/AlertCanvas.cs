@@ -65,9 +65,11 @@ namespace TVControl
         {
             drawBrush = new System.Drawing.SolidBrush(System.Drawing.Color.White);
             CanvasGraphics.FillRectangle(drawBrush, 0, titleHeight, ScreenWidth, ScreenHeight - titleHeight);
+            drawBrush.Dispose();
             GraphicsExtension.FillGradientRectangle(CanvasGraphics, 0, titleHeight, ScreenWidth, (outscreen.MenuLineHeight * 3 > ScreenHeight ? ScreenHeight - 1 : outscreen.MenuLineHeight * 3), 14342874, 16777215, FillDirection.Vertical);
             
-            CanvasGraphics.Clip = new Region(new Rectangle(0, titleHeight + 3, ScreenWidth + 1, ScreenHeight - titleHeight - 6));
+            using (Region clip = new Region(new Rectangle(0, titleHeight + 3, ScreenWidth + 1, ScreenHeight - titleHeight - 6)))
+                CanvasGraphics.Clip = clip;
             
             //|||||||||||||||||||||||### Body ###|||||||||||||||||||||||||
             paintBody(CanvasGraphics);
@@ -99,6 +101,7 @@ namespace TVControl
                 {
                     drawBrush = new SolidBrush(System.Drawing.Color.FromArgb(unchecked((int)0xFF507CE0)));
                     gr.FillRectangle(drawBrush, posX - 1, margin - 1, (ScreenCanvas.close.Width + 1), (ScreenCanvas.close.Height + 1));
+                    drawBrush.Dispose();
                     gr.DrawRectangle(myPen, posX - 1, margin - 1, (ScreenCanvas.close.Width + 1), (ScreenCanvas.close.Height + 1));
        
                 }
@@ -106,7 +109,9 @@ namespace TVControl
 
                 drawBrush = new System.Drawing.SolidBrush(System.Drawing.Color.FromArgb(Djaz.Components.Style.MENU_NAME_COLOR));
                 gr.DrawString(Title, drawFont, drawBrush, (ScreenWidth / 2 - outscreen.getStringWidth(Title) / 2), titleHeight / 2 - outscreen.font.getHeight() / 2 + 1);
+                drawBrush.Dispose();
             }
+            myPen.Dispose();
         }
 
         public new int pointerPressed(int x, int y)

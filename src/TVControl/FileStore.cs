@@ -89,6 +89,8 @@ namespace TVControl
 			for (int y = 0; y < h; y++)
 				for (int x = 0; x < w; x++)
 					dst.SetPixel(x, y, from.GetPixel(x * from.Width / w, y * from.Height / h));
+			from.Dispose();
+			src.Dispose();
 			return dst;
 		}
 	}

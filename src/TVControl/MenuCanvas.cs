@@ -72,12 +72,14 @@ namespace TVControl
         {
             drawBrush = new SolidBrush(menuP_Offset < 1 ? Color.White : Color.FromArgb(unchecked((int)0xFF434343)));
             CanvasGraphics.FillRectangle(drawBrush, 0, titleHeight, ScreenWidth, ScreenHeight - titleHeight);
+            drawBrush.Dispose();
 
             if (menuP_Offset < 1)
             {
                 CanvasGraphics.FillGradientRectangle(0, titleHeight, ScreenWidth, outscreen.MenuLineHeight * 3 > ScreenHeight ? ScreenHeight - 1 : outscreen.MenuLineHeight * 3, 0xDADADA, 0xFFFFFF, FillDirection.Vertical);
             }
-            CanvasGraphics.Clip = new Region(new Rectangle(0, titleHeight + menuP_Offset, ScreenWidth + 1, ScreenHeight - titleHeight - menuP_Offset * 2));
+            using (Region clip = new Region(new Rectangle(0, titleHeight + menuP_Offset, ScreenWidth + 1, ScreenHeight - titleHeight - menuP_Offset * 2)))
+                CanvasGraphics.Clip = clip;
             paintBody(CanvasGraphics);
             CanvasGraphics.ResetClip();
             if (show_status_bar && scrollBar != null)
@@ -91,7 +93,8 @@ namespace TVControl
             if(Title == null)
             {
                 T = titleHeight - 1;
-                shadow_g.Clip = new Region(new Rectangle(5, 5, ScreenWidth + 1, ScreenHeight + 1));
+                using (Region clip = new Region(new Rectangle(5, 5, ScreenWidth + 1, ScreenHeight + 1)))
+                    shadow_g.Clip = clip;
             }
 
             shadow_g.DrawImage(buff, 5, 5 - T);
@@ -114,13 +117,16 @@ namespace TVControl
                 {
                     drawBrush = new SolidBrush(Color.FromArgb(unchecked((int)0xFF507CE0)));
                     e.FillRectangle(drawBrush, m - 1, h - 1, close.Width + 1, close.Height + 1);
+                    drawBrush.Dispose();
                     e.DrawRectangle(myPen, m - 1, h - 1, close.Width + 1, close.Height + 1);
                 }
                 e.DrawImageTransparent(close, m, h);
 
                 drawBrush = new SolidBrush(Color.FromArgb(Djaz.Components.Style.MENU_NAME_COLOR));
                 e.DrawString(Title, drawFont, drawBrush, ScreenWidth / 2 - outscreen.getStringWidth(Title) / 2, titleHeight / 2 - outscreen.font.getHeight() / 2 + 1);
+                drawBrush.Dispose();
             }
+            myPen.Dispose();
         }
 
         public int pointerPressed(int x, int y)

@@ -201,6 +201,7 @@ namespace TVControl
 
             drawBrush = new SolidBrush(Color.FromArgb(Djaz.Components.Style.TOPLINE_NAME_COLOR));
             e.DrawString(Title, drawFont, drawBrush, ScreenWidth / 2 - outscreen.getStringWidth(Title) / 2, TopLine1Height / 2 - outscreen.font.getHeight() / 2);
+            drawBrush.Dispose();
         }
 
         private void paintTopLine2(Graphics e)
@@ -219,6 +220,7 @@ namespace TVControl
             }
             drawBrush = new SolidBrush(Color.FromArgb(Djaz.Components.Style.TOPLINE_2_NAME_COLOR));
             e.DrawString(Title2, drawFont, drawBrush, n, TopLine1Height + ((TopLine2Height - 1) / 2 - outscreen.font.getHeight() / 2) + 1);
+            drawBrush.Dispose();
         }
 
         public int getTypeComponent()

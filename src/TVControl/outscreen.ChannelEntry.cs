@@ -569,15 +569,17 @@ namespace TVControl
 				itemW = startW;
 			g.DrawImage(BarLeftImage, startW - ScreenWidth, ScreenHeight - statusBarHeight);
 
+			SolidBrush white = new SolidBrush(Color.White);
 			if (WorkKind == WorkDownload)
 			{
 				g.DrawImage(BarRightImage, startW, ScreenHeight - statusBarHeight);
-				g.DrawString(ResourceLoader.LoadEmbeddedString(10794), font.getFont(), new SolidBrush(Color.White), realSH - getStringWidth(ResourceLoader.LoadEmbeddedString(10806)), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));
+				g.DrawString(ResourceLoader.LoadEmbeddedString(10794), font.getFont(), white, realSH - getStringWidth(ResourceLoader.LoadEmbeddedString(10806)), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));
 			}
 
 
 			g.DrawImage(ProgressImage, itemW - ScreenWidth, ScreenHeight - statusBarHeight);
-			g.DrawString(ProgressText, font.getFont(), new SolidBrush(Color.White), font.CharWidth('I'), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));
+			g.DrawString(ProgressText, font.getFont(), white, font.CharWidth('I'), ScreenHeight - statusBarHeight + ((statusBarHeight / 2) - (font.getHeight() / 2)));
+			white.Dispose();
 		}
 	}
 }

@@ -142,6 +142,8 @@ namespace TVControl
 				MenuBufferState = CurrentState;
 				if (menu_buffer_screen == null)
 					menu_buffer_screen = new Bitmap(realSH, realVS - GetStatusBarHeight(), System.Drawing.Imaging.PixelFormat.Format32bppRgb);
+				if (sg_menu_buffer_screen != null)
+					sg_menu_buffer_screen.Dispose();
 				sg_menu_buffer_screen = Graphics.FromImage(menu_buffer_screen);
 				CurrentScreen.paint(sg_menu_buffer_screen);
 			}
@@ -377,7 +379,8 @@ namespace TVControl
 							break;
 
 						case StateDownload:
-							g.Clip = new Region(new Rectangle(0, 0, realSH, realVS - statusBarHeight));
+							using (Region clip = new Region(new Rectangle(0, 0, realSH, realVS - statusBarHeight)))
+								g.Clip = clip;
 							ProgressView.DrProgressBar(g, 0, ConnectingText, 0);
 							g.ResetClip();
 							SetSoftKeyTexts("", ResourceLoader.LoadEmbeddedString(5954));
@@ -560,10 +563,12 @@ namespace TVControl
 			else if (HotKeyMode > 0)
 			{
 				string c = (HotKeyMode == 1) ? ResourceLoader.LoadEmbeddedString(5984) : ResourceLoader.LoadEmbeddedString(5978);
+				br.Dispose();
 				br = new SolidBrush(Color.White);
 
 				g.DrawString(c + ResourceLoader.LoadEmbeddedString(5990) + HotKeyText, ft, br, ScreenWidth / 2 - getStringWidth(c + ResourceLoader.LoadEmbeddedString(5996)) / 2, y);
 			}
+			br.Dispose();
 		}
 
 		private void BuildLoadScreen()
@@ -589,6 +594,7 @@ namespace TVControl
 
 			for (int i = 0; i < max; ++i)
 				drawGradient(g, i * count, 0, i * count + count, ScreenHeight , backgroundClr[i][1] , backgroundClr[i][0] , 1);
+			g.Dispose();
 
 			string ti = "";
 			string su = "";

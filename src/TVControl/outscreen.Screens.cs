@@ -269,6 +269,7 @@ public void charScreen(Graphics g) {
     int lineWidth = MeasureTextWidth(CharLines, length);
     SolidBrush brush = new SolidBrush(Color.FromArgb(Style.COMON_BACKGROUND_COLOR));
     g.FillRectangle(brush, 2, CharScreenY + 2, lineWidth + 2, font.getHeight() + 1);
+    brush.Dispose();
     int cursorIndex = 0;
     for (int i = 0; i < length; i++) {
         if (CursorChar == CharLines[i]) {
@@ -282,8 +283,10 @@ public void charScreen(Graphics g) {
     brush = new SolidBrush(Color.FromArgb(Style.TEXT_COLOR));
     System.Drawing.Font textFont = font.getFont();
     g.DrawString(new string(CharLines), textFont, brush, 3f, textY);
+    brush.Dispose();
     brush = new SolidBrush(Color.FromArgb(Style.CURSOR_TEXT_COLOR));
     g.DrawString(CharLines[cursorIndex].ToString(), textFont, brush, cursorX + 3, textY);
+    brush.Dispose();
 }
 
 private int MeasureTextWidth(char[] chars, int length) {

@@ -206,6 +206,7 @@ namespace TVControl{
 				}
 				SlideGraphics = Graphics.FromImage(SlideFromImage);
 				CurrentScreen.paint(SlideGraphics);
+				SlideGraphics.Dispose();
 				SlideGraphics = Graphics.FromImage(SlideToImage);
 				if (SlideDirection == SlideRight)
 					SelectionIndex++;
@@ -216,6 +217,7 @@ namespace TVControl{
 				} else if (CurrentState == StateFavorites) {
 					BuildFavoritesScreen(SlideGraphics);
 				}
+				SlideGraphics.Dispose();
 				IsSlideShown = true;
 				SlideOffset = 0;
 				IsSliding = true;
@@ -479,6 +481,7 @@ namespace TVControl{
 					int[] gradient = InterpolateColor(red1,green1,blue1,red2,green2,blue2,i,x,x1);
 					Pen cPen = new Pen(Color.FromArgb(gradient[0],gradient[1],gradient[2]));
 					g.DrawLine(cPen, i, y, i, y1);
+					cPen.Dispose();
 				}
 			break;
 	
@@ -487,6 +490,7 @@ namespace TVControl{
 					int[] gradient = InterpolateColor(red1,green1,blue1,red2,green2,blue2,i,y,y1);
 					Pen cPen = new Pen(Color.FromArgb(gradient[0],gradient[1],gradient[2]));
 					g.DrawLine(cPen, x, i, x1, i);
+					cPen.Dispose();
 				}
 			break;
 		}

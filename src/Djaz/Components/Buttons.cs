@@ -37,7 +37,8 @@ namespace Djaz.Components
             {
                 GraphicsExtension.FillGradientRectangle(g, x, y, width, h, 0xFFFFFF, 0xDADADA, FillDirection.Vertical);
             }
-            g.DrawRectangle(new Pen(Color.FromArgb(Style.MENU_FRAME_COLOR)), x, y, width, h);
+            using (Pen frame = new Pen(Color.FromArgb(Style.MENU_FRAME_COLOR)))
+                g.DrawRectangle(frame, x, y, width, h);
             drawText(g, text, Style.MAIN_TEXT_COLOR, x + (width - TVControl.outscreen.getStringWidth(text)) / 2, textY(y, h));
         }
 

@@ -42,7 +42,8 @@ namespace Djaz.Components
             }
             else
             {
-                g.DrawLine(new Pen(Color.FromArgb(unchecked((int)0xFFDADADA))), 1, screenY + height - 1, w - 2, screenY + height - 1);
+                using (Pen line = new Pen(Color.FromArgb(unchecked((int)0xFFDADADA))))
+                    g.DrawLine(line, 1, screenY + height - 1, w - 2, screenY + height - 1);
             }
             drawText(g, text, Style.MAIN_TEXT_COLOR, x, textY(screenY, height));
         }

@@ -47,13 +47,15 @@ namespace Djaz.Components
             }
             if (line)
             {
-                g.DrawLine(new Pen(Color.FromArgb(unchecked((int)0xFFDADADA))), 1, screenY + height - 1, w - 2, screenY + height - 1);
+                using (Pen separator = new Pen(Color.FromArgb(unchecked((int)0xFFDADADA))))
+                    g.DrawLine(separator, 1, screenY + height - 1, w - 2, screenY + height - 1);
             }
             int s = TVControl.outscreen.iconH > 0 ? TVControl.outscreen.iconH : CharHeight - 2;
             int x = 4;
             int y = screenY + (height - s) / 2;
             g.FillRectangle(Brushes.White, x, y, s, s);
-            g.DrawRectangle(new Pen(Color.FromArgb(Style.MAIN_TEXT_COLOR)), x, y, s, s);
+            using (Pen frame = new Pen(Color.FromArgb(Style.MAIN_TEXT_COLOR)))
+                g.DrawRectangle(frame, x, y, s, s);
             if (state)
             {
                 if (check != null)
@@ -62,7 +64,8 @@ namespace Djaz.Components
                 }
                 else
                 {
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR)), x + 3, y + 3, s - 5, s - 5);
+                    using (SolidBrush mark = new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR)))
+                        g.FillRectangle(mark, x + 3, y + 3, s - 5, s - 5);
                 }
             }
             x += s + 4;

@@ -39,13 +39,15 @@ namespace Djaz.Components
             }
             else
             {
-                g.DrawLine(new Pen(Color.FromArgb(unchecked((int)0xFFE6E6E6))), 4, screenY + height - 1, w - 4, screenY + height - 1);
+                using (Pen line = new Pen(Color.FromArgb(unchecked((int)0xFFE6E6E6))))
+                    g.DrawLine(line, 4, screenY + height - 1, w - 4, screenY + height - 1);
             }
             int x = 8;
             if (marked)
             {
                 int d = CharHeight / 3;
-                g.FillEllipse(new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR)), 6, screenY + (height - d) / 2, d, d);
+                using (SolidBrush dot = new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR)))
+                    g.FillEllipse(dot, 6, screenY + (height - d) / 2, d, d);
                 x += d + 2;
             }
             drawText(g, text, Style.MAIN_TEXT_COLOR, x, textY(screenY, height));

@@ -71,7 +71,8 @@ namespace Djaz.Components
                 int x = cellX(i);
                 if (showFocus() && i == col)
                 {
-                    g.FillRectangle(new SolidBrush(Color.FromArgb(unchecked((int)0xFFFFA045))), x - icon_p / 2, y - icon_p / 2, icon_size + icon_p, icon_size + icon_p);
+                    using (SolidBrush focus = new SolidBrush(Color.FromArgb(unchecked((int)0xFFFFA045))))
+                        g.FillRectangle(focus, x - icon_p / 2, y - icon_p / 2, icon_size + icon_p, icon_size + icon_p);
                     if (Ch_Icon_Select != null)
                     {
                         GraphicsExtension.DrawImageTransparent(g, Ch_Icon_Select, x + (icon_size - Ch_Icon_Select.Width) / 2, y + (icon_size - Ch_Icon_Select.Height) / 2);
@@ -84,16 +85,19 @@ namespace Djaz.Components
                 else
                 {
                     g.FillRectangle(Brushes.White, x, y, icon_size, icon_size);
-                    g.DrawString(names[i], TVControl.outscreen.font.getFont(), new SolidBrush(Color.FromArgb(Style.MAIN_TEXT_COLOR)), new RectangleF(x, y, icon_size, icon_size));
+                    using (SolidBrush name = new SolidBrush(Color.FromArgb(Style.MAIN_TEXT_COLOR)))
+                        g.DrawString(names[i], TVControl.outscreen.font.getFont(), name, new RectangleF(x, y, icon_size, icon_size));
                 }
                 if (ids[i] == currentId)
                 {
-                    g.DrawRectangle(new Pen(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR), 2), x - 1, y - 1, icon_size + 1, icon_size + 1);
+                    using (Pen current = new Pen(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR), 2))
+                        g.DrawRectangle(current, x - 1, y - 1, icon_size + 1, icon_size + 1);
                 }
                 if (marked[i])
                 {
                     int d = icon_size / 5;
-                    g.FillEllipse(new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR)), x + icon_size - d - 1, y + 1, d, d);
+                    using (SolidBrush dot = new SolidBrush(Color.FromArgb(Style.MAIN_DIG_TEXT_COLOR)))
+                        g.FillEllipse(dot, x + icon_size - d - 1, y + 1, d, d);
                 }
             }
         }

@@ -56,7 +56,8 @@ namespace Djaz.Components
             {
                 paintFocusBar(g, x, screenY + 1, w, lineH - 2);
             }
-            g.DrawRectangle(new Pen(Color.FromArgb(Style.MENU_FRAME_COLOR)), x, screenY + 1, w, lineH - 2);
+            using (Pen frame = new Pen(Color.FromArgb(Style.MENU_FRAME_COLOR)))
+                g.DrawRectangle(frame, x, screenY + 1, w, lineH - 2);
             int a = outscreen.iconH > 0 ? outscreen.iconH : CharHeight - 2;
             int ay = screenY + (lineH - a) / 2;
             Image l = selected > 1 ? l_arr_a : l_arr_p;

@@ -38,7 +38,8 @@ namespace Djaz.Components
             int y = screenY + 2;
             int h = height - 4;
             g.FillRectangle(Brushes.White, x, y, w, h);
-            g.DrawRectangle(new Pen(Color.FromArgb(showFocus() ? unchecked((int)0xFFFFA045) : Style.MENU_FRAME_COLOR), showFocus() ? 2 : 1), x, y, w, h);
+            using (Pen frame = new Pen(Color.FromArgb(showFocus() ? unchecked((int)0xFFFFA045) : Style.MENU_FRAME_COLOR), showFocus() ? 2 : 1))
+                g.DrawRectangle(frame, x, y, w, h);
             string s = text;
             while (s.Length > 0 && outscreen.getStringWidth(s) > w - 8)
             {
@@ -48,7 +49,8 @@ namespace Djaz.Components
             drawText(g, s, Style.TEXT_COLOR, x + 3, textY(y, h));
             if (showFocus())
             {
-                g.DrawLine(new Pen(Color.FromArgb(Style.TEXT_COLOR)), x + 4 + tw, y + 3, x + 4 + tw, y + h - 3);
+                using (Pen cursor = new Pen(Color.FromArgb(Style.TEXT_COLOR)))
+                    g.DrawLine(cursor, x + 4 + tw, y + 3, x + 4 + tw, y + h - 3);
             }
         }
 

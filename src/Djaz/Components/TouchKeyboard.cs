@@ -34,7 +34,8 @@ namespace Djaz.Components
 
         public void paint(Graphics g)
         {
-            g.FillRectangle(new SolidBrush(Color.FromArgb(unchecked((int)0xFF9C9C9C))), x, y, kw * 11, kw * 4);
+            using (SolidBrush back = new SolidBrush(Color.FromArgb(unchecked((int)0xFF9C9C9C))))
+                g.FillRectangle(back, x, y, kw * 11, kw * 4);
             Pen frame = new Pen(Color.FromArgb(Style.MENU_FRAME_COLOR));
             SolidBrush brush = new SolidBrush(Color.FromArgb(Style.MAIN_TEXT_COLOR));
             for (int r = 0; r < 4; r++)
@@ -52,6 +53,8 @@ namespace Djaz.Components
                     g.DrawString(s, font, brush, kx + (kw - outscreen.getStringWidth(s)) / 2, ky + (kw - outscreen.font.getHeight()) / 2);
                 }
             }
+            frame.Dispose();
+            brush.Dispose();
         }
 
         private int keyAt(int px, int py)
