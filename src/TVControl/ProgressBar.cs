@@ -68,6 +68,11 @@ namespace TVControl
             barTop = screenHeight - barHeight;
             barRight = screenWidth;
             dn = screenHeight;
+            if (graphics != null)
+            {
+                graphics.Dispose();
+                buff.Dispose();
+            }
             buff = new Bitmap(screenWidth, screenHeight, System.Drawing.Imaging.PixelFormat.Format32bppRgb);
             graphics = Graphics.FromImage(buff);
         }
